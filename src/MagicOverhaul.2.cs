@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using HarmonyLib;
+using BepInEx;
+using BepInEx.Configuration;
+using LitJson;
+
+namespace MagicOverhaul
+{
+    internal partial class MagicOverhaul : BaseUnityPlugin
+    {
+#pragma warning disable
+        /// <summary>
+        /// Handler for the server's class-settings package. Fields are read in the order written: a
+        /// bool, then the JSON settings string.
+        /// </summary>
+        private static void AcceptServerMagicSettings(long sender, ZPackage pkg)
+        {
+            bool firstrun = pkg.ReadBool();
+
+            // When the bool is false, the altar is taken out of that item's build list and marked
+            // so it cannot be removed. The Contains check means repeated packages do not fail on
+            // the Remove.
+            if (!firstrun)
+            {
+                var ItemAvailableForAltar = ObjectDB.instance.GetItemPrefab(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(2792)).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+                if (ItemAvailableForAltar.m_pieces.Contains(ALTAR))
+                {
+                    ItemAvailableForAltar.m_pieces.Remove(ALTAR);
+                    ALTAR.GetComponent<Piece>().m_canBeRemoved = false;
+                }
+            }
+
+            var SETTINGS = pkg.ReadString();
+            // Each key is a Class enum name. PrepareDic looks up every enum value, so a package
+            // missing any class throws KeyNotFoundException.
+            var content = LitJson.JsonMapper.ToObject<Dictionary<string, ClassData>>(SETTINGS);
+            _thistype.PrepareDic(content);
+            // The UI is reset after mainData is rebuilt so it reads the new values.
+            UIHandler.ResetWrapper();
+        }
+#pragma warning restore
+
+
+
+
+        /// <summary>
+        /// Rebuilds mainData from scratch, one entry per Class value. The cast (Class)i assumes the
+        /// enum values run 0..n-1 and that CustomOptionsSside.CLASS has at least as many entries.
+        /// Sprites and delayed timings always come from the local options. Only the other fields
+        /// can come from the server.
+        /// </summary>
+        private void PrepareDic(Dictionary<string, ClassData> config)
+        {
+            mainData = new Dictionary<string, ClassData>();
+            for (int i = 0; i < (Enum.GetValues(typeof(Class)) as Class[]).Length; i++)
+            {
+                var dt = new ClassData();
+                var c = (Class)i;
+                dt.sprite = CustomOptionsSside.CLASS[i].icons;
+                dt.DelayedAnimation = CustomOptionsSside.CLASS[i].DelayedAnimation;
+                dt.DelayedInvoke = CustomOptionsSside.CLASS[i].DelayedInvoke;
+                // A null config means the local defaults. The four-slot arrays are copied element
+                // by element, so later edits to dt do not change CustomOptionsSside. Each source
+                // array needs at least four entries.
+                if (config == null)
+                {
+                    dt.ClassNAME = CustomOptionsSside.CLASS[i].Name;
+                    dt.NeededItem = CustomOptionsSside.CLASS[i].NeededItemPrefab;
+                    dt.description = CustomOptionsSside.CLASS[i].description;
+                    dt.EXTERNALVALUE = CustomOptionsSside.CLASS[i].EXTERNALVALUE;
+                    dt.IsEnabled = CustomOptionsSside.CLASS[i].IsEnabled;
+                    dt.color = CustomOptionsSside.CLASS[i].Color;
+                    dt.Manacost = new int[] { CustomOptionsSside.CLASS[i].Manacost[0],
+                    CustomOptionsSside.CLASS[i].Manacost[1],
+                    CustomOptionsSside.CLASS[i].Manacost[2],
+                    CustomOptionsSside.CLASS[i].Manacost[3]};
+                    dt.Cooldowns = new int[] { CustomOptionsSside.CLASS[i].Cooldowns[0],
+                    CustomOptionsSside.CLASS[i].Cooldowns[1],
+                    CustomOptionsSside.CLASS[i].Cooldowns[2],
+                    CustomOptionsSside.CLASS[i].Cooldowns[3]};
+                    dt.values = new float[] { CustomOptionsSside.CLASS[i].Values[0],
+                    CustomOptionsSside.CLASS[i].Values[1],
+                    CustomOptionsSside.CLASS[i].Values[2],
+                    CustomOptionsSside.CLASS[i].Values[3]};
+                }
+                else
+                {
+                    // Server arrays are assigned by reference and keep whatever length the JSON
+                    // gave them.
+                    dt.ClassNAME = config[c.ToString()].ClassNAME;
+                    dt.IsEnabled = config[c.ToString()].IsEnabled;
+                    dt.color = config[c.ToString()].color;
+                    dt.Manacost = config[c.ToString()].Manacost;
+                    dt.Cooldowns = config[c.ToString()].Cooldowns;
+                    dt.values = config[c.ToString()].values;
+                    dt.description = config[c.ToString()].description;
+                    dt.EXTERNALVALUE = config[c.ToString()].EXTERNALVALUE;
+                    dt.NeededItem = config[c.ToString()].NeededItem;
+                }
+
+                mainData.Add(c.ToString(), dt);
+            }
+        }
+
+        /// <summary>
+        /// Encrypts a string: UTF-8 bytes, through HideClass, then Base64. FillDic reverses this.
+        /// Both need Awake to have created the transforms first.
+        /// </summary>
+        public static string DisableDic(object v)
+        {
+            var data = Encoding.UTF8.GetBytes((string)v);
+            data = HideClass.TransformFinalBlock(data, 0, data.Length);
+            return Convert.ToBase64String(data);
+        }
+
+        /// <summary>
+        /// Decrypting input that is not valid Base64, or that was produced with a different key,
+        /// throws.
+        /// </summary>
+        public static string FillDic(object i)
+        {
+            var data = Convert.FromBase64String((string)i);
+            data = UnhideClass.TransformFinalBlock(data, 0, data.Length);
+            return Encoding.UTF8.GetString(data);
+        }
+        private void Awake()
+        {
+            // _thistype is assigned right after Config and before any other step, because the
+            // static server handler calls through it.
+            Config = new ConfigFile(Path.Combine(Paths.GameRootPath, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(17954)), true);
+            _thistype = this;
+
+            // The embedded library is loaded before anything that may depend on its types. A
+            // single Read call is assumed to fill the whole buffer.
+            var embeddedStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18004));
+            var rawAssembly = new byte[embeddedStream.Length];
+            embeddedStream.Read(rawAssembly, 0, rawAssembly.Length);
+            Assembly.Load(rawAssembly);
+            embeddedStream.Close();
+
+            var cfgfile = Path.Combine(Paths.GameRootPath, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18094));
+            _localizeFile = Path.Combine(cfgfile, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18148));
+            if (!Directory.Exists(cfgfile))
+            {
+                Directory.CreateDirectory(cfgfile);
+            }
+            // On first run the translation file is written from an embedded Base64 default.
+            // Existing files are never overwritten, so user edits persist.
+            bool flag = !File.Exists(_localizeFile);
+            if (flag)
+            {
+                File.Create(_localizeFile).Close();
+                File.WriteAllBytes(_localizeFile, Convert.FromBase64String(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18222)));
+            }
+
+            var _consoleList = File.ReadAllLines(_localizeFile).ToList();
+            var language = Localization.instance.GetSelectedLanguage();
+            // If the selected language has no header line, a fixed fallback language is used
+            // instead.
+            if (!_consoleList.Contains(string.Concat(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38370), language, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38376))))
+            {
+                language = OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38382);
+            }
+            // If the fallback header is also absent, IndexOf returns -1 and index becomes 0, so
+            // parsing starts at the top of the file.
+            int index = _consoleList.IndexOf(string.Concat(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38370), language, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38376))) + 1;
+            // Reads key=value lines until a blank line, the next section header, or the end of the
+            // file. A line with no '=' throws on part[1]. A duplicate key throws from
+            // Dictionary.Add.
+            while (index < _consoleList.Count && !string.IsNullOrEmpty(_consoleList[index]) && !_consoleList[index].StartsWith(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38370)))
+            {
+                var part = _consoleList[index].Split(new char[] { '=' });
+                var part0 = part[0].Trim(new char[] { ' ' });
+                var part1 = part[1].Trim(new char[] { ' ' });
+                _magicLocalization.Add(part0, part1);
+                index++;
+            }
+
+            // The encryptor and decryptor come from one Aes instance, so text written by
+            // DisableDic can be read back by FillDic.
+            var aes = MagicOverhaul.CalcDic();
+            HideClass = aes.CreateEncryptor();
+            UnhideClass = aes.CreateDecryptor();
+
+            // Binds one hotkey setting per spell slot, four in all, matching the four-entry
+            // Manacost, Cooldowns and values arrays.
+            for (int i = 0; i < 4; i++)
+            {
+                SpellHotkey[i] = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38400), string.Format(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38418), i + 1), defaultHotkeys[i], OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38438));
+            }
+            UseAltHotkey = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38400), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38454), true);
+            UIx = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38486), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38512), 330, "");
+            UIy = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38486), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38518), 140, "");
+            UIscaleX = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38524), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38544), 1f, "");
+            UIscaleY = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38524), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38560), 1f, "");
+
+            CurrentClass = Class.NONE;
+            // The asset bundle must be loaded before OrderDic and the audio setup, which load from
+            // it.
+            asset = ResolveDic(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38576));
+            OrderDic();
+            WriteDic();
+            // Local defaults fill mainData until the server sends its own settings.
+            PrepareDic(null);
+            UIHandler.OrderWrapper();
+            AtlasHandler.CompareWrapper();
+            FeedbackUI.ListWrapper();
+            ListDic();
+            ResetDic();
+            // Patches are applied only after all the data they may read has been prepared.
+            harm.PatchAll();
+
+            var list = Assembly.GetExecutingAssembly().GetTypes().Where(IsAutoCreatedComponent);
+            foreach (Type type in list)
+            {
+                // Creates one GameObject per type the filter selects and adds that type as a
+                // component.
+                new GameObject().AddComponent(type);
+            }
+
+            AUsrc = new GameObject().AddComponent<AudioSource>();
+            AUsrc.clip = asset.LoadAsset<AudioClip>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38594));
+            // Doppler, 3D blend, reverb and effects are all disabled, so both sources play as flat
+            // 2D UI sounds.
+            AUsrc.dopplerLevel = 0f;
+            AUsrc.spatialBlend = 0f;
+            AUsrc.bypassReverbZones = true;
+            AUsrc.bypassEffects = true;
+            AUtypesrc = new GameObject().AddComponent<AudioSource>();
+            MagicOverhaul.CLPTEST = asset.LoadAsset<AudioClip>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38614));
+            AUtypesrc.clip = MagicOverhaul.CLPTEST;
+            AUtypesrc.dopplerLevel = 0f;
+            AUtypesrc.spatialBlend = 0f;
+            AUtypesrc.bypassReverbZones = true;
+            AUtypesrc.bypassEffects = true;
+        }
+        private void Update()
+        {
+            ReadDic();
+            CompareDic();
+            CallDic();
+        }
+
+
+        public static AssetBundle ResolveDic(object first)
+        {
+            var filename = (string)first;
+            Assembly execAssembly = Assembly.GetExecutingAssembly();
+            // Single throws if no resource name ends with filename, or if more than one does.
+            string resourceName = execAssembly.GetManifestResourceNames().Single(x => x.EndsWith(filename));
+
+            using (var stream = execAssembly.GetManifestResourceStream(resourceName))
+            {
+                return AssetBundle.LoadFromStream(stream);
+            }
+        }
+        private static void OrderDic()
+        {
+            ALTAR = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38642));
+            MagicOverhaul.ALTAR.transform.Find(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38668)).gameObject.AddComponent<AltarClass>();
+        }
+
+
+
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace MagicOverhaul
+{
+    internal partial class MagicOverhaul : BepInEx.BaseUnityPlugin
+    {
+        internal partial class WARLOCK : MonoBehaviour, IClass
+        {
+            static WARLOCK()
+            {
+                Warlock4EffectOnPlayer = new GameObject[2];
+                HealthMinus = 20f;
+                Script_Layermask = Server.SetParams(new string[] { OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39028), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39010) }, Server.InvokeProperty);
+            }
+
+            /// <summary>
+            /// Deals the damage configured at index reg to every non-player within 25 units of key,
+            /// and spawns the explosion effect on each one hit.
+            /// </summary>
+            void FlushDic(Vector3 key, int reg)
+            {
+
+                HitData hitData = new HitData();
+                float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[reg];
+                hitData.m_damage.m_damage = MagicOverhaul.CancelDic(Damage, reg);
+
+                List<Character> characters = new List<Character>();
+
+                Method.SetParams(key, 25f, characters, Method.SetupProperty);
+
+                foreach (Character character in characters)
+                {
+                    // Players are skipped, so the caster and other players never take damage from
+                    // this spell.
+                    if (Context.SetParams(character as Player, Context.ExcludeProperty))
+                    {
+                        continue;
+                    }
+                    Role.SetParams(character, hitData, Role.ConnectProperty);
+                    UnityEngine.Object.Instantiate<GameObject>(Warlock4Explosion, Client.SetParams(Callback.SetParams(character, Callback.LogoutParams), Client.VisitProperty), Account.SetParams(Account.PatchProperty));
+                }
+            }
+
+            /// <summary>
+            /// key_Y selects the spell: 0 projectiles, 1 targeted area strike, 2 summon ring, 3
+            /// ultimate toggle. Any other value does nothing.
+            /// </summary>
+            public void Use(int key_Y)
+            {
+                // Only acts when the active class is Warlock, because the handler stays attached
+                // to SpellUse for every class.
+                bool ToggleStatus = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Warlock;
+                if (!ToggleStatus)
+                {
+                    return;
+                }
+                Player player = Player.m_localPlayer;
+                if (!Context.SetParams(player, Context.ExcludeProperty))
+                {
+                    return;
+                }
+                bool is_1 = key_Y == 0;
+                if (is_1)
+                {
+                    List<Character> characters = new List<Character>();
+                    Dictionary<GameObject, Vector3> keyValuePairs = new Dictionary<GameObject, Vector3>();
+                    // Every non-player within 20 units of the caster is hit at once; the
+                    // projectiles spawned below are only visual and take their start position from
+                    // the spawn point.
+                    Method.SetParams(Client.SetParams(Callback.SetParams(player, Callback.LogoutParams), Client.VisitProperty), 20f, characters, Method.SetupProperty);
+
+                    HitData hitData = new HitData();
+                    float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
+                    hitData.m_damage.m_damage = MagicOverhaul.CancelDic(Damage, key_Y);
+
+                    foreach (Character character in characters)
+                    {
+                        if (Context.SetParams(character as Player, Context.ExcludeProperty))
+                        {
+                            continue;
+                        }
+                        Role.SetParams(character, hitData, Role.ConnectProperty);
+                        GameObject clone_active = UnityEngine.Object.Instantiate<GameObject>(Warlock1Projectile, Info.SetParams(Client.SetParams(Callback.SetParams(character, Callback.LogoutParams), Client.VisitProperty), Collection.SetParams(Collection.WriteProperty), Info.ResolveProperty), Account.SetParams(Account.PatchProperty));
+                        // Each projectile is a new object, so Add never meets a duplicate key.
+                        keyValuePairs.Add(clone_active, Client.SetParams(Callback.SetParams(clone_active, Callback.PopProperty), Client.VisitProperty));
+                    }
+
+                    // The coroutine starts only when at least one target was found, but the
+                    // cooldown applies even when nothing was hit.
+                    if (keyValuePairs.Count > 0)
+                    {
+                        Broadcaster.SetParams(this, RateDic(keyValuePairs), Broadcaster.PublishProperty);
+                    }
+                    MagicOverhaul.SpellCooldown?.Invoke(key_Y);
+                    return;
+
+                }
+                bool is_2 = key_Y == 1; 
+                if(is_2)
+                { 
+                    RaycastHit raycastHit = default(RaycastHit);
+                    // The ray reads its range from the Mage entry of mainData at index 1, not the
+                    // Warlock entry, so changing the Warlock range value has no effect here.
+                    bool RayCastStatus = Watcher.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.VisitProperty), Client.SetParams(player, Client.GetProperty), ref raycastHit, MagicOverhaul.mainData[MagicOverhaul.Class.Mage.ToString()].values[key_Y], Script_Layermask, Watcher.SearchProperty);
+                    bool Usable = RayCastStatus && Context.SetParams(Stub.SetParams(ref raycastHit, Stub.ReflectProperty), Context.ExcludeProperty) && !Struct.SetParams(player, Struct.CloneProperty);
+                    if (!Usable)
+                    {
+                        Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38764), 0, null);
+                        return;
+                    }
+                    Vector3 hitdestroyPos = Utils.SetParams(ref raycastHit, Utils.DestroyProperty);
+                    UnityEngine.Object.Instantiate<GameObject>(Warlock2AOE, hitdestroyPos, Account.SetParams(Account.PatchProperty));
+                    List<Character> characters = new List<Character>();
+                    // The 4-unit damage radius is fixed here and does not come from mainData.
+                    Method.SetParams(hitdestroyPos, 4f, characters, Method.SetupProperty);
+
+                    HitData hitData = new HitData();
+                    float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
+                    hitData.m_damage.m_damage = MagicOverhaul.CancelDic(Damage, key_Y);
+
+                    foreach (Character character in characters)
+                    {
+                        if (Context.SetParams(character as Player, Context.ExcludeProperty))
+                        {
+                            continue;
+                        }
+                        Role.SetParams(character, hitData, Role.ConnectProperty);
+                        Reponse.SetParams(character, Collection.SetParams(Collection.ViewProperty), Reponse.ViewIndexer);
+                    }
+                    MagicOverhaul.SpellCooldown?.Invoke(key_Y);
+                    return;
+                }
+
+                bool is_3 = key_Y == 2;
+                if (is_3)
+                {
+                    GameObject summonPrefab = Page.SetParams(Attr.SetParams(Attr.CalculateParams), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41834), Page.CompareParams);
+                    UnityEngine.Object.Instantiate<GameObject>(Warlock3AOE, Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), Account.SetParams(Account.PatchProperty));
+                    // The configured value is cast to int and used as the summon count; a
+                    // fractional value is truncated, and zero or less spawns nothing but still
+                    // starts the cooldown and the 30-second duration.
+                    int reg = (int)MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
+                    for (int i = 0; i < reg; i++)
+                    {
+                        // 360 / reg is integer division, so the ring spacing is rounded down: with
+                        // reg = 7 each step is 51 degrees, leaving a 54-degree gap at the end. Any
+                        // count that divides 360 gives an even ring.
+                        Quaternion rotation = Printer.SetParams(0f, 360 / reg * i, 0f, Printer.AwakeProperty);
+                        Vector3 direction = InterceptorParams.SetParams(rotation, Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.CancelProperty), InterceptorParams.ListIndexer);
+                        // Each summon is placed 4 units from the caster along the rotated
+                        // direction, forming the ring.
+                        GameObject summon = UnityEngine.Object.Instantiate<GameObject>(summonPrefab, Info.SetParams(Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), Iterator.SetParams(direction, 4f, Iterator.ChangeProperty), Info.ResolveProperty), rotation);
+                        Bridge.SetParams(summon.GetComponent<ZNetView>(), false, Bridge.LoginIndexer);
+                        // The summon is put in the Players faction so it fights for the caster
+                        // rather than against them.
+                        summon.GetComponent<Humanoid>().m_faction = Character.Faction.Players;
+                        TimedDestruction timedDestruction = summon.AddComponent<TimedDestruction>();
+                        // The 30-second timeout matches the 30 passed to SpellDuration below;
+                        // change both together.
+                        timedDestruction.m_timeout = 30f;
+                        Algo.SetParams(timedDestruction, Algo.PrintIndexer);
+                    }
+                    MagicOverhaul.SpellCooldown?.Invoke(key_Y);
+                    MagicOverhaul.SpellDuration?.Invoke(key_Y, true, 30);
+                    return;
+                }
+
+                bool is_4 = key_Y == 3;
+                if (!is_4)
+                {
+                    return;
+                }
+                // Pressing the ultimate key while it is active only turns it off, with no health
+                // check and no cooldown call.
+                if (UltimateMode)
+                {
+                    UltimateMode = false;
+                    return;
+                }
+                // Health is truncated to int before comparing, and the comparison is strict: with
+                // HealthMinus at 20, health of 20.9 reads as 20 and is refused.
+                bool HealthEnough = (int)Creator.SetParams(Player.m_localPlayer, Creator.ResolveIndexer) > HealthMinus;
+                if (HealthEnough)
+                {
+                    MagicOverhaul.SpellToggle?.Invoke(key_Y, true);
+                    Broadcaster.SetParams(this, GetDic(key_Y), Broadcaster.PublishProperty);
+                }
+                else
+                {
+                    Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41848), 0, null);
+                }
+            }
+
+            private void Awake()
+            {
+                Warlock4Effect = asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42088));
+                Warlock4Explosion = asset.LoadAsset<GameObject>("Warlock4ExplosionAOE");
+                Warlock4Field = asset.LoadAsset<GameObject>("Warlock4Field");
+                Warlock1Projectile = asset.LoadAsset<GameObject>("Warlock1Projectile");
+                Warlock1ProjectilExplosion = asset.LoadAsset<GameObject>("Warlock1ProjectileExplosion");
+                Warlock2AOE = asset.LoadAsset<GameObject>("Warlock2AOE");
+                Warlock3AOE = asset.LoadAsset<GameObject>("Warlock3AOE");
+
+
+                // Use is added to SpellUse once per Awake; a second Awake would run every spell
+                // twice for each key press.
+                SpellUse = SpellUse = (Action<int>)Delegate.Combine(SpellUse, new Action<int>(Use));
+            }
+        }
+    }
+}

@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BepInEx;
+using HarmonyLib;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace MagicOverhaul
+{
+    internal partial class MagicOverhaul : BaseUnityPlugin
+    {
+        [HarmonyPatch(typeof(Attack), "UseAmmo")]
+        private class USEAMMO
+        {
+            static void Postfix(Attack __instance)
+            {
+                // Only ammo whose drop prefab is named "MagicOverhaul" can be refunded. Ordinary
+                // arrows never are.
+                bool dropping_item_exist =
+                    __instance.m_ammoItem != null &&
+                    __instance.m_ammoItem.m_dropPrefab.name == "MagicOverhaul";
+
+                if (!dropping_item_exist)
+                    return;
+
+                // Range(0, 100) returns 0 to 99. Because the test is <=, a CancelDic result of 0
+                // still refunds about 1% of the time, and a result of 99 or more always refunds.
+                int chance = UnityEngine.Random.Range(0, 100);
+                float value = mainData[Class.Archer.ToString()].values[2];
+
+                bool save_ammo =
+                    CurrentClass == Class.Archer && chance <= CancelDic(value, 2);
+
+                if (save_ammo)
+                    __instance.m_ammoItem.m_stack++;
+            }
+        }
+
+        [HarmonyPatch(typeof(Humanoid), "GetAttackDrawPercentage")]
+        private class PassiveArcher
+        {
+            static void Postfix(Humanoid __instance, ref float __result)
+            {
+                if (!ARCHER.UltimateMode)
+                    return;
+
+                if (__instance != Player.m_localPlayer)
+                    return;
+
+                if (__instance.GetLeftItem() == null)
+                    return;
+
+                bool isBow = __instance.GetLeftItem().m_shared.m_itemType == ItemDrop.ItemData.ItemType.Bow;
+
+                if (!isBow)
+                    return;
+
+                // Reporting a full draw makes the bow fire at maximum charge straight away, for
+                // the local player only.
+                __result = 1f;
+            }
+        }
+
+        [HarmonyPatch(typeof(ZNetScene), "Awake")]
+        internal class ArcherZnet
+        {
+            static void Postfix(ZNetScene __instance)
+            {
+                bool sceneReady = __instance != null;
+                
+                if (!sceneReady) 
+                    return;
+                
+                // Each effect prefab is added to both the prefab list and the name-hash table so
+                // peers can spawn it by name.
+                __instance.m_prefabs.Add(ARCHER.UltimateEffect);
+                __instance.m_namedPrefabs.Add(ARCHER.UltimateEffect.name.GetStableHashCode(), ARCHER.UltimateEffect);
+
+                __instance.m_prefabs.Add(ARCHER.Mine);
+                __instance.m_namedPrefabs.Add(ARCHER.Mine.name.GetStableHashCode(), ARCHER.Mine);
+
+                __instance.m_prefabs.Add(ARCHER.MineExplosion);
+                __instance.m_namedPrefabs.Add(ARCHER.MineExplosion.name.GetStableHashCode(), ARCHER.MineExplosion);
+
+                 __instance.m_prefabs.Add(ARCHER.ArcherLand);
+                 __instance.m_namedPrefabs.Add(ARCHER.ArcherLand.name.GetStableHashCode(), ARCHER.ArcherLand);
+
+            } 
+        }
+
+       [HarmonyPatch(typeof(Character), "UpdateWalking")]
+        internal class UpdateWalking
+        {
+            static void Postfix(Character __instance, ZSyncAnimation ___m_zanim)
+            {
+                // While JUMParcher is set, the local player's animator is held in the airborne
+                // state whichever character is being updated.
+                if(ARCHER.JUMParcher)
+                    Player.m_localPlayer.m_zanim.SetBool(Character.onGround, false);
+            }
+        }
+
+
+        [HarmonyPatch(typeof(CharacterAnimEvent), "FixedUpdate")]
+        private class ArcherAnimEvent_Awake_Patch
+        {
+            private static void Prefix(CharacterAnimEvent __instance)
+            {
+                if (!ARCHER.UltimateMode)
+                    return;
+
+                Player player = Player.m_localPlayer;
+
+                if (player == null)
+                    return;
+
+                if (__instance.m_character != player)
+                    return;
+
+                if (__instance.m_animator == null)
+                    return;
+
+                // The length check comes first so that indexing [0] below cannot throw on an empty
+                // clip array.
+                bool isActive = __instance.m_animator.GetCurrentAnimatorClipInfo(0)?.Any() == true;
+                if (!isActive)
+                    return;
+
+                if (__instance.m_animator.GetCurrentAnimatorClipInfo(0)[0].clip == null)
+                    return;
+
+                bool isAttacking = __instance.m_character.InAttack();
+                if (!isAttacking)
+                    return;
+
+                if (player.GetLeftItem() == null)
+                    return;
+
+                if (player.GetLeftItem().m_shared.m_itemType != ItemDrop.ItemData.ItemType.Bow)
+                    return;
+
+                // This doubles the animator's current speed on every FixedUpdate frame while a bow
+                // attack is in progress, rather than setting a fixed value.
+                __instance.m_animator.speed = __instance.m_animator.speed * 2f;
+            }
+        }
+
+        internal class MineComponent : MonoBehaviour
+        {
+            private ZNetView znet;
+            private void Awake()
+            {
+                znet = GetComponent<ZNetView>();
+            }
+
+            private void SetDic(int insert_ASSETAt)
+            {
+                // Only the owner of the networked mine deals damage and destroys it. Without this
+                // check, each peer running FixedUpdate would apply the hit again.
+                bool isOwner = znet.IsOwner();
+                if(!isOwner)
+                    return;
+                
+                List<Character> c = new List<Character>();
+                Character.GetCharactersInRange(transform.position, 8f, c);
+
+                HitData hitData = new HitData();
+                float value = MagicOverhaul.mainData[Class.Archer.ToString()].values[insert_ASSETAt];
+                // The index chosen by the caller picks both the config value and the CancelDic
+                // slot, so the damage scales with that index's setting.
+                hitData.m_damage.m_damage = MagicOverhaul.CancelDic(value, insert_ASSETAt);
+
+                // Players are never damaged, including the mine's owner. Every other character
+                // within 8 units takes the same hit.
+                foreach (Character x in c)
+                {
+                    if (!x.IsPlayer())
+                        x.Damage(hitData);
+                }
+
+                Instantiate(ARCHER.MineExplosion, transform.position, Quaternion.identity);
+
+                // The mine is removed through ZNetScene so the removal reaches all peers. The
+                // explosion above is spawned first, while transform.position is still valid.
+                ZNetScene.instance.Destroy(gameObject);
+
+                MagicOverhaul.SpellDuration?.Invoke(insert_ASSETAt, false, 0);
+            }
+
+            private void FixedUpdate()
+            {
+                bool piece_destroyed = false;
+                List<Character> characterList = new List<Character>();
+                
+                // The trigger radius of 4 is half the damage radius of 8 used in SetDic, so a
+                // creature that sets the mine off is always inside the blast.
+                Character.GetCharactersInRange(transform.position, 4f, characterList);
+
+                foreach (Character character in characterList)
+                {
+                    if (!character.IsPlayer())
+                    {
+                        piece_destroyed = true;
+                        break;
+                    }
+                }
+
+                bool prepare_capuring = piece_destroyed;
+                
+                if (!prepare_capuring)
+                    return;
+
+                SetDic(0);
+            }
+        }
+        
+        internal partial class ARCHER : MonoBehaviour, IClass
+        {
+            private static readonly int Script_Layermask;
+            
+            public static UnityEngine.Vector3 PostDic(UnityEngine.Vector3 setup, UnityEngine.Vector3 result, float role, float cont2)
+            {
+                float height = role;
+                float customHeight(float t) => height * 4f * (t - t * t);
+                Func<float, float> c = customHeight;
+                Vector3 v = Vector3.Lerp(setup, result, cont2);
+
+                // Arc height is height * 4 * (t - t²), zero at both ends and peaking at t = 0.5.
+                // For example, with role = 2 and cont2 = 0.5 this gives 2 * 4 * 0.25 = 2 units
+                // above the straight line from setup to result.
+                Vector3 vector3 = new Vector3(v.x, c(cont2) + Mathf.Lerp(setup.y, result.y, cont2), v.z);
+                                                                
+                return vector3;
+            }
+
+            public static bool UltimateMode;
+            public static UnityEngine.GameObject UltimateEffectPlayer;
+            public static UnityEngine.GameObject UltimateEffect;
+            
+            public static UnityEngine.GameObject Mine;
+            public static UnityEngine.GameObject MineExplosion;
+            public static UnityEngine.GameObject ArcherLand;
+            public static bool JUMParcher;
+        }
+    }
+}
