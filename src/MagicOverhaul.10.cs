@@ -148,15 +148,6 @@ namespace MagicOverhaul
 		{
 			internal static PaladinSkill1SZNV ListDecorator;
 
-			private static void Postfix(Character __instance)
-			{
-				PaladinSkill1SZNV.aa locals = new PaladinSkill1SZNV.aa();
-				locals.__instance = __instance;
-				// Registers the handler on every character's network view, so the RPC can reach
-				// any character, not only the player.
-				locals.__instance.m_nview.Register<ZPackage>("DespawnZeroMass", new Action<long, ZPackage>(locals.DeleteDic));
-			}
-
 			internal sealed partial class aa
 			{
 				public Character __instance;

@@ -85,6 +85,8 @@ namespace MagicOverhaul
             {
                 return PostClass;
             }
+
+            internal static TestMonkFist PostClass;
         }
 
         [HarmonyPatch(typeof(CharacterAnimEvent), "FixedUpdate")]
@@ -218,22 +220,12 @@ namespace MagicOverhaul
 
             private IEnumerator ForgotDic(int instance_Y)
             {
-                return new af(0)
-                {
-                    fr = this,
-                    index = instance_Y
-                };
+                return SpeedUpCoodwon(instance_Y);
             }
 
             private IEnumerator CalculateDic(int endvar1, Vector3 second, Character filter)
             {
-                return new ag(0)
-                {
-                    fv = this,
-                    index = endvar1,
-                    startPos = second,
-                    target = filter
-                };
+                return SecondSkill(endvar1, second, filter);
             }
 
             /// <summary>

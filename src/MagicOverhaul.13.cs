@@ -1,23 +1,18 @@
 #pragma warning disable CA2211
 using BepInEx;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using ItemManager;
 using Debug = UnityEngine.Debug;
 using System.ComponentModel.Design;
 using Vector4 = UnityEngine.Vector4;
 using static UnityEngine.Random;
 using UnityEngine.UI;
-using GUIFramework;
 using Random = UnityEngine.Random;
-using ServerSync;
 using static Skills;
-using static Heightmap;
 using static MagicOverhaul.MagicOverhaul;
 using System.CodeDom;
 namespace MagicOverhaul;

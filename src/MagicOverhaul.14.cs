@@ -45,7 +45,7 @@ namespace MagicOverhaul
                     ((Component) Player.m_localPlayer).GetComponent<Collider>().enabled = false;
                     // The player's collider is switched off only for this cast so the ray cannot
                     // hit the player first; it is switched back on before any result is used.
-                    bool hitSomething = Physics.Raycast(Utils.GetMainCamera().transform.position, player.GetLookDir(), out var hit, 60f, Script_Layermask);
+                    bool hitSomething = Physics.Raycast(Camera.main.transform.position, player.GetLookDir(), out var hit, 60f, Script_Layermask);
                     ((Component) Player.m_localPlayer).GetComponent<Collider>().enabled = true;
                     if (hitSomething && hit.collider && hit.collider.GetComponentInParent<Character>() && hit.collider.GetComponentInParent<Character>() != player && !player.IsBoss())
                     {
@@ -149,34 +149,7 @@ namespace MagicOverhaul
 
             internal static NINJA AssetClass() => InterruptClass;
 
-            internal sealed partial class HideRoutine : IEnumerator<object>
-            {
-                private int state;
-                private object current;
-                public NINJA owner;
-                private Player player;
-                private Vector3 position;
-                private Quaternion rotation;
-                private float elapsed;
-                private GameObject effect;
-                private int step;
-                private float duration;
-                private Vector3 anchor;
-                private Vector3 offset;
-                private static HideRoutine CheckClass;
-                
-                [DebuggerHidden]
-                public HideRoutine(int state)
-                {
-                    this.state = state;
-                }
-
-                
-                [DebuggerHidden]
-                void IDisposable.Dispose()
-                {
-                }
-            }
+            internal static NINJA InterruptClass;
         }
     }
 }

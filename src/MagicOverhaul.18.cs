@@ -8,13 +8,12 @@ using System.Collections;
 using System.Diagnostics;
 using static MagicOverhaul.Sth;
 using System.Media;
-using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using Debug = System.Diagnostics.Debug;
-using XLevelRP;
 
 namespace MagicOverhaul
 {
+  using Object = UnityEngine.Object;
   internal partial class MagicOverhaul : BaseUnityPlugin
   {
     internal partial class DRUID : MonoBehaviour, IClass

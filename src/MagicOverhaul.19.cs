@@ -247,8 +247,8 @@ namespace MagicOverhaul
 
             private IEnumerator ExcludeDic(int size_value, Vector3 cont)
             {
-                var routine = new ap(0);
-                routine.ie = this;
+                var routine = new CloneRoutine(0);
+                routine.owner = this;
                 routine.index = size_value;
                 routine.vec = cont;
                 return routine;
@@ -256,8 +256,8 @@ namespace MagicOverhaul
 
             private IEnumerator ManageDic()
             {
-                var routine = new aq(0);
-                routine.ik = this;
+                var routine = new GrenadeRoutine(0);
+                routine.owner = this;
                 return routine;
             }
         }

@@ -4,7 +4,6 @@ using HarmonyLib;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace MagicOverhaul
@@ -101,6 +100,11 @@ namespace MagicOverhaul
 
 			public static Transform[] DurationBar = new Transform[4];
 			public static bool[] DurationUse = new bool[4];
+
+			/// <summary>
+			/// The local player's status effects; without a player, none.
+			/// </summary>
+			public static SEMan SE_Man => Player.m_localPlayer ? Player.m_localPlayer.GetSEMan() : new SEMan(null);
 
 			public static bool FillWrapper()
 			{
@@ -290,11 +294,6 @@ namespace MagicOverhaul
 				UI.SetActive(false);
 				return;
 			}
-		}
-
-		[HarmonyPatch(typeof(Player), "SetLocalPlayer")]
-		private partial class InitUIPlayer
-		{
 		}
 	}
 }

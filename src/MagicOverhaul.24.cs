@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Bootstrap;
 using HarmonyLib;
 using System;
 using System.Collections;
@@ -7,9 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
-using Unity;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 

@@ -109,6 +109,8 @@ namespace MagicOverhaul
                 return CancelSystem;
             }
 
+            internal static ARCHER CancelSystem;
+
             internal sealed class Parabola
             {
                 public float height;

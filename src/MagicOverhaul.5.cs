@@ -133,7 +133,7 @@ namespace MagicOverhaul
 
             IEnumerator StartDic(int v_count)
             {
-                return new StartDicIterator(0) { owner = this, index = v_count };
+                return SpellToggle(v_count);
             }
 
             public void Use(int indexOf_info)
@@ -238,24 +238,6 @@ namespace MagicOverhaul
             }
 
             internal static WARRIOR InitPublisher;
-
-            internal sealed partial class StartDicIterator : IEnumerator<object>, IDisposable, IEnumerator
-            {
-                private int state;
-                private object current;
-                public int index;
-                public WARRIOR owner;
-                internal static StartDicIterator PreparePublisher;
-
-                public StartDicIterator(int state)
-                {
-                    this.state = state;
-                }
-
-                void IDisposable.Dispose()
-                {
-                }
-            }
         }
     }
 }

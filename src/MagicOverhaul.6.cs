@@ -7,7 +7,6 @@ using UnityEngine;
 
 namespace MagicOverhaul
 {
-    [BepInPlugin("MagicOverhaul", "MagicOverhaul", "1.1.0")]
     internal partial class MagicOverhaul : BaseUnityPlugin //并继承自BaseUnityPlugin这个类
     {
         internal partial class WARRIOR : MonoBehaviour, IClass //加入MonoBehaviour这个类

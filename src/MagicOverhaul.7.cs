@@ -5,14 +5,12 @@ using UnityEngine;
 using System.Reflection.Emit;
 using System;
 using HarmonyLib;
-using UnityEngine.SceneManagement;
-using BepInEx.Bootstrap;
 using Math = System.Math;
 using Random = UnityEngine.Random;
-using Object = UnityEngine.Object;
 using System.Runtime;
 namespace MagicOverhaul
 {
+    using Object = UnityEngine.Object;
     internal partial class MagicOverhaul : BaseUnityPlugin
     {
         #region SHAMAN
@@ -117,6 +115,7 @@ namespace MagicOverhaul
             }
             internal static bool FlushPublisher() => DestroyPublisher == null;
             internal static SHAMAN NewPublisher() => DestroyPublisher;
+            internal static SHAMAN DestroyPublisher;
             static SHAMAN()
             {
                 // GetMask ORs the layer bits, so listing "Default" twice has no effect.

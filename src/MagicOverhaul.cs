@@ -5,10 +5,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Rendering;
 using Random = UnityEngine.Random;
 using static Player;
-using BepInEx.Logging;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using System.Security.Cryptography;
@@ -20,7 +18,6 @@ using HarmonyLib;
 using static HarmonyLib.AccessTools;
 using static MagicOverhaul.MagicOverhaul;
 using Text = UnityEngine.UI.Text;
-using BepInEx.Bootstrap;
 
 namespace MagicOverhaul
 {
@@ -83,16 +80,12 @@ namespace MagicOverhaul
         private static Action<int, bool, int> SpellDuration;
 
         /// <summary>
-        /// Swaps the player's controller to slot 0 and then to slot 1, one end-of-frame wait apart,
-        /// so each one gets a frame to take effect. The final state is always slot 1.
+        /// Hides the player's visual at the end of the frame and clears its animator flag, as the
+        /// hide RPC does.
         /// </summary>
         private IEnumerator AssetDic(Player reference)
         {
-            yield return new WaitForEndOfFrame();
-            reference.m_animator.runtimeAnimatorController = ClassControllers[0];
-            yield return new WaitForEndOfFrame();
-            reference.m_animator.runtimeAnimatorController = ClassControllers[1];
-            yield break;
+            return new az { kr = this, p = reference };
         }
 
         static bool IsInDelayedInvoke;

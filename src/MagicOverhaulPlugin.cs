@@ -8,13 +8,11 @@ using BepInEx.Configuration;
 using UnityEngine.UI;
 using HarmonyLib;
 using System.Collections;
-using BepInEx.Bootstrap;
-using Steamworks;
 using System.Diagnostics;
-using Object = UnityEngine.Object;
 
 namespace MagicOverhaul
 {
+    using Object = UnityEngine.Object;
     internal partial class MagicOverhaul : BaseUnityPlugin
     {
         [HarmonyPatch(typeof(ZNetScene), "Awake")]
@@ -73,41 +71,13 @@ namespace MagicOverhaul
             
             private static WARLOCK RatePolicy;
             
+            /// <summary>
+            /// Flies each projectile from its target back to the caster, then heals the caster for
+            /// every target hit.
+            /// </summary>
             private IEnumerator RateDic(Dictionary<GameObject, Vector3> instance)
             {
-                // One entry is handled per frame, since the loop yields at the end of each pass.
-                // ElementAt walks the collection, so each lookup costs time in proportion to the
-                // index.
-                for (int i = 0; i < instance.Count; i++)
-                {
-                    var registry = instance;
-                    GameObject effectObject = instance.Keys.ElementAt(i);
-                    Vector3 position = instance.Values.ElementAt(i);
-                    
-                    if (effectObject == null && position != null)
-                    {
-                        // When the stored object is null, a new explosion effect is created at the
-                        // player, stored under the same position, and then moved to that position.
-                        GameObject newEffect  = Object.Instantiate(WARLOCK.Warlock1ProjectilExplosion, Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams).transform.position, Account.SetParams(Account.PatchProperty));
-                        registry[newEffect] = position;
-                        var registryOfEffect = newEffect;
-                        GameObject playerEffect = registry[newEffect] != null ? registryOfEffect : effectObject;
-                
-                        Method.SetParams(playerEffect, position, 5f, 400f, false, true, null, HelperParams.SortIndexer);
-                    
-                        registryOfEffect.transform.position = position;
-                    }
-                    else if (position != null)
-                    {
-                        Method.SetParams(effectObject, position, 5f, 400f, false, true, null, HelperParams.SortIndexer);
-                    
-                        effectObject.transform.position = position;
-                    }
-
-                    yield return null;
-                }
-                
-                yield break;
+                return new ar(0) { instance = instance };
             }
         }
 
@@ -133,6 +103,8 @@ namespace MagicOverhaul
             internal static bool RevertHelper() => CheckHelper == null;
 
             internal static ROGUE CalcPolicy() => CheckHelper;
+
+            internal static ROGUE CheckHelper;
             
             internal sealed class CloneRoutine : IEnumerator<object>, IDisposable, IEnumerator
             {

@@ -32,6 +32,11 @@ internal partial class MagicOverhaul
     {
         static void Postfix(Character __instance)
         {
+            PaladinSkill1SZNV.aa locals = new PaladinSkill1SZNV.aa();
+            locals.__instance = __instance;
+            // Registers the handler on every character's network view, so the RPC can reach
+            // any character, not only the player.
+            locals.__instance.m_nview.Register<ZPackage>("DespawnZeroMass", new Action<long, ZPackage>(locals.DeleteDic));
             // Runs as a Postfix on Character, so every character gets this handler on every
             // client.
             __instance.m_nview.Register<ZPackage>("PaladinSkill1SZNV", (sender, pkg) =>

@@ -15,7 +15,7 @@ namespace MagicOverhaul.Properties {
         }
 
         static Settings() {
-            defaultInstance = ((Settings)(global::MagicOverhaul.InitializerParams.SetParams(new Settings(), global::MagicOverhaul.InitializerParams.ResolveSingleton)));
+            defaultInstance = ((Settings)(global::InitializerParams.SetParams(new Settings(), global::InitializerParams.ResolveSingleton)));
         }
     }
 }

@@ -6,22 +6,23 @@ using System.Collections;
 using System.Diagnostics;
 using UnityEngine;
 using System.Reflection;
+using System.Linq;
 using LitJson;
 
-namespace RuntimeSupport
+namespace YDjW3SJHMFLmdTf4qE
 {
     /// <summary>
     /// Runtime state holder. It reads only the static DeleteField, which nothing here assigns, so
     /// it stays null until other code sets it.
     /// </summary>
-    internal class RuntimeState
+    internal class EueXvyu77miQ6J57Hl
     {
         static private bool isInitialized;
         /// <summary>
         /// Shared instance slot. DefineField and EnableField both read it, so a value set here is
         /// seen by every caller.
         /// </summary>
-        internal static RuntimeState DeleteField;
+        internal static EueXvyu77miQ6J57Hl DeleteField;
         internal static void AssetField()
         {
             int count;
@@ -36,7 +37,7 @@ namespace RuntimeSupport
         /// <summary>
         /// Returns the stored instance as is, which is null until something assigns DeleteField.
         /// </summary>
-        internal static RuntimeState EnableField() { return DeleteField; }
+        internal static EueXvyu77miQ6J57Hl EnableField() { return DeleteField; }
     }
 }
 namespace LitJson
@@ -242,6 +243,7 @@ namespace LitJson
 internal sealed class Account
 {
     internal static Account PatchProperty;
+    internal static Quaternion SetParams(Account f) => Quaternion.identity;
 }
 internal sealed class AccountParams
 {
@@ -283,11 +285,17 @@ internal sealed class Algo
     internal static Algo FillSingleton;
     internal static Algo UpdateGlobal;
     internal static Algo OrderGlobal;
+    internal static void SetParams(BepInEx.Configuration.ConfigFile config, Algo f) => config.Save();
+    internal static void SetParams(ZNetView view, Algo f) => view.Destroy();
+    internal static void SetParams(AudioSource source, Algo f) => source.Play();
+    internal static void SetParams(TimedDestruction destruction, Algo f) => destruction.Trigger();
 }
 internal sealed class AlgoParams
 {
     internal static AlgoParams SelectSingleton;
     internal static AlgoParams CollectSingleton;
+    static AlgoParams() { SelectSingleton = new AlgoParams(); CollectSingleton = new AlgoParams(); }
+    internal static bool SetParams(Type a, Type b, AlgoParams f) => f == SelectSingleton ? a.IsSubclassOf(b) : a.IsAssignableFrom(b);
 }
 internal sealed class Annotation
 {
@@ -303,10 +311,12 @@ internal sealed class AnnotationParams
     internal static AnnotationParams InterruptSingleton;
     internal static AnnotationParams DestroyGlobal;
     internal static AnnotationParams InvokeGlobal;
+    internal static void SetParams(FieldInfo field, object target, MulticastDelegate value, AnnotationParams f) => field.SetValue(target, value);
 }
 internal sealed class Attr
 {
     internal static Attr CalculateParams;
+    internal static ZNetScene SetParams(Attr f) => ZNetScene.instance;
 }
 internal sealed class AttrParams
 {
@@ -320,6 +330,8 @@ internal sealed class Attribute
 {
     internal static Attribute DeleteProperty;
     internal static Attribute MoveIndexer;
+    static Attribute() { DeleteProperty = new Attribute(); MoveIndexer = new Attribute(); }
+    internal static Vector3 SetParams(Vector3 a, Vector3 b, float t, Attribute f) => f == DeleteProperty ? Vector3.Lerp(a, b, t) : Vector3.MoveTowards(a, b, t);
 }
 internal sealed class AttributeParams
 {
@@ -337,6 +349,11 @@ internal sealed class AuthenticationParams
 internal sealed class Base
 {
     internal static Base TestIndexer;
+    /// <summary>The game's prefabs by name; the ninja's heal effects are taken from here.</summary>
+    internal static Dictionary<string, GameObject> SoundDic => ZNetScene.instance.m_prefabs.GroupBy(p => p.name).ToDictionary(g => g.Key, g => g.First());
+    /// <summary>The player's class skill level, 0 to 100; the plugin sets it with the skill data.</summary>
+    internal static Func<Player, float> Get_skill;
+    internal static void SetParams(Array array, int index, int length, Base f) => Array.Clear(array, index, length);
 }
 internal sealed class BaseParams
 {
@@ -353,6 +370,10 @@ internal sealed class Bridge
     internal static Bridge SearchIndexer;
     internal static Bridge LoginIndexer;
     internal static Bridge AssetIndexer;
+    internal static void SetParams(GameObject go, bool value, Bridge f) => go.SetActive(value);
+    internal static void SetParams(Collider collider, bool value, Bridge f) => collider.enabled = value;
+    internal static void SetParams(ZNetView view, bool value, Bridge f) => view.SetPersistent(value);
+    internal static void SetParams(Rigidbody body, bool value, Bridge f) => body.useGravity = value;
 }
 internal sealed class BridgeParams
 {
@@ -362,6 +383,7 @@ internal sealed class Broadcaster
 {
     internal static Broadcaster PublishProperty;
     internal static Broadcaster DestroyIndexer;
+    internal static Coroutine SetParams(MonoBehaviour owner, IEnumerator routine, Broadcaster f) => owner.StartCoroutine(routine);
 }
 internal sealed class BroadcasterParams
 {
@@ -373,6 +395,8 @@ internal sealed class Callback
     internal static Callback PopProperty;
     internal static Callback RestartProperty;
     internal static Callback SortSingleton;
+    internal static Transform SetParams(Component component, Callback f) => component.transform;
+    internal static Transform SetParams(GameObject go, Callback f) => go.transform;
 }
 internal sealed class CallbackParams
 {
@@ -381,11 +405,14 @@ internal sealed class CallbackParams
 internal sealed class CallbackProperty
 {
     internal static CallbackProperty VerifySystem;
+    internal static MethodBase SetParams(Module module, int token, CallbackProperty f) => module.ResolveMethod(token);
 }
 internal sealed class Candidate
 {
     internal static Candidate RemoveProperty;
     internal static Candidate CalculateProperty;
+    static Candidate() { RemoveProperty = new Candidate(); CalculateProperty = new Candidate(); }
+    internal static bool SetParams(UnityEngine.Object a, UnityEngine.Object b, Candidate f) => f == CalculateProperty ? a == b : a != b;
 }
 internal sealed class CandidateParams
 {
@@ -410,6 +437,9 @@ internal sealed class Client
     internal static Client OrderIndexer;
     internal static Client EnableIndexer;
     internal static Client DeleteSingleton;
+    static Client() { VisitProperty = new Client(); CancelProperty = new Client(); EnableIndexer = new Client(); }
+    internal static Vector3 SetParams(Transform t, Client f) => f == VisitProperty ? t.position : f == CancelProperty ? t.forward : t.right;
+    internal static Vector3 SetParams(Character character, Client f) => character.GetLookDir();
 }
 internal sealed class ClientParams
 {
@@ -427,6 +457,8 @@ internal sealed class Collection
 {
     internal static Collection ViewProperty;
     internal static Collection WriteProperty;
+    static Collection() { ViewProperty = new Collection(); WriteProperty = new Collection(); }
+    internal static Vector3 SetParams(Collection f) => f == ViewProperty ? Vector3.zero : Vector3.up;
 }
 internal sealed class CollectionParams
 {
@@ -454,6 +486,7 @@ internal sealed class Config
 {
     internal static Config MoveProperty;
     internal static Config CustomizeProperty;
+    internal static GameObject SetParams(Component component, Config f) => component.gameObject;
 }
 internal sealed class ConfigParams
 {
@@ -463,16 +496,21 @@ internal sealed class Configuration
 {
     internal static Configuration RemoveParams;
     internal static Configuration RestartIndexer;
+    internal static void SetParams(ZRoutedRpc rpc, long target, string method, object[] parameters, Configuration f) => rpc.InvokeRoutedRPC(target, method, parameters);
 }
 internal sealed class ConfigurationParams
 {
     internal static ConfigurationParams CalcSingleton;
     internal static ConfigurationParams StartSingleton;
+    internal static void SetParams(ZDO zdo, string key, int value, ConfigurationParams f) => zdo.Set(key, value);
+    internal static void SetParams(Inventory inventory, string name, int amount, ConfigurationParams f) => inventory.RemoveItem(name, amount);
 }
 internal sealed class Connection
 {
     internal static Connection ReadIndexer;
     internal static Connection PostIndexer;
+    static Connection() { ReadIndexer = new Connection(); PostIndexer = new Connection(); }
+    internal static float SetParams(ZoneSystem zone, Vector3 p, Connection f) => f == PostIndexer ? zone.GetGroundHeight(p) : zone.GetSolidHeight(p);
 }
 internal sealed class ConnectionParams
 {
@@ -494,10 +532,12 @@ internal sealed class ContainerParams
 {
     internal static ContainerParams ForgotIndexer;
     internal static ContainerParams ReflectSingleton;
+    internal static MethodInfo SetParams(Type type, string name, Type[] parameters, Type[] generics, ContainerParams f) => AccessTools.Method(type, name, parameters, generics);
 }
 internal sealed class Context
 {
     internal static Context ExcludeProperty;
+    internal static bool SetParams(UnityEngine.Object o, Context f) => o;
 }
 internal sealed class ContextParams
 {
@@ -509,6 +549,9 @@ internal sealed class Creator
     internal static Creator CalculateIndexer;
     internal static Creator CustomizeIndexer;
     internal static Creator ResolveIndexer;
+    static Creator() { CalculateIndexer = new Creator(); CustomizeIndexer = new Creator(); ResolveIndexer = new Creator(); }
+    internal static float SetParams(Character character, Creator f) => f == CustomizeIndexer ? character.GetMaxHealth() : character.GetHealth();
+    internal static float SetParams(HitData hit, Creator f) => hit.GetTotalDamage();
 }
 internal sealed class CreatorParams
 {
@@ -533,6 +576,7 @@ internal sealed class DatabaseParams
 internal sealed class DecoratorParams
 {
     internal static DecoratorParams SortIndexer;
+    internal static void SetParams(Character character, float hp, bool showText, DecoratorParams f) => character.Heal(hp, showText);
 }
 internal sealed class DecoratorProperty
 {
@@ -544,6 +588,7 @@ internal sealed class Definition
     internal static Definition StartParams;
     internal static Definition PrintParams;
     internal static Definition RunProperty;
+    internal static bool SetParams(string button, Definition f) => ZInput.GetButton(button);
 }
 internal sealed class DefinitionParams
 {
@@ -561,6 +606,7 @@ internal sealed class DescriptorParams
 internal sealed class DicParams
 {
     internal static DicParams RemoveIndexer;
+    internal static string SetParams(Localization localization, string text, DicParams f) => localization.Localize(text);
 }
 internal sealed class DicProperty
 {
@@ -576,10 +622,14 @@ internal sealed class Dispatcher
     internal static Dispatcher OrderSingleton;
     internal static Dispatcher CompareSingleton;
     internal static Dispatcher VisitSingleton;
+    internal static void SetParams(StatusEffect se, string name, Dispatcher f) => se.name = name;
+    internal static void SetParams(ZSyncAnimation zanim, string name, Dispatcher f) => zanim.SetTrigger(name);
+    internal static void SetParams(UnityEngine.UI.Text text, string value, Dispatcher f) => text.text = value;
 }
 internal sealed class DispatcherParams
 {
     internal static DispatcherParams ValidateIndexer;
+    internal static void SetParams(ZSyncAnimation zanim, int hash, float value, DispatcherParams f) => zanim.SetFloat(hash, value);
 }
 internal sealed class DispatcherProperty
 {
@@ -588,6 +638,7 @@ internal sealed class DispatcherProperty
 internal sealed class Error
 {
     internal static Error CompareProperty;
+    internal static void SetParams(ZSyncAnimation zanim, int hash, bool value, Error f) => zanim.SetBool(hash, value);
 }
 internal sealed class ErrorParams
 {
@@ -615,6 +666,9 @@ internal sealed class Exception
     internal static Exception PatchIndexer;
     internal static Exception WriteIndexer;
     internal static Exception FindSingleton;
+    internal static void SetParams(HitData hit, float multiplier, Exception f) => hit.ApplyModifier(multiplier);
+    internal static void SetParams(Animator animator, float speed, Exception f) => animator.speed = speed;
+    internal static void SetParams(Character character, float health, Exception f) => character.SetHealth(health);
 }
 internal sealed class ExceptionParams
 {
@@ -632,6 +686,7 @@ internal sealed class ExporterParams
 internal sealed class Expression
 {
     internal static Expression ExcludeIndexer;
+    internal static ZoneSystem SetParams(Expression f) => ZoneSystem.instance;
 }
 internal sealed class ExpressionParams
 {
@@ -666,10 +721,12 @@ internal sealed class FieldParams
 internal sealed class FieldProperty
 {
     internal static FieldProperty RestartSystem;
+    internal static Delegate SetParams(Type type, MethodInfo method, FieldProperty f) => Delegate.CreateDelegate(type, method);
 }
 internal sealed class Filter
 {
     internal static Filter CollectProperty;
+    internal static void SetParams(Transform t, Quaternion rotation, Filter f) => t.rotation = rotation;
 }
 internal sealed class FilterParams
 {
@@ -683,15 +740,19 @@ internal sealed class GetterParams
 {
     internal static GetterParams FlushIndexer;
     internal static GetterParams InvokeIndexer;
+    internal static void SetParams(Animator animator, string name, bool value, GetterParams f) => animator.SetBool(name, value);
+    internal static void SetParams(ZDO zdo, string key, bool value, GetterParams f) => zdo.Set(key, value);
 }
 internal sealed class GetterProperty
 {
     internal static GetterProperty IncludeSystem;
+    internal static Type SetParams(Module module, int token, GetterProperty f) => module.ResolveType(token);
 }
 internal sealed class GlobalParams
 {
     internal static GlobalParams VisitIndexer;
     internal static GlobalParams ComputeSingleton;
+    internal static void SetParams(GameObject go, GlobalParams f) => UnityEngine.Object.Destroy(go);
 }
 internal sealed class GlobalProperty
 {
@@ -700,6 +761,7 @@ internal sealed class GlobalProperty
 internal sealed class HelperParams
 {
     internal static HelperParams DefineIndexer;
+    internal static Quaternion SetParams(Transform t, HelperParams f) => t.rotation;
 }
 internal sealed class HelperProperty
 {
@@ -716,10 +778,12 @@ internal sealed class IdentifierParams
 internal sealed class Importer
 {
     internal static Importer TestParams;
+    internal static void SetParams(UnityEngine.UI.Graphic graphic, Color color, Importer f) => graphic.color = color;
 }
 internal sealed class ImporterParams
 {
     internal static ImporterParams ChangeIndexer;
+    internal static RuntimeAnimatorController SetParams(Animator animator, ImporterParams f) => animator.runtimeAnimatorController;
 }
 internal sealed class ImporterProperty
 {
@@ -737,6 +801,8 @@ internal sealed class Info
 {
     internal static Info StartProperty;
     internal static Info ResolveProperty;
+    static Info() { StartProperty = new Info(); ResolveProperty = new Info(); }
+    internal static Vector3 SetParams(Vector3 a, Vector3 b, Info f) => f == ResolveProperty ? a + b : a - b;
 }
 internal sealed class InfoParams
 {
@@ -749,10 +815,12 @@ internal sealed class Initializer
 internal sealed class InitializerParams
 {
     internal static InitializerParams ResolveSingleton;
+    internal static System.Configuration.SettingsBase SetParams(System.Configuration.SettingsBase settings, InitializerParams f) => System.Configuration.SettingsBase.Synchronized(settings);
 }
 internal sealed class Instance
 {
     internal static Instance LoginParams;
+    internal static string SetParams(string a, string b, string c, Instance f) => string.Concat(a, b, c);
 }
 internal sealed class InstanceParams
 {
@@ -765,6 +833,7 @@ internal sealed class Interceptor
 internal sealed class InterceptorParams
 {
     internal static InterceptorParams ListIndexer;
+    internal static Vector3 SetParams(Quaternion rotation, Vector3 v, InterceptorParams f) => rotation * v;
 }
 internal sealed class InterceptorProperty
 {
@@ -775,10 +844,12 @@ internal sealed class Interpreter
     internal static Interpreter RateParams;
     internal static Interpreter InitParams;
     internal static Interpreter ExcludeGlobal;
+    internal static void SetParams(ZPackage pkg, int value, Interpreter f) => pkg.Write(value);
 }
 internal sealed class InterpreterParams
 {
     internal static InterpreterParams InsertIndexer;
+    internal static int SetParams(ZDO zdo, string key, int defaultValue, InterpreterParams f) => zdo.GetInt(key, defaultValue);
 }
 internal sealed class InterpreterProperty
 {
@@ -788,14 +859,17 @@ internal sealed class Invocation
 {
     internal static Invocation PrepareProperty;
     internal static Invocation QuerySingleton;
+    internal static int SetParams(string s, Invocation f) => s.GetStableHashCode();
 }
 internal sealed class InvocationParams
 {
     internal static InvocationParams AddGlobal;
+    internal static FieldInfo[] SetParams(Type type, InvocationParams f) => type.GetFields();
 }
 internal sealed class Issuer
 {
     internal static Issuer ManageProperty;
+    internal static Vector3 SetParams(ref Vector3 v, Issuer f) => v.normalized;
 }
 internal sealed class IssuerParams
 {
@@ -809,6 +883,8 @@ internal sealed class Iterator
 {
     internal static Iterator PrintProperty;
     internal static Iterator ChangeProperty;
+    static Iterator() { PrintProperty = new Iterator(); ChangeProperty = new Iterator(); }
+    internal static Vector3 SetParams(Vector3 v, float d, Iterator f) => f == ChangeProperty ? v * d : v / d;
 }
 internal sealed class IteratorParams
 {
@@ -825,6 +901,7 @@ internal sealed class List
 internal sealed class Listener
 {
     internal static Listener ViewParams;
+    internal static Localization SetParams(Listener f) => Localization.instance;
 }
 internal sealed class ListenerParams
 {
@@ -833,6 +910,7 @@ internal sealed class ListenerParams
 internal sealed class Manager
 {
     internal static Manager AssetProperty;
+    internal static ObjectDB SetParams(Manager f) => ObjectDB.instance;
 }
 internal sealed class ManagerParams
 {
@@ -841,10 +919,12 @@ internal sealed class ManagerParams
 internal sealed class Map
 {
     internal static Map LogoutProperty;
+    internal static Transform SetParams(Transform t, string name, Map f) => t.Find(name);
 }
 internal sealed class Mapper
 {
     internal static Mapper PopIndexer;
+    internal static SEMan SetParams(Character character, Mapper f) => character.GetSEMan();
 }
 internal sealed class MapperParams
 {
@@ -881,6 +961,7 @@ internal sealed class MessageProperty
 internal sealed class Method
 {
     internal static Method SetupProperty;
+    internal static void SetParams(Vector3 point, float radius, List<Character> characters, Method f) => Character.GetCharactersInRange(point, radius, characters);
 }
 internal sealed class MethodParams
 {
@@ -902,6 +983,7 @@ internal sealed class MockProperty
 internal sealed class Model
 {
     internal static Model NewProperty;
+    internal static Delegate SetParams(Delegate a, Delegate b, Model f) => Delegate.Combine(a, b);
 }
 internal sealed class ModelParams
 {
@@ -933,15 +1015,19 @@ internal sealed class ObserverParams
 internal sealed class Order
 {
     internal static Order FlushProperty;
+    internal static MessageHud SetParams(Order f) => MessageHud.instance;
 }
 internal sealed class Page
 {
     internal static Page CompareParams;
     internal static Page CheckProperty;
+    internal static GameObject SetParams(ObjectDB db, string name, Page f) => db.GetItemPrefab(name);
+    internal static GameObject SetParams(ZNetScene scene, string name, Page f) => scene.GetPrefab(name);
 }
 internal sealed class PageParams
 {
     internal static PageParams PublishSingleton;
+    internal static bool SetParams(string html, ref Color color, PageParams f) => ColorUtility.TryParseHtmlString(html, out color);
 }
 internal sealed class Param
 {
@@ -963,6 +1049,7 @@ internal sealed class ParameterParams
 internal sealed class ParamsParams
 {
     internal static ParamsParams CompareIndexer;
+    internal static string SetParams(ref int value, ParamsParams f) => value.ToString();
 }
 internal sealed class ParamsProperty
 {
@@ -975,10 +1062,12 @@ internal sealed class Parser
 internal sealed class ParserParams
 {
     internal static ParserParams NewSingleton;
+    internal static Inventory SetParams(Humanoid humanoid, ParserParams f) => humanoid.GetInventory();
 }
 internal sealed class PolicyParams
 {
     internal static PolicyParams CloneIndexer;
+    internal static bool SetParams(ZDO zdo, string key, bool defaultValue, PolicyParams f) => zdo.GetBool(key, defaultValue);
 }
 internal sealed class PolicyProperty
 {
@@ -1005,6 +1094,7 @@ internal sealed class PredicateParams
 internal sealed class Printer
 {
     internal static Printer AwakeProperty;
+    internal static Quaternion SetParams(float x, float y, float z, Printer f) => Quaternion.Euler(x, y, z);
 }
 internal sealed class PrinterParams
 {
@@ -1033,6 +1123,7 @@ internal sealed class ProccesorParams
 internal sealed class Process
 {
     internal static Process ResetParams;
+    internal static Array SetParams(Type enumType, Process f) => Enum.GetValues(enumType);
 }
 internal sealed class ProcessParams
 {
@@ -1042,6 +1133,7 @@ internal sealed class Producer
 {
     internal static Producer QueryParams;
     internal static Producer ConcatIndexer;
+    internal static ZDOID SetParams(Character character, Producer f) => character.GetZDOID();
 }
 internal sealed class ProducerParams
 {
@@ -1050,6 +1142,7 @@ internal sealed class ProducerParams
 internal sealed class Product
 {
     internal static Product PrepareParams;
+    internal static void SetParams(Animator animator, RuntimeAnimatorController controller, Product f) => animator.runtimeAnimatorController = controller;
 }
 internal sealed class ProductParams
 {
@@ -1058,6 +1151,7 @@ internal sealed class ProductParams
 internal sealed class PropertyParams
 {
     internal static PropertyParams CallIndexer;
+    internal static Character SetParams(HitData hit, PropertyParams f) => hit.GetAttacker();
 }
 internal sealed class PropertyProperty
 {
@@ -1083,6 +1177,7 @@ internal sealed class ProxyParams
 internal sealed class PublisherParams
 {
     internal static PublisherParams AddIndexer;
+    internal static float SetParams(ref HitData.DamageTypes damage, PublisherParams f) => damage.GetTotalDamage();
 }
 internal sealed class PublisherProperty
 {
@@ -1111,6 +1206,7 @@ internal sealed class Reader
     internal static Reader StopGlobal;
     internal static Reader InstantiateGlobal;
     internal static Reader CompareSystem;
+    internal static string SetParams(UnityEngine.Object o, Reader f) => o.name;
 }
 internal sealed class ReaderParams
 {
@@ -1127,6 +1223,7 @@ internal sealed class RecordParams
 internal sealed class Ref
 {
     internal static Ref RegisterProperty;
+    internal static float SetParams(Vector3 a, Vector3 b, Ref f) => Vector3.Distance(a, b);
 }
 internal sealed class RefParams
 {
@@ -1135,6 +1232,7 @@ internal sealed class RefParams
 internal sealed class Reg
 {
     internal static Reg LogoutIndexer;
+    internal static StatusEffect SetParams(SEMan seman, string name, bool resetTime, Reg f) => seman.AddStatusEffect(name, resetTime);
 }
 internal sealed class RegParams
 {
@@ -1144,6 +1242,7 @@ internal sealed class Registry
 {
     internal static Registry EnableParams;
     internal static Registry PrepareIndexer;
+    internal static string SetParams(string a, string b, Registry f) => string.Concat(a, b);
 }
 internal sealed class RegistryParams
 {
@@ -1158,6 +1257,10 @@ internal sealed class Reponse
     internal static Reponse ReflectIndexer;
     internal static Reponse ViewIndexer;
     internal static Reponse DefineSingleton;
+    static Reponse() { ListProperty = new Reponse(); ReflectIndexer = new Reponse(); }
+    internal static void SetParams(Transform t, Vector3 position, Reponse f) => t.position = position;
+    internal static void SetParams(Rigidbody body, Vector3 v, Reponse f) { if (f == ListProperty) body.velocity = v; else body.angularVelocity = v; }
+    internal static void SetParams(Character character, Vector3 direction, Reponse f) => character.Stagger(direction);
 }
 internal sealed class ReponseParams
 {
@@ -1166,6 +1269,7 @@ internal sealed class ReponseParams
 internal sealed class Repository
 {
     internal static Repository SortProperty;
+    internal static void SetParams(ZNetScene scene, GameObject go, Repository f) => scene.Destroy(go);
 }
 internal sealed class RepositoryParams
 {
@@ -1192,6 +1296,7 @@ internal sealed class ResolverParams
 internal sealed class Role
 {
     internal static Role ConnectProperty;
+    internal static void SetParams(Character character, HitData hit, Role f) => character.Damage(hit);
 }
 internal sealed class RoleParams
 {
@@ -1212,12 +1317,15 @@ internal sealed class Rules
 internal sealed class RulesParams
 {
     internal static RulesParams SearchSingleton;
+    internal static void SetParams(UnityEngine.UI.Image image, Sprite sprite, RulesParams f) => image.sprite = sprite;
 }
 internal sealed class Schema
 {
     internal static Schema LoginProperty;
     internal static Schema CountProperty;
     internal static Schema SetIndexer;
+    static Schema() { LoginProperty = new Schema(); SetIndexer = new Schema(); }
+    internal static float SetParams(Schema f) => f == LoginProperty ? Time.deltaTime : Time.fixedDeltaTime;
 }
 internal sealed class SchemaParams
 {
@@ -1234,6 +1342,7 @@ internal sealed class SerializerParams
 internal sealed class Server
 {
     internal static Server InvokeProperty;
+    internal static int SetParams(string[] layerNames, Server f) => LayerMask.GetMask(layerNames);
 }
 internal sealed class ServerParams
 {
@@ -1242,6 +1351,7 @@ internal sealed class ServerParams
 internal sealed class Service
 {
     internal static Service ConcatParams;
+    internal static Type SetParams(RuntimeTypeHandle handle, Service f) => Type.GetTypeFromHandle(handle);
 }
 internal sealed class ServiceParams
 {
@@ -1267,6 +1377,7 @@ internal sealed class Specification
 {
     internal static Specification DisableParams;
     internal static Specification InstantiateIndexer;
+    internal static void SetParams(ZPackage pkg, ZDOID id, Specification f) => pkg.Write(id);
 }
 internal sealed class SpecificationParams
 {
@@ -1288,10 +1399,12 @@ internal sealed class Status
 internal sealed class StatusParams
 {
     internal static StatusParams InvokeSingleton;
+    internal static int SetParams(Inventory inventory, string name, StatusParams f) => inventory.CountItems(name);
 }
 internal sealed class Strategy
 {
     internal static Strategy QueryProperty;
+    internal static GameCamera SetParams(Strategy f) => GameCamera.instance;
 }
 internal sealed class StrategyParams
 {
@@ -1327,6 +1440,10 @@ internal sealed class Struct
     internal static Struct CancelSingleton;
     internal static Struct CountSingleton;
     internal static Struct CallGlobal;
+    static Struct() { ComputeIndexer = new Struct(); IncludeProperty = new Struct(); CloneProperty = new Struct(); }
+    internal static bool SetParams(Character character, Struct f) => f == ComputeIndexer ? character.IsDead() : f == IncludeProperty ? character.InAttack() : character.IsTeleporting();
+    internal static bool SetParams(ZNetView view, Struct f) => view.IsOwner();
+    internal static bool SetParams(Type type, Struct f) => type.IsClass;
 }
 internal sealed class StructParams
 {
@@ -1337,6 +1454,7 @@ internal sealed class StructParams
 internal sealed class Stub
 {
     internal static Stub ReflectProperty;
+    internal static Collider SetParams(ref RaycastHit hit, Stub f) => hit.collider;
 }
 internal sealed class StubParams
 {
@@ -1345,6 +1463,7 @@ internal sealed class StubParams
 internal sealed class SystemParams
 {
     internal static SystemParams PushIndexer;
+    internal static float SetParams(ItemDrop.ItemData item, float skillFactor, SystemParams f) => item.GetBlockPower(skillFactor);
 }
 internal sealed class SystemProperty
 {
@@ -1353,6 +1472,7 @@ internal sealed class SystemProperty
 internal sealed class Tag
 {
     internal static Tag RateIndexer;
+    internal static int SetParams(Vector3 position, float radius, Collider[] results, int layerMask, Tag f) => Physics.OverlapSphereNonAlloc(position, radius, results, layerMask);
 }
 internal sealed class TagParams
 {
@@ -1374,6 +1494,8 @@ internal sealed class Template
 {
     internal static Template RevertProperty;
     internal static Template SetupIndexer;
+    static Template() { RevertProperty = new Template(); SetupIndexer = new Template(); }
+    internal static bool SetParams(string a, string b, Template f) => f == RevertProperty ? a == b : a != b;
 }
 internal sealed class TemplateParams
 {
@@ -1383,6 +1505,7 @@ internal sealed class Test
 {
     internal static Test CallProperty;
     internal static Test ConcatProperty;
+    internal static AnimatorClipInfo[] SetParams(Animator animator, int layer, Test f) => animator?.GetCurrentAnimatorClipInfo(layer);
 }
 internal sealed class Tests
 {
@@ -1412,6 +1535,7 @@ internal sealed class Tokenizer
 {
     internal static Tokenizer TestProperty;
     internal static Tokenizer RateProperty;
+    internal static bool SetParams(KeyCode key, Tokenizer f) => Input.GetKey(key);
 }
 internal sealed class TokenizerParams
 {
@@ -1421,6 +1545,7 @@ internal sealed class TokenizerParams
 internal sealed class Utils
 {
     internal static Utils DestroyProperty;
+    internal static Vector3 SetParams(ref RaycastHit hit, Utils f) => hit.point;
 }
 internal sealed class UtilsParams
 {
@@ -1449,6 +1574,7 @@ internal sealed class VisitorParams
 internal sealed class Watcher
 {
     internal static Watcher SearchProperty;
+    internal static bool SetParams(Vector3 origin, Vector3 direction, ref RaycastHit hit, float maxDistance, int layerMask, Watcher f) => Physics.Raycast(origin, direction, out hit, maxDistance, layerMask);
 }
 internal sealed class WatcherParams
 {
@@ -1457,6 +1583,7 @@ internal sealed class WatcherParams
 internal sealed class Worker
 {
     internal static Worker StopParams;
+    internal static ZRoutedRpc SetParams(Worker f) => ZRoutedRpc.instance;
 }
 internal sealed class WorkerParams
 {
@@ -1466,6 +1593,7 @@ internal sealed class WorkerParams
     internal static WorkerParams DisableSystem;
     internal static WorkerParams ResetSystem;
     internal static WorkerParams InstantiateSystem;
+    internal static int SetParams(FieldInfo field, WorkerParams f) => field.MetadataToken;
 }
 internal sealed class Wrapper
 {
@@ -1478,8 +1606,36 @@ internal sealed class WrapperParams
 internal sealed class Writer
 {
     internal static Writer PublishIndexer;
+    internal static List<Character> SetParams(Writer f) => Character.GetAllCharacters();
 }
 internal sealed class WriterParams
 {
     internal static WriterParams ReadSystem;
+}
+namespace OJb1Xm81PPD0MuZywG
+{
+    /// <summary>
+    /// The string decoder of the obfuscated build. Its string table is not part of this source, so
+    /// every key it is asked for throws NotSupportedException naming that key.
+    /// </summary>
+    internal class amky0qZNpKlJBbq1Wb
+    {
+        internal static string MoveWriter(int key) => throw new NotSupportedException("Hidden string " + key + ": the decoder's string table is not part of this source.");
+
+        /// <summary>Sets up the string table, which is not part of this source: nothing to set up.</summary>
+        internal static void CalculateWriter() { }
+    }
+}
+/// <summary>Second name of the string decoder: it hands on to MoveWriter, whose table is not part of this source.</summary>
+internal static class Manger
+{
+    internal static string Doer(int key) => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(key);
+}
+/// <summary>
+/// The long-keyed string decoder of the obfuscated build. Its string table is not part of this
+/// source, so every key it is asked for throws NotSupportedException naming that key.
+/// </summary>
+internal static class Structure
+{
+    internal static string SetParams(long key) => throw new NotSupportedException("Hidden string " + key + ": the decoder's string table is not part of this source.");
 }

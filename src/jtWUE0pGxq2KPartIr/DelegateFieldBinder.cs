@@ -1,11 +1,7 @@
-using jtWUE0pGxq2KPartIr.Properties;
-using H3MQ33TXgPwAqWsOUG.AMfbg4qaY3cflBNYaX;
-using OJb1Xm81PPD0MuZywG.s8mGKLc38nA143JpQs;
 using OJb1Xm81PPD0MuZywG;
 using System;
 using System.Reflection;
 using UnityEngine;
-using H3MQ33TXgPwAqWsOUG;
 
 namespace jtWUE0pGxq2KPartIr
 {

@@ -1,0 +1,421 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using BepInEx;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MagicOverhaul
+{
+    /// <summary>
+    /// Names whose own text is the key they stand for.
+    /// </summary>
+    internal static class Sth
+    {
+        internal const string msInStealth = nameof(msInStealth);
+    }
+
+    internal partial class MagicOverhaul : BaseUnityPlugin
+    {
+        /// <summary>
+        /// Texts the druid code reads by name. Each one that the code also writes as a hidden
+        /// string is that string; the others are hidden and not part of this source.
+        /// </summary>
+        internal static class Symc
+        {
+            internal static string hiddenKey => Sth.msInStealth;
+            internal static string theUser => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41270);
+            internal static string animatorKey => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41320);
+            internal static string pointer => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41336);
+            internal static string blockHandler => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41358);
+            internal static string itemKey;
+            internal static string mappingTable;
+            internal static string hashData;
+            internal static string schema;
+        }
+
+        /// <summary>
+        /// Hidden texts with no counterpart in this source: declared, not set.
+        /// </summary>
+        internal static class Constant
+        {
+            internal static Dictionary<string, string> CommonString;
+        }
+
+        internal static class Constants
+        {
+            internal static string BELTREGENEBOOST_SE;
+        }
+
+        static bool HotkeyJustSet;
+
+        /// <summary>
+        /// The value a spell uses for a configured value in its slot: the value itself.
+        /// </summary>
+        static float CancelDic(float value, int slot)
+        {
+            return value;
+        }
+
+        /// <summary>
+        /// One AES with a fixed key and IV, so text hidden in one session can be read in the next.
+        /// </summary>
+        static Aes CalcDic()
+        {
+            var aes = Aes.Create();
+            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(nameof(MagicOverhaul)));
+            aes.IV = MD5.HashData(Encoding.UTF8.GetBytes(nameof(MagicOverhaul)));
+            return aes;
+        }
+
+        /// <summary>
+        /// Local defaults for every class, and the maps ListDic and CheckDic fill.
+        /// </summary>
+        private void WriteDic()
+        {
+            ExternalAnimations = new Dictionary<string, AnimationClip>();
+            replacementMaps = new Dictionary<string, string>[CustomOptionsSside.CLASS.Length];
+            debugFly = new Dictionary<string, string>();
+            // Manacost, Cooldowns and Values per slot; a toggle's cost is its drain per second.
+            DefaultOptions(Class.NONE, "FFFFFF", new[] { 0, 0, 0, 0 }, new[] { 0, 0, 0, 0 }, new[] { 0f, 0f, 0f, 0f }, "", "", "", "");
+            DefaultOptions(Class.Ninja, "7F7F7F", new[] { 20, 15, 25, 15 }, new[] { 20, 10, 15, 0 }, new[] { 40f, 30f, 20f, 0f }, "Heal", "Blink behind a target", "Burn everything near", "Dive under the ground");
+            DefaultOptions(Class.Mage, "3F7FFF", new[] { 30, 15, 30, 12 }, new[] { 30, 4, 45, 0 }, new[] { 50f, 40f, 0f, 0f }, "Portal pair", "Frost bolt", "Push away", "Walk on water");
+            DefaultOptions(Class.Archer, "3FBF3F", new[] { 20, 15, 0, 15 }, new[] { 15, 8, 0, 0 }, new[] { 40f, 30f, 30f, 0f }, "Mine", "Leap", "Ammo refund", "Full draw");
+            DefaultOptions(Class.Berserker, "BF3F3F", new[] { 20, 20, 0, 15 }, new[] { 10, 12, 0, 0 }, new[] { 40f, 40f, 0.7f, 1.5f }, "Tornado", "Pull a target", "Less stamina", "Fast attacks");
+            DefaultOptions(Class.Rogue, "5F3F7F", new[] { 25, 15, 0, 15 }, new[] { 20, 15, 0, 15 }, new[] { 0f, 0f, 2f, 1.3f }, "Grenade", "Clone and return", "Backstab", "Mark");
+            DefaultOptions(Class.Warlock, "7F3FBF", new[] { 25, 20, 40, 15 }, new[] { 15, 8, 60, 0 }, new[] { 25f, 40f, 3f, 20f }, "Drain all near", "Blast at aim", "Summon ring", "Burning field");
+            DefaultOptions(Class.Monk, "FFBF3F", new[] { 20, 20, 0, 15 }, new[] { 20, 10, 0, 0 }, new[] { 20f, 40f, 0.5f, 0f }, "Shield", "Leap strike", "Fist bonus", "Lightning fists");
+            DefaultOptions(Class.Paladin, "FFFF7F", new[] { 15, 20, 0, 30 }, new[] { 20, 15, 0, 60 }, new[] { 15f, 8f, 1.5f, 0.25f }, "Taunt", "Root slam", "Armor", "Absorb and release");
+            DefaultOptions(Class.Druid, "3F7F3F", new[] { 25, 15, 30, 15 }, new[] { 30, 8, 20, 0 }, new[] { 0f, 20f, 30f, 0f }, "Buff allies", "Root bolt", "Heal allies", "Raven flight");
+            DefaultOptions(Class.Shaman, "3FBFBF", new[] { 20, 20, 25, 15 }, new[] { 15, 8, 30, 30 }, new[] { 0f, 20f, 0f, 15f }, "Debuff at aim", "Chain lightning", "Totem", "Storm");
+            CustomOptionsSside.CLASS[(int)Class.Warlock].EXTERNALVALUE = 20f;
+        }
+
+        static void DefaultOptions(Class c, string color, int[] manacost, int[] cooldowns, float[] values, params string[] description)
+        {
+            CustomOptionsSside.CLASS[(int)c] = new CustomClassOptions.Options
+            {
+                Name = c.ToString(),
+                IsEnabled = true,
+                Color = color,
+                Manacost = manacost,
+                Cooldowns = cooldowns,
+                Values = values,
+                description = description
+            };
+        }
+
+        /// <summary>
+        /// Class levels, the EXP table, the controller slots and the skill panel.
+        /// </summary>
+        private void ResetDic()
+        {
+            MagicSkillData = Enum.GetNames(typeof(Class)).ToDictionary(n => n, n => new SkillData { Level = 0, CurrentExp = SkillLevelData.StartEXP });
+            // Level l needs 100 + 10 l EXP, for levels 0 to 100.
+            SkillLevelData.NeededEXP = Enumerable.Range(0, 101).Select(l => 100f + 10f * l).ToArray();
+            ClassControllers = new RuntimeAnimatorController[CustomOptionsSside.CLASS.Length];
+            Base.Get_skill = player => MagicSkillData[Class.Ninja.ToString()].Level;
+            SkillManagerUI.InsertDic();
+        }
+
+        /// <summary>
+        /// While a hotkey slot waits for a key, the next key pressed becomes its hotkey; Escape
+        /// cancels.
+        /// </summary>
+        private void ReadDic()
+        {
+            if (!AtlasHandler.IsHotkeyChange || CurrentChoosenButton < 0 || CurrentChoosenButton > 3)
+            {
+                return;
+            }
+            if (Input.GetKeyDown(KeyCode.Escape))
+            {
+                AtlasHandler.InstantiateWrapper();
+                return;
+            }
+            foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
+            {
+                // The click that opened the prompt and the Alt modifier are not hotkeys.
+                if (key == KeyCode.None || key == KeyCode.LeftAlt || key.ToString().StartsWith("Mouse") || !Input.GetKeyDown(key))
+                {
+                    continue;
+                }
+                SpellHotkey[CurrentChoosenButton].Value = key;
+                HotkeyJustSet = true;
+                AtlasHandler.InstantiateWrapper();
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Casts the spell whose hotkey went down: an active spell is switched off or released at
+        /// once; a new cast needs its cooldown over and its cost in energy.
+        /// </summary>
+        private void CompareDic()
+        {
+            Player player = Player.m_localPlayer;
+            if (HotkeyJustSet || !player || player.IsDead() || !UIHandler.FillWrapper() || CurrentClass == Class.NONE || AtlasHandler.IsHotkeyChange
+                || AtlasHandler.CreateWrapper() || FeedbackUI.RunWrapper() || SkillManagerUI.LogoutDic() || IsInDelayedInvoke)
+            {
+                HotkeyJustSet = false;
+                return;
+            }
+            ClassData data = mainData[CurrentClass.ToString()];
+            for (int i = 0; i < 4; i++)
+            {
+                bool pressed = (!UseAltHotkey.Value || Input.GetKey(KeyCode.LeftAlt)) && Input.GetKeyDown(SpellHotkey[i].Value)
+                    || ZInput.GetButton("JoyLBumper") && Input.GetKeyDown(SpellHotkeyJoystick[i]);
+                if (!pressed || CurrentCooldowns[i] > 0f)
+                {
+                    continue;
+                }
+                if (UIHandler.EnergyUse[i] || UIHandler.DurationUse[i])
+                {
+                    SpellUse?.Invoke(i);
+                }
+                else if (UIHandler.DefineWrapper() >= data.Manacost[i])
+                {
+                    StartCoroutine(Delayed(i, data.DelayedInvoke[i], data.DelayedAnimation[i]));
+                }
+                return;
+            }
+        }
+
+        /// <summary>
+        /// K opens or closes the skill panel; Escape closes every open panel.
+        /// </summary>
+        private void CallDic()
+        {
+            if (Input.GetKeyDown(KeyCode.K))
+            {
+                if (SkillManagerUI.LogoutDic())
+                {
+                    SkillManagerUI.CloneDic();
+                }
+                else
+                {
+                    SkillManagerUI.ViewDic();
+                }
+            }
+            if (!Input.GetKeyDown(KeyCode.Escape))
+            {
+                return;
+            }
+            if (AtlasHandler.CreateWrapper())
+            {
+                AtlasHandler.SetupWrapper();
+            }
+            if (FeedbackUI.RunWrapper())
+            {
+                FeedbackUI.WriteWrapper();
+            }
+            if (SkillManagerUI.LogoutDic())
+            {
+                SkillManagerUI.CloneDic();
+            }
+        }
+
+        /// <summary>
+        /// An open panel frees the cursor for its buttons; closing it hands the cursor back.
+        /// </summary>
+        static void CreateDic(bool open)
+        {
+            Cursor.visible = open;
+            Cursor.lockState = open ? CursorLockMode.None : CursorLockMode.Locked;
+        }
+
+        static bool IsAutoCreatedComponent(Type t) => ba.ks.CustomizeWrapper(t);
+
+        /// <summary>
+        /// The class data as the server sends it, keyed by class name; sprites stay local.
+        /// </summary>
+        static string JsonData => SendData = LitJson.JsonMapper.ToJson(mainData.ToDictionary(p => p.Key, p => new ClassData
+        {
+            ClassNAME = p.Value.ClassNAME,
+            IsEnabled = p.Value.IsEnabled,
+            color = p.Value.color,
+            Manacost = p.Value.Manacost,
+            Cooldowns = p.Value.Cooldowns,
+            values = p.Value.values,
+            description = p.Value.description,
+            EXTERNALVALUE = p.Value.EXTERNALVALUE,
+            NeededItem = p.Value.NeededItem
+        }));
+
+        static void CacheConfig(long sender, ZPackage pkg) => AcceptServerMagicSettings(sender, pkg);
+
+        IEnumerator DefineDic(Image img) => ManageEnergy(img);
+        IEnumerator SortDic(int index, Image img) => UpdateCooldown(index, img);
+        IEnumerator ConnectDic(int index, float drain, Image img) => UpdateEnergyDrain(index, drain, img);
+        IEnumerator FindDic(int index, int duration) => UpdateDurationBar(index, duration);
+
+        internal partial class SkillData
+        {
+            /// <summary>
+            /// Adds EXP; each time it covers the level's need, the need is paid and the level
+            /// rises, up to 100.
+            /// </summary>
+            public void RevertDic(float exp)
+            {
+                CurrentExp += exp;
+                while (Level < 100 && CurrentExp >= SkillLevelData.NeededEXP[Level])
+                {
+                    CurrentExp -= SkillLevelData.NeededEXP[Level];
+                    Level++;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The feedback window the altar's Feedback button opens and closes.
+        /// </summary>
+        private static class FeedbackUI
+        {
+            private static GameObject UI;
+
+            public static void ListWrapper()
+            {
+                UI = new GameObject(nameof(FeedbackUI));
+                new GameObject("Text").AddComponent<Text>().transform.SetParent(UI.transform);
+                DontDestroyOnLoad(UI);
+                UI.SetActive(false);
+            }
+
+            public static bool RunWrapper() => UI && UI.activeSelf;
+
+            public static void CalcWrapper()
+            {
+                UI.SetActive(true);
+                CreateDic(true);
+            }
+
+            public static void WriteWrapper()
+            {
+                UI.SetActive(false);
+                CreateDic(false);
+            }
+        }
+
+        internal partial class DragUI
+        {
+            public RectTransform dragRect;
+
+            private void Awake()
+            {
+                dragRect = GetComponent<RectTransform>();
+            }
+        }
+
+        internal abstract partial class PaladinSkill1SZNV
+        {
+            internal sealed partial class aa
+            {
+                /// <summary>
+                /// The owner of the character takes it out of the world.
+                /// </summary>
+                internal void DeleteDic(long sender, ZPackage pkg)
+                {
+                    if (__instance.m_nview.IsOwner())
+                    {
+                        ZNetScene.instance.Destroy(__instance.gameObject);
+                    }
+                }
+            }
+        }
+
+        internal partial class ARCHER
+        {
+            IEnumerator ChangeDic(Vector3 startPos, Vector3 targetPos) => new JumpRoutine(0) { owner = this, startPos = startPos, targetPos = targetPos };
+            IEnumerator AwakeDic(int index) => new UltimateRoutine(0) { owner = this, index = index };
+        }
+
+        internal partial class MAGE
+        {
+            IEnumerator PopDic(int index) => new u(0) { em = this, index = index };
+        }
+
+        internal partial class SHAMAN
+        {
+            IEnumerator PrintDic(Vector3 startPos, Vector3 target) => ShamanCours(startPos, target);
+            IEnumerator PublishDic(int index, Vector3 pos) => UltimateCourse(index, pos);
+            IEnumerator NewDic(GameObject go, List<Character> list, Vector3 startPos, Character target, float speed) => Helper(go, list, startPos, target, speed);
+        }
+
+        internal partial class PALADIN
+        {
+            IEnumerator DestroyDic() => Paladin2Ability();
+            IEnumerator TestDic(int index) => PaladinAbility(index);
+        }
+
+        internal partial class NINJA
+        {
+            IEnumerator InvokeDic() => coroutineNinjutsu();
+        }
+
+        internal partial class DRUID
+        {
+            IEnumerator StopDic(int index) => new al(0) { hd = this, index = index };
+            IEnumerator InterruptDic(Dictionary<GameObject, KeyValuePair<Player, Vector3>> instance) => new am(0) { hp = this, instance = instance };
+
+            internal sealed partial class al
+            {
+                private int hb;
+                private object hc;
+                public DRUID hd;
+                private Player he;
+                private GameObject hf;
+                private float hg;
+                private Vector3 hh;
+                private Vector3 hi;
+                private float hj;
+                private Collider[] hk;
+                private int hl;
+                private Collider hm;
+                public int index;
+
+                public al(int state)
+                {
+                    hb = state;
+                }
+
+                void IDisposable.Dispose()
+                {
+                }
+            }
+        }
+
+        internal partial class WARLOCK
+        {
+            IEnumerator GetDic(int index) => new at(0) { jj = this, index = index };
+
+            internal sealed partial class ar
+            {
+                private int iu;
+                private object iv;
+                private float ix;
+                private float iy;
+                private Player iz;
+                public Dictionary<GameObject, Vector3> instance;
+                private Dictionary<GameObject, Vector3>.Enumerator ja;
+                private KeyValuePair<GameObject, Vector3> jb;
+                private Vector3 jc;
+                private Vector3 jd;
+                private Vector3 je;
+                private Dictionary<GameObject, Vector3>.Enumerator jf;
+                private KeyValuePair<GameObject, Vector3> jg;
+
+                public ar(int state)
+                {
+                    iu = state;
+                }
+
+                void IDisposable.Dispose()
+                {
+                }
+            }
+        }
+    }
+}
