@@ -132,6 +132,10 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
     internal class SE_NinjaBurning : SE_Burning
     {
+        public SE_NinjaBurning()
+        {
+            name = "ninjaburning";
+        }
     }
 
     internal partial class NINJA : MonoBehaviour, IClass
@@ -144,7 +148,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         public static bool coroutStatus;
         public static bool NinjutsuHide;
         public static Sprite icon;
-        public static int Script_Layermask;
+        public static int Script_Layermask = SHAMAN.Script_Layermask2;
     }
 
     internal partial class MONK : MonoBehaviour, IClass

@@ -233,12 +233,12 @@ namespace MagicOverhaul
 
 		internal partial class DRUID : MonoBehaviour, IClass
 		{
-			private readonly Collider[] COL;
+			private readonly Collider[] COL = new Collider[10];
 			public static bool UltimateMode;
-			private static readonly int Script_Layermask;
+			private static readonly int Script_Layermask = MAGE.Script_Layermask2;
 			public static GameObject Druid4Raven, Druid4Explosion, Druid3Projectile,
 				Druid3Impact, Druid2Projectile, Druid2Effect, Druid1Buff;
-			public static int Script_Layermask2;
+			public static int Script_Layermask2 = MAGE.Script_Layermask2;
 		}
 	}
 }

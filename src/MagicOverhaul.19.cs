@@ -182,7 +182,7 @@ namespace MagicOverhaul
             /// </summary>
             static bool IsCloneActive = false;
 
-            public static int Script_Layermask;
+            public static int Script_Layermask = SHAMAN.Script_Layermask2;
 
             public void Use(int indexOf_value)
             {

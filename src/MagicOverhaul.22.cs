@@ -84,8 +84,11 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             if (!__instance.IsServer()) return;
 
             var pkg = new ZPackage();
+            // True keeps the altar in the build list (AcceptServerMagicSettings).
+            pkg.Write(true);
             pkg.Write(JsonData);
             __instance.m_routedRpc.InvokeRoutedRPC("sendConfig", pkg);
+            pkg.SetPos(0);
             CacheConfig(0L, pkg);
         }
     }
@@ -138,6 +141,12 @@ internal partial class MagicOverhaul : BaseUnityPlugin
     {
         private static void Postfix()
         {
+            // The class chosen at the altar is kept with the player's data; it is read back first.
+            if (Player.m_localPlayer.m_knownTexts.TryGetValue(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42730), out var classIndex))
+            {
+                CurrentClass = (Class)int.Parse(classIndex);
+                UIHandler.ResetWrapper();
+            }
             // Stores the chosen class in the player's ZDO as an int, so other peers can read it
             // from the synced object.
             Player.m_localPlayer.m_nview.m_zdo.Set("MagicOverhaul_Class", (int)CurrentClass);

@@ -129,7 +129,7 @@ namespace MagicOverhaul
             public static GameObject WarriorTeleport;
 
             private readonly static int Script_Layermask = LayerMask.GetMask("item", "Default_small", "piece", "piece_nonsolid", "Default", "static_solid", "character", "character_net", "character_ghost", "hitbox", "character_noenv", "vehicle");
-            public static int Script_Layermask2;
+            public static int Script_Layermask2 = Script_Layermask;
 
             IEnumerator StartDic(int v_count)
             {

@@ -182,6 +182,11 @@ namespace MagicOverhaul
 
         internal class SE_ShamanDebuff2 : SE_Frost //对给定的范例(SE_Frost)的封装与继承
         {
+            public SE_ShamanDebuff2()
+            {
+                name = "SE_ShamanDebuff2";
+            }
+
             public override void ModifySpeed(ref float item) //对速度参数的覆写，以实现减速
             {
                 // Halves movement speed on top of the frost effect, so a base speed of 6 becomes
@@ -251,7 +256,7 @@ namespace MagicOverhaul
             public static GameObject Shaman1Debuff;
             public static GameObject Shaman3Totem;
             public static GameObject Shaman3Debuff;
-            private readonly Collider[] COL;
+            private readonly Collider[] COL = new Collider[10];
             private static readonly int Script_Layermask;
             public static int Script_Layermask2;
         }

@@ -38,7 +38,7 @@ namespace MagicOverhaul
                             // Players inside the radius, including the caster, are skipped, so
                             // only non-player characters get the debuff.
                             if ((enemy as Player) != null) continue;
-                            enemy.GetSEMan().AddStatusEffect("Shaman1Debuff", false);
+                            enemy.GetSEMan().AddStatusEffect("SE_ShamanDebuff1", false);
                         }
                         Object.Instantiate(Shaman1Explosion, point, Quaternion.identity);
                         SpellCooldown?.Invoke(spec);

@@ -186,6 +186,11 @@ namespace MagicOverhaul
 
         internal class SE_MageSlow : SE_Frost
         {
+            public SE_MageSlow()
+            {
+                name = "SE_MageSlow";
+            }
+
             /// <summary>
             /// Halves the movement speed while the effect is active.
             /// </summary>

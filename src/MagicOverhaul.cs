@@ -252,8 +252,8 @@ namespace MagicOverhaul
 
         /// <summary>
         /// Chooses the local player's controller and tells every peer in the session which set to
-        /// use. The packet holds the player ID and then an int: 100 while debug flying, otherwise
-        /// the class number. Receivers must read both fields in that order.
+        /// use. The packet holds the player's ZDOID and then an int: 100 while debug flying,
+        /// otherwise the class number. Receivers must read both fields in that order.
         /// </summary>
         private static void FlyCheckMethod()
         {
@@ -263,11 +263,11 @@ namespace MagicOverhaul
             if (flycheck)
             {
                 ZPackage zpackagedebug = new ZPackage();
-                zpackagedebug.Write(Player.m_localPlayer.GetPlayerID());
+                zpackagedebug.Write(Player.m_localPlayer.GetZDOID());
                 // 100 serves as the flying marker, so no class value may equal 100.
                 zpackagedebug.Write((int)100);
 
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "MagicOverhaul Animation", new object[]
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "sender_VFX", new object[]
                 {
                     zpackagedebug
                 });
@@ -278,10 +278,10 @@ namespace MagicOverhaul
             {
 
                 ZPackage zpackageclass = new ZPackage();
-                zpackageclass.Write(Player.m_localPlayer.GetPlayerID());
+                zpackageclass.Write(Player.m_localPlayer.GetZDOID());
                 zpackageclass.Write((int)CurrentClass);
 
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "MagicOverhaul Animation", new object[]
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "sender_VFX", new object[]
                 {
                     zpackageclass
                 });
