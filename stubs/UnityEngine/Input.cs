@@ -132,8 +132,8 @@ namespace UnityEngine
             var oc = origin - Center;
             float b = Vector3.Dot(oc, dir), c = Vector3.Dot(oc, oc) - radius * radius, disc = b * b - c;
             distance = -b - MathF.Sqrt(Math.Max(disc, 0f));
-            if (distance < 0f) distance = 0f;
-            return disc >= 0f && (c <= 0f || b < 0f);
+            // A ray that starts inside the collider does not see it.
+            return disc >= 0f && c > 0f && b < 0f;
         }
     }
 
@@ -167,7 +167,8 @@ namespace UnityEngine
                 far = Math.Min(far, Math.Max(t1, t2));
             }
             distance = near;
-            return near <= far;
+            // A ray that starts inside the collider does not see it.
+            return near <= far && near > 0f;
         }
     }
 

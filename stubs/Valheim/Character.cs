@@ -68,7 +68,11 @@ public class Character : MonoBehaviour
     public Vector3 m_currentVel;
     public Quaternion m_lookYaw = Quaternion.identity;
 
-    public static List<Character> GetAllCharacters() => all;
+    public static List<Character> GetAllCharacters()
+    {
+        all.RemoveAll(c => !c);
+        return all;
+    }
 
     /// <summary>Every live character nearer than radius, players and the caller included.</summary>
     public static void GetCharactersInRange(Vector3 point, float radius, List<Character> characters)
