@@ -9,8 +9,6 @@ namespace MagicOverhaul.Tests;
 /// <summary>The patches on the game's methods that carry the classes' passives.</summary>
 public class PassiveTests : World
 {
-    static System.Type Patch(string name) => typeof(Plugin).GetNestedType(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
-
     HitData HitFromMe(float damage)
     {
         var hit = new HitData();
@@ -22,7 +20,7 @@ public class PassiveTests : World
     [Fact]
     public void PaladinArmorIsMultiplied()
     {
-        Patch(Patch("PaladinArmorGet"));
+        Patch(Nested("PaladinArmorGet"));
         Me.m_bodyArmor = 20f;
         Assert.Equal(20f, Me.GetBodyArmor());
         Set("CurrentClass", Plugin.Class.Paladin);
@@ -32,7 +30,7 @@ public class PassiveTests : World
     [Fact]
     public void PaladinHitsAreHalved()
     {
-        Patch(Patch("PaladinDamageNerf"));
+        Patch(Nested("PaladinDamageNerf"));
         var target = Creature(new Vector3(0, 0, 5));
         target.Damage(HitFromMe(30f));
         Assert.Equal(70f, target.GetHealth());
@@ -45,7 +43,7 @@ public class PassiveTests : World
     [Fact]
     public void PaladinUltimateStoresAShareOfDamageTaken()
     {
-        Patch(Patch("ADDDAMAGE"));
+        Patch(Nested("ADDDAMAGE"));
         Set("CurrentClass", Plugin.Class.Paladin);
         var text = new GameObject("PaladinPlayerText");
         new GameObject("text1").AddComponent<Text>().transform.SetParent(text.transform);
@@ -65,7 +63,7 @@ public class PassiveTests : World
     [Fact]
     public void BerserkerUsesLessStamina()
     {
-        Patch(Patch("AddStamina_Patch"));
+        Patch(Nested("AddStamina_Patch"));
         Set("CurrentClass", Plugin.Class.Berserker);
         Me.UseStamina(10f);
         Assert.Equal(93f, Me.m_stamina, 3);
@@ -74,7 +72,7 @@ public class PassiveTests : World
     [Fact]
     public void BerserkerUltimateSetsAttackSpeed()
     {
-        Patch(Patch("CharacterAnimEvent_Awake_Patch"));
+        Patch(Nested("CharacterAnimEvent_Awake_Patch"));
         Set("CurrentClass", Plugin.Class.Berserker);
         Me.m_rightItem = new ItemDrop.ItemData();
         Me.m_rightItem.m_shared.m_itemType = ItemDrop.ItemData.ItemType.OneHandedWeapon;
@@ -93,7 +91,7 @@ public class PassiveTests : World
     [Fact]
     public void MonkFistsBlockWithTheOffHandItem()
     {
-        Patch(Patch("BlockMonkFist"));
+        Patch(Nested("BlockMonkFist"));
         var shield = new ItemDrop.ItemData();
         shield.m_shared.m_blockPower = 10f;
         Me.m_inventory.AddItem(shield, 1, 0);
@@ -108,7 +106,7 @@ public class PassiveTests : World
     [Fact]
     public void MonkFistsChopTreesByLevel()
     {
-        Patch(Patch("PUNCHTREEMONK"), Patch("PUNCHTREEMONK2"));
+        Patch(Nested("PUNCHTREEMONK"), Nested("PUNCHTREEMONK2"));
         var tree = new GameObject("Tree").AddComponent<TreeBase>();
         tree.m_minToolTier = 5;
         var hit = HitFromMe(0f);
@@ -133,7 +131,7 @@ public class PassiveTests : World
     [Fact]
     public void RogueBackstabWithAKnifeMultipliesTheHit()
     {
-        Patch(Patch("RogueMarkPatch1"), Patch("RogueMarkPatch2"));
+        Patch(Nested("RogueMarkPatch1"), Nested("RogueMarkPatch2"));
         Me.m_rightItem = new ItemDrop.ItemData();
         Me.m_rightItem.m_shared.m_skillType = Skills.SkillType.Knives;
         var target = Creature(new Vector3(0, 0, 2));
@@ -150,7 +148,7 @@ public class PassiveTests : World
     [Fact]
     public void MarkedTargetTakesMoreFromAnyone()
     {
-        Patch(Patch("RogueMarkPatch2"), typeof(Plugin.RogueDBPatches.ObjectDBAwake));
+        Patch(Nested("RogueMarkPatch2"), typeof(Plugin.RogueDBPatches.ObjectDBAwake));
         ObjectDB.instance.Awake();
         var target = Creature(new Vector3(0, 0, 2));
         var hit = new HitData();
@@ -163,7 +161,7 @@ public class PassiveTests : World
     [Fact]
     public void ArcherAmmoIsRefundedOnlyForTheArcher()
     {
-        Patch(Patch("USEAMMO"));
+        Patch(Nested("USEAMMO"));
         var arrows = new ItemDrop.ItemData { m_stack = 10, m_dropPrefab = new GameObject("MagicOverhaul") };
         var attack = new Attack { m_character = Me, m_weapon = new ItemDrop.ItemData(), m_ammoItem = arrows };
         attack.OnAttackTrigger();
@@ -178,7 +176,7 @@ public class PassiveTests : World
     [Fact]
     public void NinjaHideSkipsGroundChecksFootstepsAttacksAndSwimming()
     {
-        Patch(Patch("NinjutsuHide_Patch1"), Patch("NinjutsuHide_Patch2"), Patch("NinjutsuHide_Patch4"), Patch("NinjutsuHide_Patch5"));
+        Patch(Nested("NinjutsuHide_Patch1"), Nested("NinjutsuHide_Patch2"), Nested("NinjutsuHide_Patch4"), Nested("NinjutsuHide_Patch5"));
         var steps = Me.gameObject.AddComponent<FootStep>();
         var attack = new Attack { m_character = Me, m_weapon = new ItemDrop.ItemData() };
         attack.m_weapon.m_shared.m_damages.m_damage = 10f;
@@ -208,7 +206,7 @@ public class PassiveTests : World
     [Fact]
     public void RavenFlightHoldsThePlayerStillAndSilencesSteps()
     {
-        Patch(Patch("WalkCancelRaven"), Patch("WalkCancelRaven2"), Patch("WalkCancelRaven4"));
+        Patch(Nested("WalkCancelRaven"), Nested("WalkCancelRaven2"), Nested("WalkCancelRaven4"));
         var steps = Me.gameObject.AddComponent<FootStep>();
         Me.m_body.velocity = Vector3.up;
         Plugin.DRUID.UltimateMode = true;
@@ -224,7 +222,7 @@ public class PassiveTests : World
     [Fact]
     public void MageWalksOnWaterWhileWaterWalkIsOn()
     {
-        Patch(Patch("Swim_Patch"), Patch("UpdateFlying_Patch"));
+        Patch(Nested("Swim_Patch"), Nested("UpdateFlying_Patch"));
         Me.m_waterLevel = 1f;
         Plugin.MAGE.WaterWalk = true;
         Frames(0.04f);

@@ -217,7 +217,7 @@ public class SpellTests : World
     [Fact]
     public void PaladinUltimateReleasesTheStoredDamage()
     {
-        Patch(typeof(Plugin).GetNestedType("ADDDAMAGE", System.Reflection.BindingFlags.NonPublic));
+        Patch(Nested("ADDDAMAGE"));
         PaladinText();
         UseClass<Plugin.PALADIN>(Plugin.Class.Paladin);
         var target = Creature(new Vector3(0, 0, 5));

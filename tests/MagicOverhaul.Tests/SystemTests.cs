@@ -11,12 +11,10 @@ namespace MagicOverhaul.Tests;
 /// <summary>Server settings, class animations, registrations, the altar's paging and the bar's UI.</summary>
 public class SystemTests : World
 {
-    static System.Type Inner(string name) => typeof(Plugin).GetNestedType(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
-
     [Fact]
     public void ServerSendsItsSettingsToPeersAndAppliesThemItself()
     {
-        Patch(Inner("ZnetSyncJson"), Inner("ZrouteMethodsClient"));
+        Patch(Nested("ZnetSyncJson"), Nested("ZrouteMethodsClient"));
         ZNetScene.instance.Awake();
         var before = Get<Dictionary<string, Plugin.ClassData>>("mainData");
         Data(Plugin.Class.Mage).values[1] = 77f;
@@ -33,7 +31,7 @@ public class SystemTests : World
     [Fact]
     public void PeerThatIsNotTheServerSendsNothing()
     {
-        Patch(Inner("ZnetSyncJson"), Inner("ZrouteMethodsClient"));
+        Patch(Nested("ZnetSyncJson"), Nested("ZrouteMethodsClient"));
         ZNetScene.instance.Awake();
         var before = Get<Dictionary<string, Plugin.ClassData>>("mainData");
         ZNet.instance.m_isServer = false;
@@ -44,7 +42,7 @@ public class SystemTests : World
     [Fact]
     public void ClassControllersSwapTheMappedClips()
     {
-        Patch(Inner("TESTPATCHPLAYERANIMS"));
+        Patch(Nested("TESTPATCHPLAYERANIMS"));
         Set("CurrentClass", Plugin.Class.Ninja);
         Engine.Frame();
         var controller = Assert.IsType<AnimatorOverrideController>(Me.m_animator.runtimeAnimatorController);
@@ -58,7 +56,7 @@ public class SystemTests : World
     [Fact]
     public void OtherPlayersSeeTheClassAnimationsAndDebugFlight()
     {
-        Patch(Inner("TESTPATCHPLAYERANIMS"), Inner("ZrouteMethodsClient"));
+        Patch(Nested("TESTPATCHPLAYERANIMS"), Nested("ZrouteMethodsClient"));
         ZNetScene.instance.Awake();
         Engine.Frame();
         var controllers = Get<RuntimeAnimatorController[]>("ClassControllers");
@@ -86,7 +84,7 @@ public class SystemTests : World
     [Fact]
     public void ClassPrefabsAreRegisteredOnTheNetworkedScene()
     {
-        Patch(Inner("ShamanZnet"), Inner("MageZnet"), Inner("MainZnet"));
+        Patch(Nested("ShamanZnet"), Nested("MageZnet"), Nested("MainZnet"));
         UseClass<Plugin.SHAMAN>(Plugin.Class.Shaman);
         UseClass<Plugin.MAGE>(Plugin.Class.Mage);
         Set("ALTAR", Bundle.LoadAsset<GameObject>("Altar"));
