@@ -279,7 +279,6 @@ namespace MagicOverhaul
             public static void ListWrapper()
             {
                 UI = new GameObject(nameof(FeedbackUI));
-                new GameObject("Text").AddComponent<Text>().transform.SetParent(UI.transform);
                 DontDestroyOnLoad(UI);
                 UI.SetActive(false);
             }
