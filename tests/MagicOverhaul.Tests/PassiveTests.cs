@@ -232,4 +232,19 @@ public class PassiveTests : World
         Assert.True(Me.m_zanim.m_bools[Character.onGround]);
         Plugin.MAGE.IsInWaterWalk = false;
     }
+
+    [Fact]
+    public void GameInputIsIgnoredOnTheFrameAltGoesDown()
+    {
+        Patch(Nested("Patch_Player_Update"));
+        ZInput.SetButton("Jump", true);
+        Input.SetKey(KeyCode.LeftAlt, true);
+        Engine.Frame();
+        Assert.Equal(Vector3.zero, Me.m_body.velocity);
+
+        Engine.Frame();
+        ZInput.SetButton("Jump", false);
+        Input.SetKey(KeyCode.LeftAlt, false);
+        Assert.Equal(8f, Me.m_body.velocity.y);
+    }
 }
