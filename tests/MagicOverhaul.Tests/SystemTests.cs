@@ -164,4 +164,15 @@ public class SystemTests : World
         panel.OnEndDrag(new PointerEventData());
         Assert.Equal(0.75f, Get<BepInEx.Configuration.ConfigEntry<float>>("UIscaleY").Value);
     }
+
+    [Fact]
+    public void BarShowsForTheLocalPlayerAndHidesOnLogout()
+    {
+        Patch(Nested("InitUIPlayer"), Nested("CloseUIMenuLogout"));
+        Assert.False((bool)Static("UIHandler", "FillWrapper"));
+        Me.SetLocalPlayer();
+        Assert.True((bool)Static("UIHandler", "FillWrapper"));
+        Make<Menu>("Menu").OnLogoutYes();
+        Assert.False((bool)Static("UIHandler", "FillWrapper"));
+    }
 }
