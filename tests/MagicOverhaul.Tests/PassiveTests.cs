@@ -9,14 +9,6 @@ namespace MagicOverhaul.Tests;
 /// <summary>The patches on the game's methods that carry the classes' passives.</summary>
 public class PassiveTests : World
 {
-    HitData HitFromMe(float damage)
-    {
-        var hit = new HitData();
-        hit.m_damage.m_damage = damage;
-        hit.SetAttacker(Me);
-        return hit;
-    }
-
     [Fact]
     public void PaladinArmorIsMultiplied()
     {
@@ -32,11 +24,11 @@ public class PassiveTests : World
     {
         Patch(Nested("PaladinDamageNerf"));
         var target = Creature(new Vector3(0, 0, 5));
-        target.Damage(HitFromMe(30f));
+        target.Damage(HitBy(Me, 30f));
         Assert.Equal(70f, target.GetHealth());
 
         Set("CurrentClass", Plugin.Class.Paladin);
-        target.Damage(HitFromMe(30f));
+        target.Damage(HitBy(Me, 30f));
         Assert.Equal(55f, target.GetHealth());
     }
 
@@ -49,8 +41,7 @@ public class PassiveTests : World
         new GameObject("text1").AddComponent<Text>().transform.SetParent(text.transform);
         Plugin.PALADIN.PaladinPlayerText = text;
         Plugin.PALADIN.Skill4Damage = 0f;
-        var hit = new HitData();
-        hit.m_damage.m_damage = 40f;
+        var hit = HitBy(null, 40f);
         Me.Damage(hit);
         Assert.Equal(0f, Plugin.PALADIN.Skill4Damage);
 
@@ -109,7 +100,7 @@ public class PassiveTests : World
         Patch(Nested("PUNCHTREEMONK"), Nested("PUNCHTREEMONK2"));
         var tree = new GameObject("Tree").AddComponent<TreeBase>();
         tree.m_minToolTier = 5;
-        var hit = HitFromMe(0f);
+        var hit = HitBy(Me, 0f);
         hit.m_skill = Skills.SkillType.Unarmed;
         tree.Damage(hit);
         Assert.Equal(100f, tree.m_health);
@@ -135,13 +126,13 @@ public class PassiveTests : World
         Me.m_rightItem = new ItemDrop.ItemData();
         Me.m_rightItem.m_shared.m_skillType = Skills.SkillType.Knives;
         var target = Creature(new Vector3(0, 0, 2));
-        target.Damage(HitFromMe(10f));
+        target.Damage(HitBy(Me, 10f));
         // From behind: twice the damage and a text over the target.
         Assert.Equal(80f, target.GetHealth());
         Assert.Single(DamageText.instance.m_worldTexts);
 
         target.transform.rotation = Quaternion.Euler(0, 180, 0);
-        target.Damage(HitFromMe(10f));
+        target.Damage(HitBy(Me, 10f));
         Assert.Equal(70f, target.GetHealth());
     }
 
@@ -151,10 +142,8 @@ public class PassiveTests : World
         Patch(Nested("RogueMarkPatch2"), typeof(Plugin.RogueDBPatches.ObjectDBAwake));
         ObjectDB.instance.Awake();
         var target = Creature(new Vector3(0, 0, 2));
-        var hit = new HitData();
-        hit.m_damage.m_damage = 10f;
         target.GetSEMan().AddStatusEffect("Mark");
-        target.Damage(hit);
+        target.Damage(HitBy(null, 10f));
         Assert.Equal(87f, target.GetHealth(), 3);
     }
 

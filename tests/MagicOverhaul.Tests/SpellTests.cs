@@ -20,14 +20,6 @@ public class SpellTests : World
         return go;
     }
 
-    static void Hit(Character target, Character attacker, float damage)
-    {
-        var hit = new HitData();
-        hit.m_damage.m_damage = damage;
-        hit.SetAttacker(attacker);
-        target.Damage(hit);
-    }
-
     // ---- Berserker ----
 
     [Fact]
@@ -152,7 +144,7 @@ public class SpellTests : World
         Assert.True(target.GetSEMan().HaveStatusEffect("SE_ShamanDebuff1"));
         Assert.True(Cooldowns[0] > 0f);
 
-        Hit(Me, target, 30f);
+        Me.Damage(HitBy(target, 30f));
         Assert.Equal(100f, Me.GetHealth());
     }
 
@@ -222,7 +214,7 @@ public class SpellTests : World
         UseClass<Plugin.PALADIN>(Plugin.Class.Paladin);
         var target = Creature(new Vector3(0, 0, 5));
         Cast(3);
-        Hit(Me, target, 40f);
+        Me.Damage(HitBy(target, 40f));
         Assert.Equal(10f, Plugin.PALADIN.Skill4Damage);
 
         Cast(3);

@@ -147,6 +147,14 @@ public abstract class World : IDisposable
     private protected static bool[] EnergyUse => Static<bool[]>("UIHandler", "EnergyUse");
     private protected static bool[] DurationUse => Static<bool[]>("UIHandler", "DurationUse");
     private protected static float[] Cooldowns => Get<float[]>("CurrentCooldowns");
+    private protected static HitData HitBy(Character attacker, float damage)
+    {
+        var hit = new HitData();
+        hit.m_damage.m_damage = damage;
+        hit.SetAttacker(attacker);
+        return hit;
+    }
+
     private protected static void Cast(int slot) => Get<Action<int>>("SpellUse")(slot);
 
     /// <summary>Applies one of the plugin's patch classes until the test ends.</summary>
