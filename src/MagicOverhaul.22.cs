@@ -87,7 +87,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             // True keeps the altar in the build list (AcceptServerMagicSettings).
             pkg.Write(true);
             pkg.Write(JsonData);
-            __instance.m_routedRpc.InvokeRoutedRPC("sendConfig", pkg);
+            __instance.m_routedRpc.InvokeRoutedRPC(ZRoutedRpc.Everybody, "sendConfig", pkg);
             pkg.SetPos(0);
             CacheConfig(0L, pkg);
         }
