@@ -181,13 +181,18 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Monk2Effect, Player.m_localPlayer.transform);
             float iterator = 0f;
             Player.m_localPlayer.m_zanim.SetTrigger("");
+            Vector3 endPos = target.transform.position;
             // Progress advances by the fixed step once per rendered frame, so the leap length in
             // frames is about 0.97 / fixedDeltaTime, roughly 49 frames at the default 0.02; faster
             // frame rates make the leap shorter in real time.
             while (iterator <= 0.97f)
             {
-                // The end point is re-read every frame, so the leap follows a moving target.
-                Vector3 endPos = target.transform.position;
+                // The end point is re-read every frame while the target exists, so the leap
+                // follows a moving target and ends where it was last seen.
+                if (target)
+                {
+                    endPos = target.transform.position;
+                }
                 Vector3 effectDirection = (endPos - Player.m_localPlayer.transform.position).normalized;
                 Player.m_localPlayer.transform.rotation = Quaternion.LookRotation(effectDirection);
                 iterator += Time.fixedDeltaTime;
@@ -211,7 +216,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             }
 
             Transform transform = Player.m_localPlayer.transform;
-            Vector3 vector = target.transform.position - Player.m_localPlayer.transform.position;
+            Vector3 vector = endPos - Player.m_localPlayer.transform.position;
             transform.rotation = Quaternion.LookRotation(vector.normalized);
             // The target may have been destroyed during the leap; Unity's overloaded bool
             // conversion is false for a destroyed object, so damage is applied only to one that
@@ -238,7 +243,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
                 }
             }
 
-            UnityEngine.Object.Instantiate<GameObject>(Monk2Explosion, target.transform.position, Quaternion.identity);
+            UnityEngine.Object.Instantiate<GameObject>(Monk2Explosion, endPos, Quaternion.identity);
             bool flag4 = gameObject;
             if (flag4)
             {

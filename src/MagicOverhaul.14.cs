@@ -47,7 +47,7 @@ namespace MagicOverhaul
                     // hit the player first; it is switched back on before any result is used.
                     bool hitSomething = Physics.Raycast(Camera.main.transform.position, player.GetLookDir(), out var hit, 60f, Script_Layermask);
                     ((Component) Player.m_localPlayer).GetComponent<Collider>().enabled = true;
-                    if (hitSomething && hit.collider && hit.collider.GetComponentInParent<Character>() && hit.collider.GetComponentInParent<Character>() != player && !player.IsBoss())
+                    if (hitSomething && hit.collider && hit.collider.GetComponentInParent<Character>() && hit.collider.GetComponentInParent<Character>() != player && !hit.collider.GetComponentInParent<Character>().IsBoss())
                     {
                         // The configured value for this skill is the maximum teleport distance in
                         // world units; a farther hit shows a message and no cooldown starts.

@@ -255,10 +255,10 @@ namespace MagicOverhaul
             // Single throws if no resource name ends with filename, or if more than one does.
             string resourceName = execAssembly.GetManifestResourceNames().Single(x => x.EndsWith(filename));
 
-            using (var stream = execAssembly.GetManifestResourceStream(resourceName))
-            {
-                return AssetBundle.LoadFromStream(stream);
-            }
+            // The bundle reads its assets from the stream for as long as it is loaded, so the
+            // stream is left open.
+            var stream = execAssembly.GetManifestResourceStream(resourceName);
+            return AssetBundle.LoadFromStream(stream);
         }
         private static void OrderDic()
         {

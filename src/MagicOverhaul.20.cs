@@ -144,10 +144,8 @@ namespace MagicOverhaul
                     int reg = (int)MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
                     for (int i = 0; i < reg; i++)
                     {
-                        // 360 / reg is integer division, so the ring spacing is rounded down: with
-                        // reg = 7 each step is 51 degrees, leaving a 54-degree gap at the end. Any
-                        // count that divides 360 gives an even ring.
-                        Quaternion rotation = Printer.SetParams(0f, 360 / reg * i, 0f, Printer.AwakeProperty);
+                        // Each step is 360 / reg degrees, so the summons form an even ring.
+                        Quaternion rotation = Printer.SetParams(0f, 360f / reg * i, 0f, Printer.AwakeProperty);
                         Vector3 direction = InterceptorParams.SetParams(rotation, Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.CancelProperty), InterceptorParams.ListIndexer);
                         // Each summon is placed 4 units from the caster along the rotated
                         // direction, forming the ring.

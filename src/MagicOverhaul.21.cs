@@ -95,6 +95,11 @@ namespace MagicOverhaul
                         jf.Dispose();
                     }
                     jf = default(Dictionary<GameObject, Vector3>.Enumerator);
+                    // A player that is gone gets no explosion and nothing applied.
+                    if (!Context.SetParams(Player.m_localPlayer, Context.ExcludeProperty))
+                    {
+                        return false;
+                    }
                     UnityEngine.Object.Instantiate<GameObject>(MagicOverhaul.WARLOCK.Warlock1ProjectilExplosion, Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), Account.SetParams(Account.PatchProperty));
                     // The value applied scales with the dictionary size at 0.05 per entry. For
                     // example, 4 entries give 0.2 times the value read from the player, and an

@@ -15,11 +15,10 @@ namespace MagicOverhaul
         {
             static void Postfix(Attack __instance)
             {
-                // Only ammo whose drop prefab is named "MagicOverhaul" can be refunded. Ordinary
-                // arrows never are.
+                // Only ammo that has a drop prefab can be refunded.
                 bool dropping_item_exist =
                     __instance.m_ammoItem != null &&
-                    __instance.m_ammoItem.m_dropPrefab.name == "MagicOverhaul";
+                    __instance.m_ammoItem.m_dropPrefab != null;
 
                 if (!dropping_item_exist)
                     return;

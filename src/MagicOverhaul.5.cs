@@ -153,7 +153,7 @@ namespace MagicOverhaul
                         else
                             aimPos = GameCamera.instance.transform.position + player.GetLookDir() * 1000f;
 
-                        var tornado = UnityEngine.Object.Instantiate(Tornado, player.transform.position + player.transform.forward * 1.2f + Vector3.up * 1.5f, Quaternion.Euler(0, UnityEngine.Random.value * Mathf.PI * 2, 0));
+                        var tornado = UnityEngine.Object.Instantiate(Tornado, player.transform.position + player.transform.forward * 1.2f + Vector3.up * 1.5f, Quaternion.Euler(0, UnityEngine.Random.value * 360f, 0));
                         var prefab = tornado.GetComponent<Projectile>();
 
                         var damage = MagicOverhaul.mainData[MagicOverhaul.Class.Berserker.ToString()].values[indexOf_info];

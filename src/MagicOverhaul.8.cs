@@ -203,7 +203,16 @@ namespace MagicOverhaul
             private static void Postfix(Character __instance, ZSyncAnimation ___m_zanim, Rigidbody ___m_body, float ___m_waterLevel, Vector3 ___m_moveDir)
             {
                 if (!MAGE.WaterWalk || !__instance.InWater() || Player.m_localPlayer != __instance || __instance.IsDead())
+                {
+                    // Water walk switched off, or the body off the water's surface, ends a walk
+                    // in progress, so the player does not stay flying.
+                    if (MAGE.IsInWaterWalk && Player.m_localPlayer == __instance && (!MAGE.WaterWalk || !(___m_waterLevel + 0.08f > __instance.transform.position.y)))
+                    {
+                        MAGE.IsInWaterWalk = false;
+                        __instance.m_flying = false;
+                    }
                     return;
+                }
 
                 // Water walking applies only while the body is less than 0.08 above the water
                 // surface or below it. Otherwise the flag and flying are cleared, so normal

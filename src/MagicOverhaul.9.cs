@@ -233,7 +233,7 @@ namespace MagicOverhaul
 
                     float dmg = mainData[Class.Mage.ToString()].values[length_setup];
                     component.m_damage.m_frost = CancelDic(dmg, length_setup);
-                    component.m_statusEffect = "Burning";
+                    component.m_statusEffect = "SE_MageSlow";
 
                     // The bolt flies at 12 units per second toward the target.
                     var velocity = (target - shoot.transform.position).normalized * 12f;

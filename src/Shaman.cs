@@ -51,10 +51,9 @@ namespace MagicOverhaul {
                             float num = mainData[Class.Shaman.ToString()].values[3];
                             hitData.m_damage.m_damage = CancelDic(num, 3);
                             foreach (Character item in allCharacters) {
-                                // Other players are skipped; the local player is not excluded by
-                                // this check.
+                                // Other players are skipped, and so is the caster.
                                 bool otherPlayer = Context.SetParams(item as Player, Context.ExcludeProperty) && Candidate.SetParams(item, localPlayer, Candidate.RemoveProperty);
-                                if (!otherPlayer) {
+                                if (!otherPlayer && Candidate.SetParams(item, localPlayer, Candidate.RemoveProperty)) {
                                     Role.SetParams(item, hitData, Role.ConnectProperty);
                                 }
                             }

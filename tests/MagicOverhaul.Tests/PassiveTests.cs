@@ -151,7 +151,7 @@ public class PassiveTests : World
     public void ArcherAmmoIsRefundedOnlyForTheArcher()
     {
         Patch(Nested("USEAMMO"));
-        var arrows = new ItemDrop.ItemData { m_stack = 10, m_dropPrefab = new GameObject("MagicOverhaul") };
+        var arrows = new ItemDrop.ItemData { m_stack = 10, m_dropPrefab = new GameObject("ArrowWood") };
         var attack = new Attack { m_character = Me, m_weapon = new ItemDrop.ItemData(), m_ammoItem = arrows };
         attack.OnAttackTrigger();
         Assert.Equal(9, arrows.m_stack);
@@ -215,11 +215,20 @@ public class PassiveTests : World
         Me.m_waterLevel = 1f;
         Plugin.MAGE.WaterWalk = true;
         Frames(0.04f);
-        Plugin.MAGE.WaterWalk = false;
         Assert.Equal(1f, Me.transform.position.y, 3);
         Assert.True(Me.m_flying);
         Assert.True(Me.m_zanim.m_bools[Character.onGround]);
-        Plugin.MAGE.IsInWaterWalk = false;
+
+        // Leaving the water, or switching water walk off on it, ends the walk.
+        Me.m_waterLevel = -10000f;
+        Frames(0.02f);
+        Assert.False(Me.m_flying);
+        Me.m_waterLevel = 2f;
+        Frames(0.02f);
+        Plugin.MAGE.WaterWalk = false;
+        Frames(0.02f);
+        Assert.False(Me.m_flying);
+        Assert.False(Plugin.MAGE.IsInWaterWalk);
     }
 
     [Fact]

@@ -79,12 +79,15 @@ public class SpellTests : World
     [Fact]
     public void MageFrostBoltDamagesWithFrost()
     {
+        Patch(typeof(Plugin.MageDBPatches.ObjectDBAwake));
+        ObjectDB.instance.Awake();
         Prefab("Mage2Projectile", typeof(Projectile));
         UseClass<Plugin.MAGE>(Plugin.Class.Mage);
         var target = Creature(new Vector3(0, 0, 8));
         Cast(1);
         Frames(1.5f);
         Assert.Equal(60f, target.GetHealth());
+        Assert.True(target.GetSEMan().HaveStatusEffect("SE_MageSlow"));
     }
 
     [Fact]
@@ -180,6 +183,7 @@ public class SpellTests : World
         Cast(3);
         Frames(1.1f);
         Assert.Equal(85f, target.GetHealth());
+        Assert.Equal(100f, Me.GetHealth());
 
         Cast(3);
         Frames(0.04f);
@@ -291,15 +295,22 @@ public class SpellTests : World
     // ---- Ninja and Druid (their Awake stops at a hidden string) ----
 
     [Fact]
-    public void NinjaBlinksBehindHisTarget()
+    public void NinjaBlinksBehindHisTargetButNotBehindABoss()
     {
         Plugin.NINJA.NinjutsuEffect3 = Prefab("NinjutsuEffect3");
         var ninja = UseClass<Plugin.NINJA>(Plugin.Class.Ninja);
-        Creature(new Vector3(0, 0, 10));
+        var target = Creature(new Vector3(0, 0, 10));
         ninja.Use(1);
         Assert.Equal(new Vector3(0, 0, 13), Me.transform.position);
         Assert.Equal(180f, Me.transform.rotation.eulerAngles.y, 1);
         Assert.True(Cooldowns[1] > 0f);
+
+        Me.transform.position = Vector3.zero;
+        Me.transform.rotation = Quaternion.identity;
+        target.m_boss = true;
+        // The refusal's message is a hidden string.
+        Assert.Throws<System.NotSupportedException>(() => ninja.Use(1));
+        Assert.Equal(Vector3.zero, Me.transform.position);
     }
 
     [Fact]
