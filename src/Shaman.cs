@@ -51,9 +51,8 @@ namespace MagicOverhaul {
                             float num = mainData[Class.Shaman.ToString()].values[3];
                             hitData.m_damage.m_damage = CancelDic(num, 3);
                             foreach (Character item in allCharacters) {
-                                // Other players are skipped, and so is the caster.
-                                bool otherPlayer = Context.SetParams(item as Player, Context.ExcludeProperty) && Candidate.SetParams(item, localPlayer, Candidate.RemoveProperty);
-                                if (!otherPlayer && Candidate.SetParams(item, localPlayer, Candidate.RemoveProperty)) {
+                                // Players are skipped, the caster among them.
+                                if (!Context.SetParams(item as Player, Context.ExcludeProperty)) {
                                     Role.SetParams(item, hitData, Role.ConnectProperty);
                                 }
                             }
