@@ -27,10 +27,10 @@ namespace MagicOverhaul
         internal static class Symc
         {
             internal static string hiddenKey => Sth.msInStealth;
-            internal static string theUser => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41270);
-            internal static string animatorKey => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41320);
-            internal static string pointer => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41336);
-            internal static string blockHandler => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41358);
+            internal static string theUser => RuntimeSupport.HiddenStrings.MoveWriter(41270);
+            internal static string animatorKey => RuntimeSupport.HiddenStrings.MoveWriter(41320);
+            internal static string pointer => RuntimeSupport.HiddenStrings.MoveWriter(41336);
+            internal static string blockHandler => RuntimeSupport.HiddenStrings.MoveWriter(41358);
             internal static string itemKey;
             internal static string mappingTable;
             internal static string hashData;

@@ -35,9 +35,9 @@ namespace MagicOverhaul
               he = Player.m_localPlayer;
               // The same RPC is sent with true when the flight ends, so every client sees the pair
               // as a matched on/off.
-              he.m_nview.InvokeRPC(ZNetView.Everybody, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41270), new object[] { false });
+              he.m_nview.InvokeRPC(ZNetView.Everybody, RuntimeSupport.HiddenStrings.MoveWriter(41270), new object[] { false });
               GetterParams.SetParams(he.m_nview.m_zdo, nameof(msInStealth), true, GetterParams.InvokeIndexer);
-              he.m_zanim.SetTrigger(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(2768));
+              he.m_zanim.SetTrigger(RuntimeSupport.HiddenStrings.MoveWriter(2768));
               Object.Instantiate<GameObject>(Druid4Explosion, he.transform.position + Vector3.up, Quaternion.identity);
               hf = Object.Instantiate<GameObject>(Druid4Raven, he.transform.position + Vector3.up, Quaternion.LookRotation(Strategy.SetParams(Strategy.QueryProperty).transform.forward));
 
@@ -65,23 +65,23 @@ namespace MagicOverhaul
 
           // Speed is doubled (16 instead of 8) while the first checked input is held. For example,
           // 8 units/s at 0.02 s per frame gives 0.16 units per frame.
-          hj = Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41644), Definition.RunProperty) ? 16f : 8f;
+          hj = Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41644), Definition.RunProperty) ? 16f : 8f;
 
-          if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41206), Definition.RunProperty))
+          if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41206), Definition.RunProperty))
           {
             hh += hi * hj * Time.deltaTime;
           }
-          if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41236), Definition.RunProperty))
+          if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41236), Definition.RunProperty))
           {
             hh -= hi * hj * Time.deltaTime;
           }
-          if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41654), Definition.RunProperty))
+          if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41654), Definition.RunProperty))
           {
             // A 1:2 blend of down and forward tilts the nose about 27 degrees while descending.
             hf.transform.rotation = Quaternion.LookRotation(-hf.transform.up + hf.transform.forward * 2f);
             hh.y -= hj * Time.deltaTime;
           }
-          if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39936), Definition.RunProperty))
+          if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(39936), Definition.RunProperty))
           {
             hf.transform.rotation = Quaternion.LookRotation(hf.transform.up + hf.transform.forward * 2f);
             hh.y += hj * Time.deltaTime;
@@ -146,7 +146,7 @@ namespace MagicOverhaul
           he.m_body.useGravity = true;
           he.m_lastGroundTouch = 0f;
           he.m_maxAirAltitude = 0f;
-          he.m_nview.InvokeRPC(ZNetView.Everybody, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41270), new object[] { true });
+          he.m_nview.InvokeRPC(ZNetView.Everybody, RuntimeSupport.HiddenStrings.MoveWriter(41270), new object[] { true });
           Object.Instantiate<GameObject>(Druid4Explosion, he.transform.position, Quaternion.identity);
           // The raven is removed only if it still exists.
           if (hf != null)

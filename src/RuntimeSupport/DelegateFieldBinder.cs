@@ -1,9 +1,8 @@
-using OJb1Xm81PPD0MuZywG;
 using System;
 using System.Reflection;
 using UnityEngine;
 
-namespace jtWUE0pGxq2KPartIr
+namespace RuntimeSupport
 {
 	internal class DelegateFieldBinder
 	{
@@ -40,8 +39,8 @@ namespace jtWUE0pGxq2KPartIr
 
 		public DelegateFieldBinder()
 		{
-			OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.CalculateWriter();
-			YDjW3SJHMFLmdTf4qE.EueXvyu77miQ6J57Hl.AssetField();
+			RuntimeSupport.HiddenStrings.CalculateWriter();
+			RuntimeSupport.RuntimeState.AssetField();
 		}
 
 		internal delegate void ObjectHandler(object o);

@@ -126,7 +126,7 @@ namespace MagicOverhaul
                 }
                 // Applies only to the unarmed weapon or to items whose shared name passes the
                 // Template check.
-                if (__instance != Player.m_localPlayer.m_unarmedWeapon.m_itemData && Template.SetParams(__instance.m_shared.m_name, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40536), Template.SetupIndexer))
+                if (__instance != Player.m_localPlayer.m_unarmedWeapon.m_itemData && Template.SetParams(__instance.m_shared.m_name, RuntimeSupport.HiddenStrings.MoveWriter(40536), Template.SetupIndexer))
                 {
                     return;
                 }

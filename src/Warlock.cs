@@ -12,7 +12,7 @@ namespace MagicOverhaul
             {
                 Warlock4EffectOnPlayer = new GameObject[2];
                 HealthMinus = 20f;
-                Script_Layermask = Server.SetParams(new string[] { OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39028), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39010) }, Server.InvokeProperty);
+                Script_Layermask = Server.SetParams(new string[] { RuntimeSupport.HiddenStrings.MoveWriter(39028), RuntimeSupport.HiddenStrings.MoveWriter(39010) }, Server.InvokeProperty);
             }
 
             /// <summary>
@@ -107,7 +107,7 @@ namespace MagicOverhaul
                     bool Usable = RayCastStatus && Context.SetParams(Stub.SetParams(ref raycastHit, Stub.ReflectProperty), Context.ExcludeProperty) && !Struct.SetParams(player, Struct.CloneProperty);
                     if (!Usable)
                     {
-                        Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38764), 0, null);
+                        Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, RuntimeSupport.HiddenStrings.MoveWriter(38764), 0, null);
                         return;
                     }
                     Vector3 hitdestroyPos = Utils.SetParams(ref raycastHit, Utils.DestroyProperty);
@@ -136,7 +136,7 @@ namespace MagicOverhaul
                 bool is_3 = key_Y == 2;
                 if (is_3)
                 {
-                    GameObject summonPrefab = Page.SetParams(Attr.SetParams(Attr.CalculateParams), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41834), Page.CompareParams);
+                    GameObject summonPrefab = Page.SetParams(Attr.SetParams(Attr.CalculateParams), RuntimeSupport.HiddenStrings.MoveWriter(41834), Page.CompareParams);
                     UnityEngine.Object.Instantiate<GameObject>(Warlock3AOE, Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), Account.SetParams(Account.PatchProperty));
                     // The configured value is cast to int and used as the summon count; a
                     // fractional value is truncated, and zero or less spawns nothing but still
@@ -187,13 +187,13 @@ namespace MagicOverhaul
                 }
                 else
                 {
-                    Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41848), 0, null);
+                    Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, RuntimeSupport.HiddenStrings.MoveWriter(41848), 0, null);
                 }
             }
 
             private void Awake()
             {
-                Warlock4Effect = asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42088));
+                Warlock4Effect = asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(42088));
                 Warlock4Explosion = asset.LoadAsset<GameObject>("Warlock4ExplosionAOE");
                 Warlock4Field = asset.LoadAsset<GameObject>("Warlock4Field");
                 Warlock1Projectile = asset.LoadAsset<GameObject>("Warlock1Projectile");

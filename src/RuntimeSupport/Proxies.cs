@@ -9,20 +9,20 @@ using System.Reflection;
 using System.Linq;
 using LitJson;
 
-namespace YDjW3SJHMFLmdTf4qE
+namespace RuntimeSupport
 {
     /// <summary>
     /// Runtime state holder. It reads only the static DeleteField, which nothing here assigns, so
     /// it stays null until other code sets it.
     /// </summary>
-    internal class EueXvyu77miQ6J57Hl
+    internal class RuntimeState
     {
         static private bool isInitialized;
         /// <summary>
         /// Shared instance slot. DefineField and EnableField both read it, so a value set here is
         /// seen by every caller.
         /// </summary>
-        internal static EueXvyu77miQ6J57Hl DeleteField;
+        internal static RuntimeState DeleteField;
         internal static void AssetField()
         {
             int count;
@@ -37,7 +37,7 @@ namespace YDjW3SJHMFLmdTf4qE
         /// <summary>
         /// Returns the stored instance as is, which is null until something assigns DeleteField.
         /// </summary>
-        internal static EueXvyu77miQ6J57Hl EnableField() { return DeleteField; }
+        internal static RuntimeState EnableField() { return DeleteField; }
     }
 }
 namespace LitJson
@@ -1612,13 +1612,13 @@ internal sealed class WriterParams
 {
     internal static WriterParams ReadSystem;
 }
-namespace OJb1Xm81PPD0MuZywG
+namespace RuntimeSupport
 {
     /// <summary>
     /// The string decoder of the obfuscated build. Its string table is not part of this source, so
     /// every key it is asked for throws NotSupportedException naming that key.
     /// </summary>
-    internal class amky0qZNpKlJBbq1Wb
+    internal class HiddenStrings
     {
         internal static string MoveWriter(int key) => throw new NotSupportedException("Hidden string " + key + ": the decoder's string table is not part of this source.");
 
@@ -1629,7 +1629,7 @@ namespace OJb1Xm81PPD0MuZywG
 /// <summary>Second name of the string decoder: it hands on to MoveWriter, whose table is not part of this source.</summary>
 internal static class Manger
 {
-    internal static string Doer(int key) => OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(key);
+    internal static string Doer(int key) => RuntimeSupport.HiddenStrings.MoveWriter(key);
 }
 /// <summary>
 /// The long-keyed string decoder of the obfuscated build. Its string table is not part of this

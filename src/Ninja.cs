@@ -22,7 +22,7 @@ namespace MagicOverhaul
                 if (!player) return;
                 if (no__last == 0)
                 {
-                    var castSound = Base.SoundDic[OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40776)];
+                    var castSound = Base.SoundDic[RuntimeSupport.HiddenStrings.MoveWriter(40776)];
                     var castPosition = player.transform.position;
                     var castInstance = UnityEngine.Object.Instantiate(castSound, castPosition, Quaternion.identity, player.transform);
                     var destruction = castInstance.AddComponent<TimedDestruction>();
@@ -30,7 +30,7 @@ namespace MagicOverhaul
                     // the second instance is not given a timed destruction here.
                     destruction.Trigger(4f);
 
-                    var secondSound = Base.SoundDic[OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40828)];
+                    var secondSound = Base.SoundDic[RuntimeSupport.HiddenStrings.MoveWriter(40828)];
                     UnityEngine.Object.Instantiate(secondSound, player.transform.position, Quaternion.identity, player.transform);
                     var spellValue = mainData[Class.Ninja.ToString()].values[no__last];
                     // The heal scales linearly with skill level: at a skill of 50 and a derived
@@ -53,7 +53,7 @@ namespace MagicOverhaul
                         // world units; a farther hit shows a message and no cooldown starts.
                         if (Vector3.Distance(hit.transform.position, player.transform.position) > mainData[Class.Ninja.ToString()].values[no__last])
                         {
-                            MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38764));
+                            MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, RuntimeSupport.HiddenStrings.MoveWriter(38764));
                             return;
                         }
 
@@ -92,7 +92,7 @@ namespace MagicOverhaul
                     }
                     else
                     {
-                        MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39154));
+                        MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, RuntimeSupport.HiddenStrings.MoveWriter(39154));
                     }
                 }
                 
@@ -107,7 +107,7 @@ namespace MagicOverhaul
                         // set burning, so other players and the caster are left out.
                         if (Vector3.Distance(character.transform.position, Player.m_localPlayer.transform.position) <= range && character.m_faction != Character.Faction.Players)
                         {
-                            var statusEffect = character.GetSEMan().AddStatusEffect(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40730), true);
+                            var statusEffect = character.GetSEMan().AddStatusEffect(RuntimeSupport.HiddenStrings.MoveWriter(40730), true);
                             var burnValue = mainData[Class.Ninja.ToString()].values[no__last];
                             ((SE_Burning) statusEffect).m_damage.m_fire = CancelDic(burnValue, no__last);
                         }
@@ -134,12 +134,12 @@ namespace MagicOverhaul
 
             public void Awake()
             {
-                NinjutsuEffect1 = asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40864));
-                NinjutsuEffect2 = asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40920));
-                NinjutsuEffect3 = asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40986));
-                NinjutsuEffect4 = asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41030));
-                NinjutsuEffect5 = asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41088));
-                icon = asset.LoadAsset<Sprite>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41130));
+                NinjutsuEffect1 = asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(40864));
+                NinjutsuEffect2 = asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(40920));
+                NinjutsuEffect3 = asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(40986));
+                NinjutsuEffect4 = asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41030));
+                NinjutsuEffect5 = asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41088));
+                icon = asset.LoadAsset<Sprite>(RuntimeSupport.HiddenStrings.MoveWriter(41130));
                 // Subscribing here means every SpellUse raised while this component exists reaches
                 // Use, which filters by class itself.
                 SpellUse += Use;

@@ -142,7 +142,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         private static void Postfix()
         {
             // The class chosen at the altar is kept with the player's data; it is read back first.
-            if (Player.m_localPlayer.m_knownTexts.TryGetValue(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42730), out var classIndex))
+            if (Player.m_localPlayer.m_knownTexts.TryGetValue(RuntimeSupport.HiddenStrings.MoveWriter(42730), out var classIndex))
             {
                 CurrentClass = (Class)int.Parse(classIndex);
                 UIHandler.ResetWrapper();

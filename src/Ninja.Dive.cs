@@ -93,25 +93,25 @@ namespace MagicOverhaul
                         Vector3 target = Client.SetParams(Callback.SetParams(player, Callback.LogoutParams), Client.VisitProperty);
                         Vector3 probe = Client.SetParams(Callback.SetParams(player, Callback.LogoutParams), Client.VisitProperty);
 
-                        if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41206), Definition.RunProperty))
+                        if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41206), Definition.RunProperty))
                         {
                             target = Info.SetParams(target, Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.CancelProperty), speed, Iterator.ChangeProperty), Info.ResolveProperty);
                             probe = Info.SetParams(probe, Iterator.SetParams(Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.CancelProperty), 0.3f, Iterator.ChangeProperty), 14f, Iterator.ChangeProperty), Info.ResolveProperty);
                         }
 
-                        if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41224), Definition.RunProperty))
+                        if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41224), Definition.RunProperty))
                         {
                             target = Info.SetParams(target, Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.EnableIndexer), -speed, Iterator.ChangeProperty), Info.ResolveProperty);
                             probe = Info.SetParams(probe, Iterator.SetParams(Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.EnableIndexer), -0.3f, Iterator.ChangeProperty), 14f, Iterator.ChangeProperty), Info.ResolveProperty);
                         }
 
-                        if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41236), Definition.RunProperty))
+                        if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41236), Definition.RunProperty))
                         {
                             target = Info.SetParams(target, Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.CancelProperty), -speed, Iterator.ChangeProperty), Info.ResolveProperty);
                             probe = Info.SetParams(probe, Iterator.SetParams(Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.CancelProperty), -0.3f, Iterator.ChangeProperty), 14f, Iterator.ChangeProperty), Info.ResolveProperty);
                         }
 
-                        if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41256), Definition.RunProperty))
+                        if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41256), Definition.RunProperty))
                         {
                             target = Info.SetParams(target, Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.EnableIndexer), speed, Iterator.ChangeProperty), Info.ResolveProperty);
                             probe = Info.SetParams(probe, Iterator.SetParams(Iterator.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.EnableIndexer), 0.3f, Iterator.ChangeProperty), 14f, Iterator.ChangeProperty), Info.ResolveProperty);

@@ -185,7 +185,7 @@ namespace MagicOverhaul
                     Player.m_localPlayer.GetComponent<VisEquipment>().m_leftHand);
                 Bridge.SetParams(
                     global::Config.SetParams(
-                        Map.SetParams(leftFists.transform, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40716),
+                        Map.SetParams(leftFists.transform, RuntimeSupport.HiddenStrings.MoveWriter(40716),
                             Map.LogoutProperty), global::Config.MoveProperty), true, Bridge.ConnectIndexer);
                 GameObject rightFists = UnityEngine.Object.Instantiate(MONK.Monk4Fists,
                     Player.m_localPlayer.GetComponent<VisEquipment>().m_rightHand);
@@ -332,13 +332,13 @@ namespace MagicOverhaul
                 // static constructor, from seven layer names.
                 Script_Layermask2 = LayerMask.GetMask(new string[7]
                 {
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39398),
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39420),
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39454),
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39484),
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39046),
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39060),
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(39010)
+                    RuntimeSupport.HiddenStrings.MoveWriter(39398),
+                    RuntimeSupport.HiddenStrings.MoveWriter(39420),
+                    RuntimeSupport.HiddenStrings.MoveWriter(39454),
+                    RuntimeSupport.HiddenStrings.MoveWriter(39484),
+                    RuntimeSupport.HiddenStrings.MoveWriter(39046),
+                    RuntimeSupport.HiddenStrings.MoveWriter(39060),
+                    RuntimeSupport.HiddenStrings.MoveWriter(39010)
                 });
             }
 

@@ -40,7 +40,7 @@ namespace MagicOverhaul
                     var targets = Player.GetAllPlayers().Where(local.InitDic).ToList();
                     foreach (var target in targets)
                     {
-                        Reg.SetParams(Mapper.SetParams(target, Mapper.PopIndexer), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41358), false, Reg.LogoutIndexer);
+                        Reg.SetParams(Mapper.SetParams(target, Mapper.PopIndexer), RuntimeSupport.HiddenStrings.MoveWriter(41358), false, Reg.LogoutIndexer);
                     }
                     MagicOverhaul.SpellCooldown?.Invoke(paramPosition);
                 }
@@ -63,7 +63,7 @@ namespace MagicOverhaul
                     // values must hold at least four entries for positions 0 to 3.
                     float damage = MagicOverhaul.mainData[MagicOverhaul.Class.Druid.ToString()].values[paramPosition];
                     projectile.m_damage.m_damage = MagicOverhaul.CancelDic(damage, paramPosition);
-                    projectile.m_statusEffect = OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41336);
+                    projectile.m_statusEffect = RuntimeSupport.HiddenStrings.MoveWriter(41336);
                     // Normalising then scaling gives a fixed speed of 16 regardless of target
                     // distance.
                     var dir = (target - projectileObject.transform.position).normalized * 16f;
@@ -110,13 +110,13 @@ namespace MagicOverhaul
 
             public void Awake()
             {
-                Druid2Projectile = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41456));
-                Druid2Effect = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41492));
-                Druid4Explosion = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41520));
-                Druid4Raven = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41554));
-                Druid3Projectile = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41580));
-                Druid3Impact = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41616));
-                Druid1Buff = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41432));
+                Druid2Projectile = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41456));
+                Druid2Effect = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41492));
+                Druid4Explosion = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41520));
+                Druid4Raven = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41554));
+                Druid3Projectile = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41580));
+                Druid3Impact = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41616));
+                Druid1Buff = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(41432));
 
                 // Use runs only after this subscription, so the assets loaded above are in place
                 // before any cast.

@@ -101,7 +101,7 @@ namespace MagicOverhaul
                     {
                         continue;
                     }
-                    Reg.SetParams(Mapper.SetParams(effectedCharacter, Mapper.PopIndexer), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(40262), false, Reg.LogoutIndexer);
+                    Reg.SetParams(Mapper.SetParams(effectedCharacter, Mapper.PopIndexer), RuntimeSupport.HiddenStrings.MoveWriter(40262), false, Reg.LogoutIndexer);
                 }
             }
         }

@@ -28,7 +28,7 @@ namespace MagicOverhaul
             // the Remove.
             if (!firstrun)
             {
-                var ItemAvailableForAltar = ObjectDB.instance.GetItemPrefab(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(2792)).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+                var ItemAvailableForAltar = ObjectDB.instance.GetItemPrefab(RuntimeSupport.HiddenStrings.MoveWriter(2792)).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
                 if (ItemAvailableForAltar.m_pieces.Contains(ALTAR))
                 {
                     ItemAvailableForAltar.m_pieces.Remove(ALTAR);
@@ -133,19 +133,19 @@ namespace MagicOverhaul
         {
             // _thistype is assigned right after Config and before any other step, because the
             // static server handler calls through it.
-            Config = new ConfigFile(Path.Combine(Paths.GameRootPath, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(17954)), true);
+            Config = new ConfigFile(Path.Combine(Paths.GameRootPath, RuntimeSupport.HiddenStrings.MoveWriter(17954)), true);
             _thistype = this;
 
             // The embedded library is loaded before anything that may depend on its types. A
             // single Read call is assumed to fill the whole buffer.
-            var embeddedStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18004));
+            var embeddedStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(RuntimeSupport.HiddenStrings.MoveWriter(18004));
             var rawAssembly = new byte[embeddedStream.Length];
             embeddedStream.Read(rawAssembly, 0, rawAssembly.Length);
             Assembly.Load(rawAssembly);
             embeddedStream.Close();
 
-            var cfgfile = Path.Combine(Paths.GameRootPath, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18094));
-            _localizeFile = Path.Combine(cfgfile, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18148));
+            var cfgfile = Path.Combine(Paths.GameRootPath, RuntimeSupport.HiddenStrings.MoveWriter(18094));
+            _localizeFile = Path.Combine(cfgfile, RuntimeSupport.HiddenStrings.MoveWriter(18148));
             if (!Directory.Exists(cfgfile))
             {
                 Directory.CreateDirectory(cfgfile);
@@ -156,24 +156,24 @@ namespace MagicOverhaul
             if (flag)
             {
                 File.Create(_localizeFile).Close();
-                File.WriteAllBytes(_localizeFile, Convert.FromBase64String(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(18222)));
+                File.WriteAllBytes(_localizeFile, Convert.FromBase64String(RuntimeSupport.HiddenStrings.MoveWriter(18222)));
             }
 
             var _consoleList = File.ReadAllLines(_localizeFile).ToList();
             var language = Localization.instance.GetSelectedLanguage();
             // If the selected language has no header line, a fixed fallback language is used
             // instead.
-            if (!_consoleList.Contains(string.Concat(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38370), language, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38376))))
+            if (!_consoleList.Contains(string.Concat(RuntimeSupport.HiddenStrings.MoveWriter(38370), language, RuntimeSupport.HiddenStrings.MoveWriter(38376))))
             {
-                language = OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38382);
+                language = RuntimeSupport.HiddenStrings.MoveWriter(38382);
             }
             // If the fallback header is also absent, IndexOf returns -1 and index becomes 0, so
             // parsing starts at the top of the file.
-            int index = _consoleList.IndexOf(string.Concat(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38370), language, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38376))) + 1;
+            int index = _consoleList.IndexOf(string.Concat(RuntimeSupport.HiddenStrings.MoveWriter(38370), language, RuntimeSupport.HiddenStrings.MoveWriter(38376))) + 1;
             // Reads key=value lines until a blank line, the next section header, or the end of the
             // file. A line with no '=' throws on part[1]. A duplicate key throws from
             // Dictionary.Add.
-            while (index < _consoleList.Count && !string.IsNullOrEmpty(_consoleList[index]) && !_consoleList[index].StartsWith(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38370)))
+            while (index < _consoleList.Count && !string.IsNullOrEmpty(_consoleList[index]) && !_consoleList[index].StartsWith(RuntimeSupport.HiddenStrings.MoveWriter(38370)))
             {
                 var part = _consoleList[index].Split(new char[] { '=' });
                 var part0 = part[0].Trim(new char[] { ' ' });
@@ -192,18 +192,18 @@ namespace MagicOverhaul
             // Manacost, Cooldowns and values arrays.
             for (int i = 0; i < 4; i++)
             {
-                SpellHotkey[i] = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38400), string.Format(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38418), i + 1), defaultHotkeys[i], OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38438));
+                SpellHotkey[i] = Config.Bind(RuntimeSupport.HiddenStrings.MoveWriter(38400), string.Format(RuntimeSupport.HiddenStrings.MoveWriter(38418), i + 1), defaultHotkeys[i], RuntimeSupport.HiddenStrings.MoveWriter(38438));
             }
-            UseAltHotkey = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38400), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38454), true);
-            UIx = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38486), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38512), 330, "");
-            UIy = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38486), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38518), 140, "");
-            UIscaleX = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38524), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38544), 1f, "");
-            UIscaleY = Config.Bind(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38524), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38560), 1f, "");
+            UseAltHotkey = Config.Bind(RuntimeSupport.HiddenStrings.MoveWriter(38400), RuntimeSupport.HiddenStrings.MoveWriter(38454), true);
+            UIx = Config.Bind(RuntimeSupport.HiddenStrings.MoveWriter(38486), RuntimeSupport.HiddenStrings.MoveWriter(38512), 330, "");
+            UIy = Config.Bind(RuntimeSupport.HiddenStrings.MoveWriter(38486), RuntimeSupport.HiddenStrings.MoveWriter(38518), 140, "");
+            UIscaleX = Config.Bind(RuntimeSupport.HiddenStrings.MoveWriter(38524), RuntimeSupport.HiddenStrings.MoveWriter(38544), 1f, "");
+            UIscaleY = Config.Bind(RuntimeSupport.HiddenStrings.MoveWriter(38524), RuntimeSupport.HiddenStrings.MoveWriter(38560), 1f, "");
 
             CurrentClass = Class.NONE;
             // The asset bundle must be loaded before OrderDic and the audio setup, which load from
             // it.
-            asset = ResolveDic(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38576));
+            asset = ResolveDic(RuntimeSupport.HiddenStrings.MoveWriter(38576));
             OrderDic();
             WriteDic();
             // Local defaults fill mainData until the server sends its own settings.
@@ -225,7 +225,7 @@ namespace MagicOverhaul
             }
 
             AUsrc = new GameObject().AddComponent<AudioSource>();
-            AUsrc.clip = asset.LoadAsset<AudioClip>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38594));
+            AUsrc.clip = asset.LoadAsset<AudioClip>(RuntimeSupport.HiddenStrings.MoveWriter(38594));
             // Doppler, 3D blend, reverb and effects are all disabled, so both sources play as flat
             // 2D UI sounds.
             AUsrc.dopplerLevel = 0f;
@@ -233,7 +233,7 @@ namespace MagicOverhaul
             AUsrc.bypassReverbZones = true;
             AUsrc.bypassEffects = true;
             AUtypesrc = new GameObject().AddComponent<AudioSource>();
-            MagicOverhaul.CLPTEST = asset.LoadAsset<AudioClip>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38614));
+            MagicOverhaul.CLPTEST = asset.LoadAsset<AudioClip>(RuntimeSupport.HiddenStrings.MoveWriter(38614));
             AUtypesrc.clip = MagicOverhaul.CLPTEST;
             AUtypesrc.dopplerLevel = 0f;
             AUtypesrc.spatialBlend = 0f;
@@ -262,8 +262,8 @@ namespace MagicOverhaul
         }
         private static void OrderDic()
         {
-            ALTAR = MagicOverhaul.asset.LoadAsset<GameObject>(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38642));
-            MagicOverhaul.ALTAR.transform.Find(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(38668)).gameObject.AddComponent<AltarClass>();
+            ALTAR = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(38642));
+            MagicOverhaul.ALTAR.transform.Find(RuntimeSupport.HiddenStrings.MoveWriter(38668)).gameObject.AddComponent<AltarClass>();
         }
 
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using BepInEx;
 using UnityEngine;
 using UnityEngine.UI;
-using YDjW3SJHMFLmdTf4qE;
+using RuntimeSupport;
 
 namespace MagicOverhaul
 {
@@ -67,13 +67,13 @@ namespace MagicOverhaul
                 // which one follows the new flag value.
                 if (UseAltHotkey.Value)
                 {
-                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(45554), Map.LogoutProperty), global::Config.MoveProperty), true, Bridge.ConnectIndexer);
-                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(45566), Map.LogoutProperty), global::Config.MoveProperty), false, Bridge.ConnectIndexer);
+                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, RuntimeSupport.HiddenStrings.MoveWriter(45554), Map.LogoutProperty), global::Config.MoveProperty), true, Bridge.ConnectIndexer);
+                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, RuntimeSupport.HiddenStrings.MoveWriter(45566), Map.LogoutProperty), global::Config.MoveProperty), false, Bridge.ConnectIndexer);
                 }
                 else
                 {
-                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(45554), Map.LogoutProperty), global::Config.MoveProperty), false, Bridge.ConnectIndexer);
-                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(45566), Map.LogoutProperty), global::Config.MoveProperty), true, Bridge.ConnectIndexer);
+                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, RuntimeSupport.HiddenStrings.MoveWriter(45554), Map.LogoutProperty), global::Config.MoveProperty), false, Bridge.ConnectIndexer);
+                    Bridge.SetParams(global::Config.SetParams(Map.SetParams(AltKeyButton, RuntimeSupport.HiddenStrings.MoveWriter(45566), Map.LogoutProperty), global::Config.MoveProperty), true, Bridge.ConnectIndexer);
                 }
             }
             /// <summary>
@@ -109,7 +109,7 @@ namespace MagicOverhaul
                 // fails, the class changes for free.
                 Player player = Player.m_localPlayer;
                 string neededItem = mainData[ChooseClass.ToString()].NeededItem;
-                if (Template.SetParams(neededItem, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(2808), Template.SetupIndexer))
+                if (Template.SetParams(neededItem, RuntimeSupport.HiddenStrings.MoveWriter(2808), Template.SetupIndexer))
                 {
                     string itemName = null;
                     // The item's display name comes from its prefab's ItemDrop. If the prefab or
@@ -130,7 +130,7 @@ namespace MagicOverhaul
                         // panel is closed and the class is left unchanged.
                         if (StatusParams.SetParams(ParserParams.SetParams(player, ParserParams.NewSingleton), itemName, StatusParams.InvokeSingleton) <= 0)
                         {
-                            Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, Instance.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(45916), DicParams.SetParams(Listener.SetParams(Listener.ViewParams), itemName, DicParams.RemoveIndexer), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(45990), Instance.LoginParams));
+                            Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, Instance.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(45916), DicParams.SetParams(Listener.SetParams(Listener.ViewParams), itemName, DicParams.RemoveIndexer), RuntimeSupport.HiddenStrings.MoveWriter(45990), Instance.LoginParams));
                             SetupWrapper();
                             return;
                         }
@@ -148,18 +148,18 @@ namespace MagicOverhaul
                 UnityEngine.Object.Instantiate<GameObject>(ChangeClassEffect, Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams));
                 Algo.SetParams(_thistype.Config, Algo.CustomizeSingleton);
                 Product.SetParams(((Character)player).m_animator, ClassControllers[(int)CurrentClass], Product.PrepareParams);
-                ConfigurationParams.SetParams(((Character)player).m_nview.m_zdo, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42188), (int)CurrentClass, ConfigurationParams.CalcSingleton);
+                ConfigurationParams.SetParams(((Character)player).m_nview.m_zdo, RuntimeSupport.HiddenStrings.MoveWriter(42188), (int)CurrentClass, ConfigurationParams.CalcSingleton);
 
                 // The package carries the player value from Producer followed by the class index,
                 // and is sent to everybody so other clients can apply the change.
                 ZPackage package = new ZPackage();
                 Specification.SetParams(package, Producer.SetParams(Player.m_localPlayer, Producer.QueryParams), Specification.DisableParams);
                 Interpreter.SetParams(package, (int)CurrentClass, Interpreter.InitParams);
-                Configuration.SetParams(Worker.SetParams(Worker.StopParams), ZRoutedRpc.Everybody, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(2718), new object[] { package }, Configuration.RemoveParams);
+                Configuration.SetParams(Worker.SetParams(Worker.StopParams), ZRoutedRpc.Everybody, RuntimeSupport.HiddenStrings.MoveWriter(2718), new object[] { package }, Configuration.RemoveParams);
                 int classIndex = (int)CurrentClass;
                 // The class index is also stored as a string in m_knownTexts, which keeps it with
                 // the player's data.
-                player.m_knownTexts[OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42730)] = ParamsParams.SetParams(ref classIndex, ParamsParams.CompareIndexer);
+                player.m_knownTexts[RuntimeSupport.HiddenStrings.MoveWriter(42730)] = ParamsParams.SetParams(ref classIndex, ParamsParams.CompareIndexer);
             }
 
             /// <summary>
@@ -205,16 +205,16 @@ namespace MagicOverhaul
                 Text obj = ClassLvl;
                 // Class index 0 shows an empty level line. Any other class shows its level from
                 // MagicSkillData.
-                string lvl = ((ChooseClass != 0) ? (Instance.SetParams(_magicLocalization[OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(46012)], OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(46024), ParamsParams.SetParams(ref MagicSkillData[ChooseClass.ToString()].Level, ParamsParams.CompareIndexer), Instance.LoginParams)) : "");
+                string lvl = ((ChooseClass != 0) ? (Instance.SetParams(_magicLocalization[RuntimeSupport.HiddenStrings.MoveWriter(46012)], RuntimeSupport.HiddenStrings.MoveWriter(46024), ParamsParams.SetParams(ref MagicSkillData[ChooseClass.ToString()].Level, ParamsParams.CompareIndexer), Instance.LoginParams)) : "");
                 Dispatcher.SetParams(obj, lvl, Dispatcher.PublishParams);
                 // A disabled class has its name replaced by a fixed text, although its art and
                 // descriptions are still filled in below.
                 if (!mainData[ChooseClass.ToString()].IsEnabled)
                 {
-                    Dispatcher.SetParams(ClassName, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(46032), Dispatcher.PublishParams);
+                    Dispatcher.SetParams(ClassName, RuntimeSupport.HiddenStrings.MoveWriter(46032), Dispatcher.PublishParams);
                 }
                 Color foregroundColor = default;
-                PageParams.SetParams(Registry.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42492), mainData[ChooseClass.ToString()].color, Registry.PrepareIndexer), ref foregroundColor, PageParams.PublishSingleton);
+                PageParams.SetParams(Registry.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(42492), mainData[ChooseClass.ToString()].color, Registry.PrepareIndexer), ref foregroundColor, PageParams.PublishSingleton);
                 Importer.SetParams(ClassName, foregroundColor, Importer.TestParams);
                 Importer.SetParams(ClassLvl, foregroundColor, Importer.TestParams);
                 // The bound of 4 matches the Sprites and Description arrays built in the static
@@ -273,8 +273,8 @@ namespace MagicOverhaul
             }
             static AtlasHandler()
             {
-                OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.CalculateWriter();
-                EueXvyu77miQ6J57Hl.AssetField();
+                RuntimeSupport.HiddenStrings.CalculateWriter();
+                RuntimeState.AssetField();
                 // Both arrays are created empty here. Their elements must be assigned before
                 // PrintWrapper runs.
                 Sprites = new Image[4];
@@ -318,7 +318,7 @@ namespace MagicOverhaul
                         if (Context.SetParams(p, Context.ExcludeProperty))
                         {
                             Bridge.SetParams(((Character)p).m_visual, false, Bridge.ConnectIndexer);
-                            GetterParams.SetParams(((Character)p).m_animator, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41320), false, GetterParams.FlushIndexer);
+                            GetterParams.SetParams(((Character)p).m_animator, RuntimeSupport.HiddenStrings.MoveWriter(41320), false, GetterParams.FlushIndexer);
                         }
                         return false;
                     default:
@@ -353,15 +353,15 @@ namespace MagicOverhaul
 
             static ba()
             {
-                OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.CalculateWriter();
-                EueXvyu77miQ6J57Hl.AssetField();
+                RuntimeSupport.HiddenStrings.CalculateWriter();
+                RuntimeState.AssetField();
                 ks = new ba();
             }
 
             public ba()
             {
-                OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.CalculateWriter();
-                EueXvyu77miQ6J57Hl.AssetField();
+                RuntimeSupport.HiddenStrings.CalculateWriter();
+                RuntimeState.AssetField();
             }
 
             /// <summary>

@@ -145,8 +145,8 @@ namespace MagicOverhaul
                 [System.Diagnostics.DebuggerHidden]
                 public at(int state)
                 {
-                    OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.CalculateWriter();
-                    YDjW3SJHMFLmdTf4qE.EueXvyu77miQ6J57Hl.AssetField();
+                    RuntimeSupport.HiddenStrings.CalculateWriter();
+                    RuntimeSupport.RuntimeState.AssetField();
                     this.state = state;
                 }
 
@@ -298,7 +298,7 @@ namespace MagicOverhaul
                 }
                 else
                 {
-                    int classIndex = InterpreterParams.SetParams(__instance.m_nview.m_zdo, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42188), 0, InterpreterParams.InsertIndexer);
+                    int classIndex = InterpreterParams.SetParams(__instance.m_nview.m_zdo, RuntimeSupport.HiddenStrings.MoveWriter(42188), 0, InterpreterParams.InsertIndexer);
                     Product.SetParams(__instance.m_animator, MagicOverhaul.ClassControllers[classIndex], Product.PrepareParams);
                 }
             }
@@ -316,33 +316,33 @@ namespace MagicOverhaul
                 DispatcherParams.SetParams(__instance.m_zanim, Character.forward_speed, 0f, DispatcherParams.ValidateIndexer);
                 // The first matching branch wins and returns. The plain movement case gives speed
                 // 1, and holding W together with the second key gives speed 10.
-                if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41206), Definition.RunProperty) && !Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41644), Definition.RunProperty))
+                if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41206), Definition.RunProperty) && !Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41644), Definition.RunProperty))
                 {
                     DispatcherParams.SetParams(__instance.m_zanim, Character.forward_speed, 1f, DispatcherParams.ValidateIndexer);
                     return;
                 }
-                if (Tokenizer.SetParams(KeyCode.W, Tokenizer.TestProperty) && Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41644), Definition.RunProperty))
+                if (Tokenizer.SetParams(KeyCode.W, Tokenizer.TestProperty) && Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41644), Definition.RunProperty))
                 {
                     DispatcherParams.SetParams(__instance.m_zanim, Character.forward_speed, 10f, DispatcherParams.ValidateIndexer);
                     return;
                 }
                 // When no direction key matches, the final else branch still fires a trigger, so
                 // some trigger fires on every call that gets past the speed branches.
-                if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41224), Definition.RunProperty))
+                if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41224), Definition.RunProperty))
                 {
-                    Dispatcher.SetParams(__instance.m_zanim, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(6200), Dispatcher.PostParams);
+                    Dispatcher.SetParams(__instance.m_zanim, RuntimeSupport.HiddenStrings.MoveWriter(6200), Dispatcher.PostParams);
                 }
-                else if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41256), Definition.RunProperty))
+                else if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41256), Definition.RunProperty))
                 {
-                    Dispatcher.SetParams(__instance.m_zanim, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(6176), Dispatcher.PostParams);
+                    Dispatcher.SetParams(__instance.m_zanim, RuntimeSupport.HiddenStrings.MoveWriter(6176), Dispatcher.PostParams);
                 }
-                else if (Definition.SetParams(OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(41236), Definition.RunProperty))
+                else if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41236), Definition.RunProperty))
                 {
-                    Dispatcher.SetParams(__instance.m_zanim, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(16404), Dispatcher.PostParams);
+                    Dispatcher.SetParams(__instance.m_zanim, RuntimeSupport.HiddenStrings.MoveWriter(16404), Dispatcher.PostParams);
                 }
                 else
                 {
-                    Dispatcher.SetParams(__instance.m_zanim, OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(2768), Dispatcher.PostParams);
+                    Dispatcher.SetParams(__instance.m_zanim, RuntimeSupport.HiddenStrings.MoveWriter(2768), Dispatcher.PostParams);
                 }
             }
         }
@@ -358,9 +358,9 @@ namespace MagicOverhaul
             /// </summary>
             static TranspilerDebugFly()
             {
-                OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.CalculateWriter();
-                YDjW3SJHMFLmdTf4qE.EueXvyu77miQ6J57Hl.AssetField();
-                method = ContainerParams.SetParams(Service.SetParams(typeof(MagicOverhaul).TypeHandle, Service.ConcatParams), OJb1Xm81PPD0MuZywG.amky0qZNpKlJBbq1Wb.MoveWriter(42228), null, null, ContainerParams.ForgotIndexer);
+                RuntimeSupport.HiddenStrings.CalculateWriter();
+                RuntimeSupport.RuntimeState.AssetField();
+                method = ContainerParams.SetParams(Service.SetParams(typeof(MagicOverhaul).TypeHandle, Service.ConcatParams), RuntimeSupport.HiddenStrings.MoveWriter(42228), null, null, ContainerParams.ForgotIndexer);
             }
 
             /// <summary>
