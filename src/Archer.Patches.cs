@@ -23,13 +23,13 @@ namespace MagicOverhaul
                 if (!dropping_item_exist)
                     return;
 
-                // Range(0, 100) returns 0 to 99. Because the test is <=, a CancelDic result of 0
+                // Range(0, 100) returns 0 to 99. Because the test is <=, a SlotValue result of 0
                 // still refunds about 1% of the time, and a result of 99 or more always refunds.
                 int chance = UnityEngine.Random.Range(0, 100);
                 float value = mainData[Class.Archer.ToString()].values[2];
 
                 bool save_ammo =
-                    CurrentClass == Class.Archer && chance <= CancelDic(value, 2);
+                    CurrentClass == Class.Archer && chance <= SlotValue(value, 2);
 
                 if (save_ammo)
                     __instance.m_ammoItem.m_stack++;
@@ -166,9 +166,9 @@ namespace MagicOverhaul
 
                 HitData hitData = new HitData();
                 float value = MagicOverhaul.mainData[Class.Archer.ToString()].values[insert_ASSETAt];
-                // The index chosen by the caller picks both the config value and the CancelDic
+                // The index chosen by the caller picks both the config value and the SlotValue
                 // slot, so the damage scales with that index's setting.
-                hitData.m_damage.m_damage = MagicOverhaul.CancelDic(value, insert_ASSETAt);
+                hitData.m_damage.m_damage = MagicOverhaul.SlotValue(value, insert_ASSETAt);
 
                 // Players are never damaged, including the mine's owner. Every other character
                 // within 8 units takes the same hit.

@@ -273,10 +273,10 @@ namespace MagicOverhaul
                         return false;
                     }
 
-                    // The aura continues only while the value from DefineWrapper stays above 3 and
+                    // The aura continues only while the value from GetEnergy stays above 3 and
                     // ultimate mode is still on; turning the mode off in Use ends it on the next
                     // frame.
-                    if (MagicOverhaul.UIHandler.DefineWrapper() > 3f && ARCHER.UltimateMode)
+                    if (MagicOverhaul.UIHandler.GetEnergy() > 3f && ARCHER.UltimateMode)
                     {
                         this.current = null;
                         this.state = 1;

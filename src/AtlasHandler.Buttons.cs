@@ -12,7 +12,7 @@ namespace MagicOverhaul
     {
         private abstract partial class AtlasHandler
         {
-            private static void ChangeWrapper()
+            private static void RebindSlot1()
             {
                 // Rebinds the first hotkey slot: shows the press-any-key prompt, sets
                 // IsHotkeyChange and records slot 1, so the next key press is taken as that slot's
@@ -23,10 +23,10 @@ namespace MagicOverhaul
                 CurrentChoosenButton = 1;
             }
             /// <summary>
-            /// Same as ChangeWrapper but records slot 2; only CurrentChoosenButton differs between
+            /// Same as RebindSlot1 but records slot 2; only CurrentChoosenButton differs between
             /// these three handlers.
             /// </summary>
-            private static void AwakeWrapper()
+            private static void RebindSlot2()
             {
                 Algo.SetParams(AUsrc, Algo.IncludeSingleton);
                 IsHotkeyChange = true;
@@ -34,9 +34,9 @@ namespace MagicOverhaul
                 CurrentChoosenButton = 2;
             }
             /// <summary>
-            /// Same as ChangeWrapper but records slot 3.
+            /// Same as RebindSlot1 but records slot 3.
             /// </summary>
-            private static void VisitWrapper()
+            private static void RebindSlot3()
             {
                 Algo.SetParams(AUsrc, Algo.IncludeSingleton);
                 IsHotkeyChange = true;
@@ -47,16 +47,16 @@ namespace MagicOverhaul
             /// Cancels a pending rebind. CurrentChoosenButton goes to -1, so no slot is waiting,
             /// and the prompt is hidden before the follow-up calls run.
             /// </summary>
-            public static void InstantiateWrapper()
+            public static void FinishRebind()
             {
                 Algo.SetParams(_thistype.Config, Algo.CustomizeSingleton);
                 IsHotkeyChange = false;
                 Bridge.SetParams(global::Config.SetParams(PressAnyKey, global::Config.MoveProperty), false, Bridge.ConnectIndexer);
                 CurrentChoosenButton = -1;
-                CallWrapper();
-                UIHandler.ResolveWrapper();
+                RefreshHotkeyLabels();
+                UIHandler.RefreshHotkeyLabels();
             }
-            private static void StartWrapper()
+            private static void ToggleAltHotkey()
             {
                 Algo.SetParams(AUsrc, Algo.IncludeSingleton);
                 // The flag is flipped before the config call, so what follows stores and shows the
@@ -78,16 +78,16 @@ namespace MagicOverhaul
             }
             /// <summary>
             /// Confirms the chosen class. It only proceeds when the chosen class differs from the
-            /// current one, FindWrapper returns false, and that class's IsEnabled is set. In every
+            /// current one, IsDrainingEnergy returns false, and that class's IsEnabled is set. In every
             /// other case it returns without changing anything.
             /// </summary>
-            private static void ComputeWrapper()
+            private static void AcceptChosenClass()
             {
                 Algo.SetParams(AUsrc, Algo.IncludeSingleton);
                 bool requiredItem;
                 if (ChooseClass != CurrentClass)
                 {
-                    if (UIHandler.FindWrapper())
+                    if (UIHandler.IsDrainingEnergy())
                     {
                         requiredItem = false;
                     }
@@ -131,7 +131,7 @@ namespace MagicOverhaul
                         if (StatusParams.SetParams(ParserParams.SetParams(player, ParserParams.NewSingleton), itemName, StatusParams.InvokeSingleton) <= 0)
                         {
                             Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, Instance.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(45916), DicParams.SetParams(Listener.SetParams(Listener.ViewParams), itemName, DicParams.RemoveIndexer), RuntimeSupport.HiddenStrings.MoveWriter(45990), Instance.LoginParams));
-                            SetupWrapper();
+                            Close();
                             return;
                         }
                         // Exactly one of the item is removed, and only after the count check above
@@ -143,8 +143,8 @@ namespace MagicOverhaul
                 // CurrentClass is set before the animator, the zdo value, the broadcast and
                 // m_knownTexts are written below, because all of them read it.
                 CurrentClass = ChooseClass;
-                UIHandler.ResetWrapper();
-                SetupWrapper();
+                UIHandler.RefreshClass();
+                Close();
                 UnityEngine.Object.Instantiate<GameObject>(ChangeClassEffect, Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams));
                 Algo.SetParams(_thistype.Config, Algo.CustomizeSingleton);
                 Product.SetParams(((Character)player).m_animator, ClassControllers[(int)CurrentClass], Product.PrepareParams);
@@ -166,7 +166,7 @@ namespace MagicOverhaul
             /// Next page. It stops at the last Class value, so paging never wraps around or runs
             /// past the end of the enum.
             /// </summary>
-            private static void CountWrapper()
+            private static void ShowNextClass()
             {
                 Algo.SetParams(AUsrc, Algo.IncludeSingleton);
                 int next = (int)ChooseClass + 1;
@@ -175,13 +175,13 @@ namespace MagicOverhaul
                     return;
                 }
                 ChooseClass = (Class)next;
-                PrintWrapper();
-                NewWrapper();
+                ShowChosenClass();
+                ColorPageArrows();
             }
             /// <summary>
             /// Previous page. It stops at index 0, so ChooseClass never goes negative.
             /// </summary>
-            private static void ValidateWrapper()
+            private static void ShowPreviousClass()
             {
                 Algo.SetParams(AUsrc, Algo.IncludeSingleton);
                 int num = (int)ChooseClass;
@@ -191,15 +191,15 @@ namespace MagicOverhaul
                 }
                 num--;
                 ChooseClass = (Class)num;
-                PrintWrapper();
-                NewWrapper();
+                ShowChosenClass();
+                ColorPageArrows();
             }
-            private static void PublishWrapper()
+            private static void OnExit()
             {
                 Algo.SetParams(AUsrc, Algo.IncludeSingleton);
-                SetupWrapper();
+                Close();
             }
-            public static void PrintWrapper()
+            public static void ShowChosenClass()
             {
                 Dispatcher.SetParams(ClassName, mainData[ChooseClass.ToString()].ClassNAME, Dispatcher.PublishParams);
                 Text obj = ClassLvl;
@@ -230,7 +230,7 @@ namespace MagicOverhaul
             /// Paging arrows are green where a move is possible and red at either end. For example,
             /// at index 0 Next is green and Previous is red.
             /// </summary>
-            private static void NewWrapper()
+            private static void ColorPageArrows()
             {
                 int num = (int)ChooseClass;
                 if (num == 0)
@@ -252,31 +252,31 @@ namespace MagicOverhaul
             /// <summary>
             /// Opens the panel on the player's current class, so any earlier browsing is discarded.
             /// </summary>
-            public static void ReflectWrapper()
+            public static void Open()
             {
                 Bridge.SetParams(UI, true, Bridge.ConnectIndexer);
                 ChooseClass = CurrentClass;
-                PrintWrapper();
-                CreateDic(true);
-                NewWrapper();
+                ShowChosenClass();
+                SetCursorFree(true);
+                ColorPageArrows();
             }
             /// <summary>
             /// Closes the panel and also cancels any pending hotkey rebind, so that prompt cannot
             /// stay open behind it.
             /// </summary>
-            public static void SetupWrapper()
+            public static void Close()
             {
                 Bridge.SetParams(global::Config.SetParams(PressAnyKey, global::Config.MoveProperty), false, Bridge.ConnectIndexer);
                 IsHotkeyChange = false;
                 Bridge.SetParams(UI, false, Bridge.ConnectIndexer);
-                CreateDic(false);
+                SetCursorFree(false);
             }
             static AtlasHandler()
             {
                 RuntimeSupport.HiddenStrings.CalculateWriter();
                 RuntimeState.AssetField();
                 // Both arrays are created empty here. Their elements must be assigned before
-                // PrintWrapper runs.
+                // ShowChosenClass runs.
                 Sprites = new Image[4];
                 Description = new Text[4];
                 ChooseClass = Class.NONE;
@@ -369,7 +369,7 @@ namespace MagicOverhaul
             /// MonoBehaviour, and IClass passes the check against it. The first failure returns
             /// false without running the later checks.
             /// </summary>
-            internal bool CustomizeWrapper(Type p)
+            internal bool IsClassComponent(Type p)
             {
                 if (!Struct.SetParams(p, Struct.ManageSingleton))
                 {

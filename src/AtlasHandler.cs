@@ -27,15 +27,15 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         private static readonly Text LVLtext = null!;
 
         /// <summary>
-        /// False until CompareWrapper has built the window, so callers can check this before the
+        /// False until Build has built the window, so callers can check this before the
         /// window exists.
         /// </summary>
-        public static bool CreateWrapper() => UI != null && UI.activeSelf;
+        public static bool IsOpen() => UI != null && UI.activeSelf;
 
         /// <summary>
         /// Only four hotkey rows are filled, so only SpellHotkey entries 0 to 3 are read.
         /// </summary>
-        private static void CallWrapper()
+        private static void RefreshHotkeyLabels()
         {
             for (int i = 0; i < 4; ++i)
             {
@@ -57,7 +57,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         /// Runs its body only once, because later calls return as soon as UI is set, so listeners
         /// are never added twice.
         /// </summary>
-        public static void CompareWrapper()
+        public static void Build()
         {
             if (UI != null)
             {
@@ -80,13 +80,13 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             AltKeyButton = UI.transform.Find("StartKeyHotkey");
             PressAnyKey = UI.transform.Find("PressKeyText");
 
-            Exit.onClick.AddListener(PublishWrapper);
-            PrevoiusPage.GetComponent<Button>().onClick.AddListener(ValidateWrapper);
-            NextPage.GetComponent<Button>().onClick.AddListener(CountWrapper);
-            AcceptClass.onClick.AddListener(ComputeWrapper);
-            AltKeyButton.GetComponent<Button>().onClick.AddListener(StartWrapper);
+            Exit.onClick.AddListener(OnExit);
+            PrevoiusPage.GetComponent<Button>().onClick.AddListener(ShowPreviousClass);
+            NextPage.GetComponent<Button>().onClick.AddListener(ShowNextClass);
+            AcceptClass.onClick.AddListener(AcceptChosenClass);
+            AltKeyButton.GetComponent<Button>().onClick.AddListener(ToggleAltHotkey);
             UI.transform.Find("Feedback_button")
-                .GetComponent<Button>().onClick.AddListener(SetWrapper);
+                .GetComponent<Button>().onClick.AddListener(ToggleFeedback);
 
             // Only indexes 0 to 3 are filled, so the fifth slot of Sprites and Description stays
             // null.
@@ -98,13 +98,13 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             }
 
             UI.transform.Find("Skip_button")
-                .GetComponent<Button>().onClick.AddListener(PostWrapper);
+                .GetComponent<Button>().onClick.AddListener(RebindSlot0);
             UI.transform.Find("Change_button")
-                .GetComponent<Button>().onClick.AddListener(ChangeWrapper);
+                .GetComponent<Button>().onClick.AddListener(RebindSlot1);
             UI.transform.Find("Set_button")
-                .GetComponent<Button>().onClick.AddListener(AwakeWrapper);
+                .GetComponent<Button>().onClick.AddListener(RebindSlot2);
             UI.transform.Find("Visit_button")
-                .GetComponent<Button>().onClick.AddListener(VisitWrapper);
+                .GetComponent<Button>().onClick.AddListener(RebindSlot3);
 
             // Exactly one of the Alt or Default children is shown, matching the current
             // UseAltHotkey setting.
@@ -131,26 +131,26 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
             // Hotkey labels are written only after the window and the localization strings are in
             // place.
-            CallWrapper();
-            SetupWrapper();
+            RefreshHotkeyLabels();
+            Close();
         }
 
-        private static void SetWrapper()
+        private static void ToggleFeedback()
         {
             // The click sound plays whichever feedback branch is taken.
             AUsrc.Play();
 
-            if (FeedbackUI.RunWrapper())
+            if (FeedbackUI.IsOpen())
             {
-                FeedbackUI.WriteWrapper();
+                FeedbackUI.Close();
             }
             else
             {
-                FeedbackUI.CalcWrapper();
+                FeedbackUI.Open();
             }
         }
 
-        private static void PostWrapper()
+        private static void RebindSlot0()
         {
             AUsrc.Play();
             // Sets the flag and shows the press-any-key prompt, so the next key press can be used

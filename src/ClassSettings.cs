@@ -80,7 +80,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         private static void Postfix(ZNet __instance)
         {
             // Only the server pushes its JSON settings; the routed call reaches connected peers,
-            // and CacheConfig with sender 0 applies the same package locally.
+            // and AcceptServerMagicSettings with sender 0 applies the same package locally.
             if (!__instance.IsServer()) return;
 
             var pkg = new ZPackage();
@@ -89,7 +89,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             pkg.Write(JsonData);
             __instance.m_routedRpc.InvokeRoutedRPC(ZRoutedRpc.Everybody, "sendConfig", pkg);
             pkg.SetPos(0);
-            CacheConfig(0L, pkg);
+            AcceptServerMagicSettings(0L, pkg);
         }
     }
 
@@ -145,7 +145,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             if (Player.m_localPlayer.m_knownTexts.TryGetValue(RuntimeSupport.HiddenStrings.MoveWriter(42730), out var classIndex))
             {
                 CurrentClass = (Class)int.Parse(classIndex);
-                UIHandler.ResetWrapper();
+                UIHandler.RefreshClass();
             }
             // Stores the chosen class in the player's ZDO as an int, so other peers can read it
             // from the synced object.
@@ -177,11 +177,11 @@ internal partial class MagicOverhaul : BaseUnityPlugin
     {
         public bool Interact(Humanoid asset, bool ispol)
         {
-            // The altar counts as used only when CreateWrapper returns false; then ReflectWrapper
+            // The altar counts as used only when IsOpen returns false; then Open
             // runs and the interaction is consumed.
-            if (!AtlasHandler.CreateWrapper())
+            if (!AtlasHandler.IsOpen())
             {
-                AtlasHandler.ReflectWrapper();
+                AtlasHandler.Open();
                 return true;
             }
 
@@ -234,13 +234,13 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         private static readonly Image[] LevelSlider = new Image[10];
         private static readonly Image[] ExpSlider = new Image[10];
 
-        public static bool LogoutDic()
+        public static bool IsOpen()
         {
             var flag = UI && UI.activeSelf;
             return flag;
         }
 
-        public static void InsertDic()
+        public static void Build()
         {
             UI = Instantiate(asset.LoadAsset<GameObject>("Skill_UI"));
             UI.transform.Find("Main").gameObject.AddComponent<DragUI2>();
@@ -270,12 +270,12 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             UI.SetActive(false);
         }
 
-        public static void CloneDic()
+        public static void Close()
         {
             UI.SetActive(false);
         }
 
-        public static void ViewDic()
+        public static void Open()
         {
             for (var i = 0; i < 10; i++)
             {

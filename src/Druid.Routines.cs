@@ -131,7 +131,7 @@ namespace MagicOverhaul
 
           // Flying continues only while all three conditions hold. Otherwise control falls through
           // to teardown in the same frame.
-          if (UIHandler.DefineWrapper() > 3f && UltimateMode && !Struct.SetParams(he, Struct.ComputeIndexer))
+          if (UIHandler.GetEnergy() > 3f && UltimateMode && !Struct.SetParams(he, Struct.ComputeIndexer))
           {
             hc = null;
             hb = 1;
@@ -297,7 +297,7 @@ namespace MagicOverhaul
 
           // The base value is read once, at impact time, so later changes apply to the next cast.
           baseValue = mainData[Class.Druid.ToString()].values[2];
-          effectValue = CancelDic(baseValue, 2);
+          effectValue = SlotValue(baseValue, 2);
           hitEnumerator = instance.GetEnumerator();
           try
           {

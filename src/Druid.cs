@@ -62,7 +62,7 @@ namespace MagicOverhaul
                     // Damage is read per class by enum name and indexed by ability position, so
                     // values must hold at least four entries for positions 0 to 3.
                     float damage = MagicOverhaul.mainData[MagicOverhaul.Class.Druid.ToString()].values[paramPosition];
-                    projectile.m_damage.m_damage = MagicOverhaul.CancelDic(damage, paramPosition);
+                    projectile.m_damage.m_damage = MagicOverhaul.SlotValue(damage, paramPosition);
                     projectile.m_statusEffect = RuntimeSupport.HiddenStrings.MoveWriter(41336);
                     // Normalising then scaling gives a fixed speed of 16 regardless of target
                     // distance.

@@ -24,7 +24,7 @@ namespace MagicOverhaul
             /// </summary>
             private static void Postfix(Player __instance)
             {
-                UIHandler.VerifyWrapper();
+                UIHandler.Show();
             }
         }
 
@@ -37,7 +37,7 @@ namespace MagicOverhaul
             /// </summary>
             private static void Postfix()
             {
-                UIHandler.ReadWrapper();
+                UIHandler.Hide();
             }
         }
 

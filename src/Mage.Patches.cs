@@ -64,7 +64,7 @@ namespace MagicOverhaul
 
                     HitData hit = new HitData();
                     float damage = mainData[Class.Shaman.ToString()].values[1];
-                    hit.m_damage.m_lightning = CancelDic(damage, 1);
+                    hit.m_damage.m_lightning = SlotValue(damage, 1);
                     target.Damage(hit);
                     UnityEngine.Object.Instantiate(Shaman2Impact, target.transform.position + Vector3.up, Quaternion.identity);
                     // Each hop adds 0.5 to the speed, up to 4. Starting from 2, the hops run at
@@ -84,7 +84,7 @@ namespace MagicOverhaul
                         && Vector3.Distance(x.transform.position, go.transform.position) < 10f;
                     });
                     // The limit counts every creature hit so far, including the first target.
-                    int maxTargets = Mathf.RoundToInt(CancelDic(10f, 1));
+                    int maxTargets = Mathf.RoundToInt(SlotValue(10f, 1));
                     bool flag2 = next && list.Count < maxTargets;
                     if (!flag2)
                     {

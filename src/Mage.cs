@@ -232,7 +232,7 @@ namespace MagicOverhaul
                     component.m_damage.m_damage = 0;
 
                     float dmg = mainData[Class.Mage.ToString()].values[length_setup];
-                    component.m_damage.m_frost = CancelDic(dmg, length_setup);
+                    component.m_damage.m_frost = SlotValue(dmg, length_setup);
                     component.m_statusEffect = "SE_MageSlow";
 
                     // The bolt flies at 12 units per second toward the target.

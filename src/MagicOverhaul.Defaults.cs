@@ -55,7 +55,7 @@ namespace MagicOverhaul
         /// <summary>
         /// The value a spell uses for a configured value in its slot: the value itself.
         /// </summary>
-        static float CancelDic(float value, int slot)
+        static float SlotValue(float value, int slot)
         {
             return value;
         }
@@ -63,7 +63,7 @@ namespace MagicOverhaul
         /// <summary>
         /// One AES with a fixed key and IV, so text hidden in one session can be read in the next.
         /// </summary>
-        static Aes CalcDic()
+        static Aes CreateAes()
         {
             var aes = Aes.Create();
             aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(nameof(MagicOverhaul)));
@@ -72,9 +72,9 @@ namespace MagicOverhaul
         }
 
         /// <summary>
-        /// Local defaults for every class, and the maps ListDic and CheckDic fill.
+        /// Local defaults for every class, and the maps LoadExternalAnimations and FillReplacementMaps fill.
         /// </summary>
-        private void WriteDic()
+        private void WriteDefaultOptions()
         {
             ExternalAnimations = new Dictionary<string, AnimationClip>();
             replacementMaps = new Dictionary<string, string>[CustomOptionsSside.CLASS.Length];
@@ -111,21 +111,21 @@ namespace MagicOverhaul
         /// <summary>
         /// Class levels, the EXP table, the controller slots and the skill panel.
         /// </summary>
-        private void ResetDic()
+        private void BuildSkillData()
         {
             MagicSkillData = Enum.GetNames(typeof(Class)).ToDictionary(n => n, n => new SkillData { Level = 0, CurrentExp = SkillLevelData.StartEXP });
             // Level l needs 100 + 10 l EXP, for levels 0 to 100.
             SkillLevelData.NeededEXP = Enumerable.Range(0, 101).Select(l => 100f + 10f * l).ToArray();
             ClassControllers = new RuntimeAnimatorController[CustomOptionsSside.CLASS.Length];
             Base.Get_skill = player => MagicSkillData[Class.Ninja.ToString()].Level;
-            SkillManagerUI.InsertDic();
+            SkillManagerUI.Build();
         }
 
         /// <summary>
         /// While a hotkey slot waits for a key, the next key pressed becomes its hotkey; Escape
         /// cancels.
         /// </summary>
-        private void ReadDic()
+        private void ReadHotkeyRebind()
         {
             if (!AtlasHandler.IsHotkeyChange || CurrentChoosenButton < 0 || CurrentChoosenButton > 3)
             {
@@ -133,7 +133,7 @@ namespace MagicOverhaul
             }
             if (Input.GetKeyDown(KeyCode.Escape))
             {
-                AtlasHandler.InstantiateWrapper();
+                AtlasHandler.FinishRebind();
                 return;
             }
             foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
@@ -145,7 +145,7 @@ namespace MagicOverhaul
                 }
                 SpellHotkey[CurrentChoosenButton].Value = key;
                 HotkeyJustSet = true;
-                AtlasHandler.InstantiateWrapper();
+                AtlasHandler.FinishRebind();
                 return;
             }
         }
@@ -154,11 +154,11 @@ namespace MagicOverhaul
         /// Casts the spell whose hotkey went down: an active spell is switched off or released at
         /// once; a new cast needs its cooldown over and its cost in energy.
         /// </summary>
-        private void CompareDic()
+        private void CastPressedSpells()
         {
             Player player = Player.m_localPlayer;
-            if (HotkeyJustSet || !player || player.IsDead() || !UIHandler.FillWrapper() || CurrentClass == Class.NONE || AtlasHandler.IsHotkeyChange
-                || AtlasHandler.CreateWrapper() || FeedbackUI.RunWrapper() || SkillManagerUI.LogoutDic() || IsInDelayedInvoke)
+            if (HotkeyJustSet || !player || player.IsDead() || !UIHandler.IsShown() || CurrentClass == Class.NONE || AtlasHandler.IsHotkeyChange
+                || AtlasHandler.IsOpen() || FeedbackUI.IsOpen() || SkillManagerUI.IsOpen() || IsInDelayedInvoke)
             {
                 HotkeyJustSet = false;
                 return;
@@ -176,7 +176,7 @@ namespace MagicOverhaul
                 {
                     SpellUse?.Invoke(i);
                 }
-                else if (UIHandler.DefineWrapper() >= data.Manacost[i])
+                else if (UIHandler.GetEnergy() >= data.Manacost[i])
                 {
                     StartCoroutine(Delayed(i, data.DelayedInvoke[i], data.DelayedAnimation[i]));
                 }
@@ -187,47 +187,47 @@ namespace MagicOverhaul
         /// <summary>
         /// K opens or closes the skill panel; Escape closes every open panel.
         /// </summary>
-        private void CallDic()
+        private void HandlePanelKeys()
         {
             if (Input.GetKeyDown(KeyCode.K))
             {
-                if (SkillManagerUI.LogoutDic())
+                if (SkillManagerUI.IsOpen())
                 {
-                    SkillManagerUI.CloneDic();
+                    SkillManagerUI.Close();
                 }
                 else
                 {
-                    SkillManagerUI.ViewDic();
+                    SkillManagerUI.Open();
                 }
             }
             if (!Input.GetKeyDown(KeyCode.Escape))
             {
                 return;
             }
-            if (AtlasHandler.CreateWrapper())
+            if (AtlasHandler.IsOpen())
             {
-                AtlasHandler.SetupWrapper();
+                AtlasHandler.Close();
             }
-            if (FeedbackUI.RunWrapper())
+            if (FeedbackUI.IsOpen())
             {
-                FeedbackUI.WriteWrapper();
+                FeedbackUI.Close();
             }
-            if (SkillManagerUI.LogoutDic())
+            if (SkillManagerUI.IsOpen())
             {
-                SkillManagerUI.CloneDic();
+                SkillManagerUI.Close();
             }
         }
 
         /// <summary>
         /// An open panel frees the cursor for its buttons; closing it hands the cursor back.
         /// </summary>
-        static void CreateDic(bool open)
+        static void SetCursorFree(bool open)
         {
             Cursor.visible = open;
             Cursor.lockState = open ? CursorLockMode.None : CursorLockMode.Locked;
         }
 
-        static bool IsAutoCreatedComponent(Type t) => ba.ks.CustomizeWrapper(t);
+        static bool IsAutoCreatedComponent(Type t) => ba.ks.IsClassComponent(t);
 
         /// <summary>
         /// The class data as the server sends it, keyed by class name; sprites stay local.
@@ -245,20 +245,13 @@ namespace MagicOverhaul
             NeededItem = p.Value.NeededItem
         }));
 
-        static void CacheConfig(long sender, ZPackage pkg) => AcceptServerMagicSettings(sender, pkg);
-
-        IEnumerator DefineDic(Image img) => ManageEnergy(img);
-        IEnumerator SortDic(int index, Image img) => UpdateCooldown(index, img);
-        IEnumerator ConnectDic(int index, float drain, Image img) => UpdateEnergyDrain(index, drain, img);
-        IEnumerator FindDic(int index, int duration) => UpdateDurationBar(index, duration);
-
         internal partial class SkillData
         {
             /// <summary>
             /// Adds EXP; each time it covers the level's need, the need is paid and the level
             /// rises, up to 100.
             /// </summary>
-            public void RevertDic(float exp)
+            public void AddExp(float exp)
             {
                 CurrentExp += exp;
                 while (Level < 100 && CurrentExp >= SkillLevelData.NeededEXP[Level])
@@ -276,25 +269,25 @@ namespace MagicOverhaul
         {
             private static GameObject UI;
 
-            public static void ListWrapper()
+            public static void Build()
             {
                 UI = new GameObject(nameof(FeedbackUI));
                 DontDestroyOnLoad(UI);
                 UI.SetActive(false);
             }
 
-            public static bool RunWrapper() => UI && UI.activeSelf;
+            public static bool IsOpen() => UI && UI.activeSelf;
 
-            public static void CalcWrapper()
+            public static void Open()
             {
                 UI.SetActive(true);
-                CreateDic(true);
+                SetCursorFree(true);
             }
 
-            public static void WriteWrapper()
+            public static void Close()
             {
                 UI.SetActive(false);
-                CreateDic(false);
+                SetCursorFree(false);
             }
         }
 
@@ -334,24 +327,6 @@ namespace MagicOverhaul
         internal partial class MAGE
         {
             IEnumerator PopDic(int index) => new u(0) { em = this, index = index };
-        }
-
-        internal partial class SHAMAN
-        {
-            IEnumerator PrintDic(Vector3 startPos, Vector3 target) => ShamanCours(startPos, target);
-            IEnumerator PublishDic(int index, Vector3 pos) => UltimateCourse(index, pos);
-            IEnumerator NewDic(GameObject go, List<Character> list, Vector3 startPos, Character target, float speed) => Helper(go, list, startPos, target, speed);
-        }
-
-        internal partial class PALADIN
-        {
-            IEnumerator DestroyDic() => Paladin2Ability();
-            IEnumerator TestDic(int index) => PaladinAbility(index);
-        }
-
-        internal partial class NINJA
-        {
-            IEnumerator InvokeDic() => coroutineNinjutsu();
         }
 
         internal partial class DRUID

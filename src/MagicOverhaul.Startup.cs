@@ -37,12 +37,12 @@ namespace MagicOverhaul
             }
 
             var SETTINGS = pkg.ReadString();
-            // Each key is a Class enum name. PrepareDic looks up every enum value, so a package
+            // Each key is a Class enum name. BuildMainData looks up every enum value, so a package
             // missing any class throws KeyNotFoundException.
             var content = LitJson.JsonMapper.ToObject<Dictionary<string, ClassData>>(SETTINGS);
-            _thistype.PrepareDic(content);
+            _thistype.BuildMainData(content);
             // The UI is reset after mainData is rebuilt so it reads the new values.
-            UIHandler.ResetWrapper();
+            UIHandler.RefreshClass();
         }
 #pragma warning restore
 
@@ -55,7 +55,7 @@ namespace MagicOverhaul
         /// Sprites and delayed timings always come from the local options. Only the other fields
         /// can come from the server.
         /// </summary>
-        private void PrepareDic(Dictionary<string, ClassData> config)
+        private void BuildMainData(Dictionary<string, ClassData> config)
         {
             mainData = new Dictionary<string, ClassData>();
             for (int i = 0; i < (Enum.GetValues(typeof(Class)) as Class[]).Length; i++)
@@ -109,10 +109,10 @@ namespace MagicOverhaul
         }
 
         /// <summary>
-        /// Encrypts a string: UTF-8 bytes, through HideClass, then Base64. FillDic reverses this.
+        /// Encrypts a string: UTF-8 bytes, through HideClass, then Base64. DecryptText reverses this.
         /// Both need Awake to have created the transforms first.
         /// </summary>
-        public static string DisableDic(object v)
+        public static string EncryptText(object v)
         {
             var data = Encoding.UTF8.GetBytes((string)v);
             data = HideClass.TransformFinalBlock(data, 0, data.Length);
@@ -123,7 +123,7 @@ namespace MagicOverhaul
         /// Decrypting input that is not valid Base64, or that was produced with a different key,
         /// throws.
         /// </summary>
-        public static string FillDic(object i)
+        public static string DecryptText(object i)
         {
             var data = Convert.FromBase64String((string)i);
             data = UnhideClass.TransformFinalBlock(data, 0, data.Length);
@@ -183,8 +183,8 @@ namespace MagicOverhaul
             }
 
             // The encryptor and decryptor come from one Aes instance, so text written by
-            // DisableDic can be read back by FillDic.
-            var aes = MagicOverhaul.CalcDic();
+            // EncryptText can be read back by DecryptText.
+            var aes = MagicOverhaul.CreateAes();
             HideClass = aes.CreateEncryptor();
             UnhideClass = aes.CreateDecryptor();
 
@@ -201,18 +201,18 @@ namespace MagicOverhaul
             UIscaleY = Config.Bind(RuntimeSupport.HiddenStrings.MoveWriter(38524), RuntimeSupport.HiddenStrings.MoveWriter(38560), 1f, "");
 
             CurrentClass = Class.NONE;
-            // The asset bundle must be loaded before OrderDic and the audio setup, which load from
+            // The asset bundle must be loaded before LoadAltar and the audio setup, which load from
             // it.
-            asset = ResolveDic(RuntimeSupport.HiddenStrings.MoveWriter(38576));
-            OrderDic();
-            WriteDic();
+            asset = LoadBundle(RuntimeSupport.HiddenStrings.MoveWriter(38576));
+            LoadAltar();
+            WriteDefaultOptions();
             // Local defaults fill mainData until the server sends its own settings.
-            PrepareDic(null);
-            UIHandler.OrderWrapper();
-            AtlasHandler.CompareWrapper();
-            FeedbackUI.ListWrapper();
-            ListDic();
-            ResetDic();
+            BuildMainData(null);
+            UIHandler.Build();
+            AtlasHandler.Build();
+            FeedbackUI.Build();
+            LoadExternalAnimations();
+            BuildSkillData();
             // Patches are applied only after all the data they may read has been prepared.
             harm.PatchAll();
 
@@ -242,13 +242,13 @@ namespace MagicOverhaul
         }
         private void Update()
         {
-            ReadDic();
-            CompareDic();
-            CallDic();
+            ReadHotkeyRebind();
+            CastPressedSpells();
+            HandlePanelKeys();
         }
 
 
-        public static AssetBundle ResolveDic(object first)
+        public static AssetBundle LoadBundle(object first)
         {
             var filename = (string)first;
             Assembly execAssembly = Assembly.GetExecutingAssembly();
@@ -260,7 +260,7 @@ namespace MagicOverhaul
             var stream = execAssembly.GetManifestResourceStream(resourceName);
             return AssetBundle.LoadFromStream(stream);
         }
-        private static void OrderDic()
+        private static void LoadAltar()
         {
             ALTAR = MagicOverhaul.asset.LoadAsset<GameObject>(RuntimeSupport.HiddenStrings.MoveWriter(38642));
             MagicOverhaul.ALTAR.transform.Find(RuntimeSupport.HiddenStrings.MoveWriter(38668)).gameObject.AddComponent<AltarClass>();

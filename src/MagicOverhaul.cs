@@ -96,7 +96,7 @@ namespace MagicOverhaul
         /// Creates a world text element at the given position by reusing the game's damage-text
         /// template. It is added to the game's own list, so that list owns and updates it.
         /// </summary>
-        static void RunDic(Vector3 reference)
+        static void CreateWorldText(Vector3 reference)
         {
             DamageText.WorldTextInstance worldTextInstance = new DamageText.WorldTextInstance
             {
@@ -121,11 +121,11 @@ namespace MagicOverhaul
 
         static int CurrentChoosenButton;
         /// <summary>
-        /// Loads the extra clips from the bundle under the same names that CheckDic refers to. It
+        /// Loads the extra clips from the bundle under the same names that FillReplacementMaps refers to. It
         /// needs asset to be loaded and ExternalAnimations to be created already. Dictionary.Add
         /// throws on a repeat key, so this may only run once.
         /// </summary>
-        private void ListDic()
+        private void LoadExternalAnimations()
         {
             ExternalAnimations.Add("DwarfMage_wolf", asset.LoadAsset<AnimationClip>("DwarfMage_wolf"));
             ExternalAnimations.Add("DwarfMage_skoll", asset.LoadAsset<AnimationClip>("DwarfMage_skoll"));
@@ -145,15 +145,15 @@ namespace MagicOverhaul
             ExternalAnimations.Add("DwarfMage_ulv", asset.LoadAsset<AnimationClip>("DwarfMage_ulv"));
             ExternalAnimations.Add("DwarfMage_drake", asset.LoadAsset<AnimationClip>("DwarfMage_drake"));
             ExternalAnimations.Add("DwarfMage_seeker", asset.LoadAsset<AnimationClip>("DwarfMage_seeker"));
-            CheckDic();
+            FillReplacementMaps();
         }
         /// <summary>
         /// Builds an override controller from the base controller b, swapping every clip whose name
         /// is a key in res for a fresh copy of the mapped external clip. A key whose mapped name is
-        /// missing from ExternalAnimations throws KeyNotFoundException, so ListDic must have loaded
+        /// missing from ExternalAnimations throws KeyNotFoundException, so LoadExternalAnimations must have loaded
         /// the clips first.
         /// </summary>
-        public static RuntimeAnimatorController RestartDic(Dictionary<string, string> res, object b)
+        public static RuntimeAnimatorController BuildOverrideController(Dictionary<string, string> res, object b)
         {
             var controller = (RuntimeAnimatorController)b;
             var runtimeAnimatorController = new AnimatorOverrideController(controller);
@@ -185,7 +185,7 @@ namespace MagicOverhaul
         /// allocated with at least 11 slots, because indexes 1 to 10 are filled here. Slot 0 is
         /// left empty, so a controller built from it keeps every base clip.
         /// </summary>
-        private static void CheckDic()
+        private static void FillReplacementMaps()
         {
             int i = 0;
             // Every slot is replaced with a new dictionary. A second call therefore drops earlier
@@ -234,7 +234,7 @@ namespace MagicOverhaul
             replacementMaps[10].Add("IdleCombatMove_TurnLeft", "DwarfMage_hare");
             replacementMaps[10].Add("Attack2", "DwarfMage_fenringNaested");
 
-            // Keys are clip names in the base controller, and values must be keys that ListDic
+            // Keys are clip names in the base controller, and values must be keys that LoadExternalAnimations
             // added to ExternalAnimations.
             debugFly.Add("Standing Idle", "DwarfMage_serpent");
             debugFly.Add("JumpForward", "DwarfMage_bat");

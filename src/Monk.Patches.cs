@@ -100,7 +100,7 @@ namespace MagicOverhaul
                 if (MONK.IsArmorBuff)
                 {
                     float ArmorBuff = mainData[Class.Monk.ToString()].values[0];
-                    __result += CancelDic(ArmorBuff, 0);
+                    __result += SlotValue(ArmorBuff, 0);
                 }
             }
         }

@@ -191,10 +191,10 @@ namespace MagicOverhaul
                     Player.m_localPlayer.GetComponent<VisEquipment>().m_rightHand);
 
                 // The ultimate ends when the mode is toggled off, the local player goes away, the
-                // Struct check becomes true, or the DefineWrapper value drops to 3 or below.
+                // Struct check becomes true, or the GetEnergy value drops to 3 or below.
                 while (UltimateMode && Player.m_localPlayer != null &&
                        !Struct.SetParams(Player.m_localPlayer, Struct.ComputeIndexer) &&
-                       MagicOverhaul.UIHandler.DefineWrapper() > 3f)
+                       MagicOverhaul.UIHandler.GetEnergy() > 3f)
                 {
                     yield return null;
                 }

@@ -61,9 +61,9 @@ namespace MagicOverhaul
                             continue;
                         }
 
-                        // When DefineWrapper returns 5 or less, the hide ends. The same check
+                        // When GetEnergy returns 5 or less, the hide ends. The same check
                         // repeats in stage 2.
-                        if (MagicOverhaul.UIHandler.DefineWrapper() <= 5f) NinjutsuHide = false;
+                        if (MagicOverhaul.UIHandler.GetEnergy() <= 5f) NinjutsuHide = false;
 
                         // Aborting from stage 1 skips stage 2. The position and ground height are
                         // read again so the rise starts from where the player is now.
@@ -143,7 +143,7 @@ namespace MagicOverhaul
                         // underground is never counted as airborne.
                         player.m_lastGroundTouch = 0f;
 
-                        if (MagicOverhaul.UIHandler.DefineWrapper() <= 5f) NinjutsuHide = false;
+                        if (MagicOverhaul.UIHandler.GetEnergy() <= 5f) NinjutsuHide = false;
 
                         if (NinjutsuHide)
                         {

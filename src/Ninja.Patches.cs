@@ -226,7 +226,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             {
                 HitData hitData = new HitData();
                 float num = MagicOverhaul.mainData[MagicOverhaul.Class.Monk.ToString()].values[index];
-                hitData.m_damage.m_damage = MagicOverhaul.CancelDic(num, index);
+                hitData.m_damage.m_damage = MagicOverhaul.SlotValue(num, index);
                 List<Character> list = new List<Character>();
                 Character.GetCharactersInRange(target.transform.position, 4f, list);
                 foreach (Character character in list)

@@ -35,7 +35,7 @@ namespace MagicOverhaul
                     var spellValue = mainData[Class.Ninja.ToString()].values[no__last];
                     // The heal scales linearly with skill level: at a skill of 50 and a derived
                     // value of 40, the player heals 50 × 40 / 100 = 20.
-                    var healAmount = Base.Get_skill(player) * CancelDic(spellValue, no__last) / 100f;
+                    var healAmount = Base.Get_skill(player) * SlotValue(spellValue, no__last) / 100f;
                     player.Heal(healAmount, true);
                     SpellCooldown?.Invoke(no__last);
                 }
@@ -109,7 +109,7 @@ namespace MagicOverhaul
                         {
                             var statusEffect = character.GetSEMan().AddStatusEffect(RuntimeSupport.HiddenStrings.MoveWriter(40730), true);
                             var burnValue = mainData[Class.Ninja.ToString()].values[no__last];
-                            ((SE_Burning) statusEffect).m_damage.m_fire = CancelDic(burnValue, no__last);
+                            ((SE_Burning) statusEffect).m_damage.m_fire = SlotValue(burnValue, no__last);
                         }
                     }
                     SpellCooldown?.Invoke(no__last);
@@ -123,7 +123,7 @@ namespace MagicOverhaul
                     if (!coroutStatus && Player.m_localPlayer.IsOnGround() && Player.m_localPlayer.transform.position.y - ZoneSystem.instance.GetSolidHeight(Player.m_localPlayer.transform.position) <= 1.1f)
                     {
                         SpellToggle?.Invoke(3, true);
-                        StartCoroutine(InvokeDic());
+                        StartCoroutine(coroutineNinjutsu());
                     }
                     else
                     {

@@ -83,10 +83,10 @@ namespace MagicOverhaul
                             return false;
                     }
 
-                    // Ends once the value from UIHandler.DefineWrapper() falls to 3 or below, or
+                    // Ends once the value from UIHandler.GetEnergy() falls to 3 or below, or
                     // once WaterWalk is cleared elsewhere; either way the cleanup below runs a
                     // single time.
-                    bool finished = UIHandler.DefineWrapper() <= 3f || !WaterWalk;
+                    bool finished = UIHandler.GetEnergy() <= 3f || !WaterWalk;
                     if (!finished)
                     {
                         // Yielding null resumes the loop on the next frame, so the check above
@@ -168,9 +168,9 @@ namespace MagicOverhaul
 				if (flag)
 				{
 					float num = MagicOverhaul.mainData[MagicOverhaul.Class.Paladin.ToString()].values[3];
-					// Example: 40 total damage with a factor of 0.25 from CancelDic adds 10 to the
+					// Example: 40 total damage with a factor of 0.25 from SlotValue adds 10 to the
 					// running total.
-					PALADIN.Skill4Damage += hit.GetTotalDamage() * MagicOverhaul.CancelDic(num, 3);
+					PALADIN.Skill4Damage += hit.GetTotalDamage() * MagicOverhaul.SlotValue(num, 3);
 					Text component = PALADIN.PaladinPlayerText.GetComponentInChildren<Text>();
 					// Casting to int truncates, so 12.9 shows as 12.
 					int val = (int)PALADIN.Skill4Damage;

@@ -101,7 +101,7 @@ internal partial class MagicOverhaul
                     }
                     break;
                 case 1:
-                    StartCoroutine(DestroyDic());
+                    StartCoroutine(Paladin2Ability());
                     SpellCooldown?.Invoke(key_high);
                     break;
                 case 3:
@@ -113,7 +113,7 @@ internal partial class MagicOverhaul
                     }
                     else
                     {
-                        StartCoroutine(TestDic(key_high));
+                        StartCoroutine(PaladinAbility(key_high));
                     }
                     break;
             }

@@ -68,14 +68,14 @@ namespace MagicOverhaul
                     // straight away gives a delta near 0; one facing the attacker gives about 180.
                     if (Mathf.Abs(Mathf.DeltaAngle(attackAngle, facingAngle)) <= 50f)
                     {
-                        MagicOverhaul.RunDic(player.transform.position + player.transform.forward * 0.8f + Vector3.up * 1.5f);
+                        MagicOverhaul.CreateWorldText(player.transform.position + player.transform.forward * 0.8f + Vector3.up * 1.5f);
                         // Tool tier 995 serves as a flag read by the ApplyDamage prefix to apply
                         // the backstab multiplier; the damage path does not use it as a real tier.
                         hit.m_toolTier = 995;
                         var pushForce = MagicOverhaul.mainData[MagicOverhaul.Class.Rogue.ToString()].values[2];
                         // The push force field carries the backstab multiplier from this prefix to
                         // the ApplyDamage prefix, which applies it as a damage modifier.
-                        hit.m_pushForce = MagicOverhaul.CancelDic(pushForce, 2);
+                        hit.m_pushForce = MagicOverhaul.SlotValue(pushForce, 2);
                     }
                 }
             }

@@ -26,7 +26,7 @@ namespace MagicOverhaul
                 = Instantiate(UltimateEffect, Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams));
 
                 // 等待冷却降到3秒以内，或UltimateMode被关闭
-                while (!(UIHandler.DefineWrapper() <= 3f) && UltimateMode)
+                while (!(UIHandler.GetEnergy() <= 3f) && UltimateMode)
                 {
                     // Yielding null re-checks the cooldown once per frame.
                     yield return null;

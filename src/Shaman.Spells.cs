@@ -63,7 +63,7 @@ namespace MagicOverhaul
                         point = GameCamera.instance.transform.position + player.GetLookDir() * 1000f;
                     }
                     // Launches one unit above the player's root position, not from the camera.
-                    StartCoroutine(PrintDic(player.transform.position + Vector3.up, point));
+                    StartCoroutine(ShamanCours(player.transform.position + Vector3.up, point));
                     SpellCooldown?.Invoke(spec);
                 }
                 if (spec == 2)
@@ -94,7 +94,7 @@ namespace MagicOverhaul
                     {
                         Vector3 point = hit.point;
                         SpellToggle?.Invoke(spec, true);
-                        StartCoroutine(PublishDic(spec, point));
+                        StartCoroutine(UltimateCourse(spec, point));
                     }
                 }
             }

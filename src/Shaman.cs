@@ -14,7 +14,7 @@ namespace MagicOverhaul {
             /// <summary>
             /// Runs the ultimate storm once per frame until the caller clears UltimateMode, the
             /// storm object is gone, the fourth check on the local player passes or the value from
-            /// UIHandler.DefineWrapper drops to 3 or below; whichever ends it, the toggle and
+            /// UIHandler.GetEnergy drops to 3 or below; whichever ends it, the toggle and
             /// cooldown for index fire once afterwards.
             /// </summary>
             internal IEnumerator UltimateCourse(int index, Vector3 pos) {
@@ -49,7 +49,7 @@ namespace MagicOverhaul {
                         if (allCharacters.Count > 0) {
                             HitData hitData = new HitData();
                             float num = mainData[Class.Shaman.ToString()].values[3];
-                            hitData.m_damage.m_damage = CancelDic(num, 3);
+                            hitData.m_damage.m_damage = SlotValue(num, 3);
                             foreach (Character item in allCharacters) {
                                 // Players are skipped, the caster among them.
                                 if (!Context.SetParams(item as Player, Context.ExcludeProperty)) {
@@ -61,7 +61,7 @@ namespace MagicOverhaul {
                             UnityEngine.Object.Instantiate(UltimateImpact, Client.SetParams(Callback.SetParams(ult, Callback.PopProperty), Client.VisitProperty), Account.SetParams(Account.PatchProperty));
                         }
                     }
-                    if (UIHandler.DefineWrapper() <= 3f || !UltimateMode || Struct.SetParams(localPlayer, Struct.ComputeIndexer) || !Context.SetParams(ult, Context.ExcludeProperty)) {
+                    if (UIHandler.GetEnergy() <= 3f || !UltimateMode || Struct.SetParams(localPlayer, Struct.ComputeIndexer) || !Context.SetParams(ult, Context.ExcludeProperty)) {
                         break;
                     }
                     yield return null;
@@ -124,7 +124,7 @@ namespace MagicOverhaul {
                         }
                         HitData hitData = new HitData();
                         float num = mainData[Class.Shaman.ToString()].values[1];
-                        hitData.m_damage.m_lightning = CancelDic(num, 1);
+                        hitData.m_damage.m_lightning = SlotValue(num, 1);
                         Role.SetParams(characterByCollider, hitData, Role.ConnectProperty);
                         UnityEngine.Object.Instantiate(Shaman2Impact, Info.SetParams(Client.SetParams(Callback.SetParams(characterByCollider, Callback.LogoutParams), Client.VisitProperty), Collection.SetParams(Collection.WriteProperty), Info.ResolveProperty), Account.SetParams(Account.PatchProperty));
                         // The chain target must be a non-player within 15 units of the projectile
@@ -150,7 +150,7 @@ namespace MagicOverhaul {
                             float speed = 2f;
                             // The projectile is passed to the chain coroutine instead of being
                             // removed here.
-                            Broadcaster.SetParams(this, NewDic(shamanProjectile, list, Client.SetParams(Callback.SetParams(shamanProjectile, Callback.PopProperty), Client.VisitProperty), relevantCharacter, speed), Broadcaster.PublishProperty);
+                            Broadcaster.SetParams(this, Helper(shamanProjectile, list, Client.SetParams(Callback.SetParams(shamanProjectile, Callback.PopProperty), Client.VisitProperty), relevantCharacter, speed), Broadcaster.PublishProperty);
                             yield break;
                         }
                         // With no chain target the bolt ends at its first hit.

@@ -106,13 +106,13 @@ namespace MagicOverhaul
 			/// </summary>
 			public static SEMan SE_Man => Player.m_localPlayer ? Player.m_localPlayer.GetSEMan() : new SEMan(null);
 
-			public static bool FillWrapper()
+			public static bool IsShown()
 			{
 				// Returns false before the bar has been built.
 				return UI == null ? false : UI.activeSelf;
 			}
 
-			public static void ResolveWrapper()
+			public static void RefreshHotkeyLabels()
 			{
 				string format;
 				Transform initiator;
@@ -129,7 +129,7 @@ namespace MagicOverhaul
 				}
 				return;
 			}
-			public static void OrderWrapper()
+			public static void Build()
 			{
 				// The bar is built only once, so the spell events below are subscribed only once.
 				if (UI != null)
@@ -162,22 +162,22 @@ namespace MagicOverhaul
 					buffer++;
 				}
 
-				MagicOverhaul.SpellCooldown += SelectWrapper;
-				MagicOverhaul.SpellToggle += SortWrapper;
-				MagicOverhaul.SpellDuration += ConnectWrapper;
-				MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.DefineDic(EnergyBar));
+				MagicOverhaul.SpellCooldown += OnSpellCooldown;
+				MagicOverhaul.SpellToggle += OnSpellToggle;
+				MagicOverhaul.SpellDuration += OnSpellDuration;
+				MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.ManageEnergy(EnergyBar));
 				// Hotkey labels and class data are filled in before the bar is hidden until it is
 				// shown.
-				ResolveWrapper();
-				ResetWrapper();
-				ReadWrapper();
+				RefreshHotkeyLabels();
+				RefreshClass();
+				Hide();
 			}
 
-			public static void CancelWrapper(int cost)
+			public static void SpendEnergy(int cost)
 			{
 				// Cost is taken only when energy covers it, but the meter is redrawn either way.
 				// For example, 100 energy and a cost of 40 leaves 60, a fill of 0.6.
-				bool enough = DefineWrapper() - cost >= 0f;
+				bool enough = GetEnergy() - cost >= 0f;
 
 				if (enough)
 				{
@@ -187,7 +187,7 @@ namespace MagicOverhaul
 				EnergyBar.fillAmount = Mathf.Clamp01(Energy / 100f);
 			}
 			
-			public static void ResetWrapper()
+			public static void RefreshClass()
 			{
 				// CurrentClass must be a key in mainData, or the lookup throws.
 				ClassName.text = MagicOverhaul.mainData[MagicOverhaul.CurrentClass.ToString()].ClassNAME;
@@ -211,22 +211,22 @@ namespace MagicOverhaul
 				return;
 			}
 
-			private static void SelectWrapper(int index)
+			private static void OnSpellCooldown(int index)
 			{
-				MagicOverhaul.MagicSkillData[MagicOverhaul.CurrentClass.ToString()].RevertDic(10f);
-				CancelWrapper(MagicOverhaul.mainData[MagicOverhaul.CurrentClass.ToString()].Manacost[index]);
+				MagicOverhaul.MagicSkillData[MagicOverhaul.CurrentClass.ToString()].AddExp(10f);
+				SpendEnergy(MagicOverhaul.mainData[MagicOverhaul.CurrentClass.ToString()].Manacost[index]);
 				// The cooldown coroutine starts only when this slot's cooldown is at or below
 				// zero, so it is not started twice.
 				if (CurrentCooldowns[index] <= 0f)
 				{
-					MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.SortDic(index, Cooldowns[index]));
+					MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.UpdateCooldown(index, Cooldowns[index]));
 				}
 				return;
 				
 			}
 			
 			
-			private static void SortWrapper(int index, bool active)
+			private static void OnSpellToggle(int index, bool active)
 			{
 				// Turning a toggle off hides the cancel marker and stops counting this slot as
 				// drawing energy.
@@ -238,14 +238,14 @@ namespace MagicOverhaul
 				}
 				Cancel[index].gameObject.SetActive(true);
 				float Cost = MagicOverhaul.mainData[MagicOverhaul.CurrentClass.ToString()].Manacost[index];
-				MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.ConnectDic(index, Cost, EnergyBar));
+				MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.UpdateEnergyDrain(index, Cost, EnergyBar));
 			}
 
-			private static void ConnectWrapper(int index, bool active, int duration)
+			private static void OnSpellDuration(int index, bool active, int duration)
 			{
 				if (active)
 				{
-					MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.FindDic(index, duration));
+					MagicOverhaul._thistype.StartCoroutine(MagicOverhaul._thistype.UpdateDurationBar(index, duration));
 					return;
 				}
 				DurationUse[index] = false;
@@ -256,7 +256,7 @@ namespace MagicOverhaul
 			/// <summary>
 			/// True when any of the four slots is drawing energy.
 			/// </summary>
-			public static bool FindWrapper()
+			public static bool IsDrainingEnergy()
 			{
 				if (EnergyUse[0])
 				{
@@ -277,19 +277,19 @@ namespace MagicOverhaul
 				return false;
 			}
 
-			public static float DefineWrapper()
+			public static float GetEnergy()
 			{
 				var energy = Energy;
 				return energy;
 			}
 
-			public static void VerifyWrapper()
+			public static void Show()
 			{
-				// UI must already exist, so OrderWrapper has to run first.
+				// UI must already exist, so Build has to run first.
 				UI.SetActive(true);
 				return;
 			}
-			public static void ReadWrapper()
+			public static void Hide()
 			{
 				UI.SetActive(false);
 				return;

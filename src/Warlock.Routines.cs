@@ -280,9 +280,9 @@ namespace MagicOverhaul
                     MagicOverhaul.FirstInit = true;
                     for (int x = 0; x < Process.SetParams(Service.SetParams(typeof(MagicOverhaul.Class).TypeHandle, Service.ConcatParams), Process.ResetParams).Length; x++)
                     {
-                        MagicOverhaul.ClassControllers[x] = MagicOverhaul.RestartDic(MagicOverhaul.replacementMaps[x], ImporterParams.SetParams(__instance.m_animator, ImporterParams.ChangeIndexer));
+                        MagicOverhaul.ClassControllers[x] = MagicOverhaul.BuildOverrideController(MagicOverhaul.replacementMaps[x], ImporterParams.SetParams(__instance.m_animator, ImporterParams.ChangeIndexer));
                     }
-                    MagicOverhaul.CustomDebugFly = MagicOverhaul.RestartDic(MagicOverhaul.debugFly, ImporterParams.SetParams(__instance.m_animator, ImporterParams.ChangeIndexer));
+                    MagicOverhaul.CustomDebugFly = MagicOverhaul.BuildOverrideController(MagicOverhaul.debugFly, ImporterParams.SetParams(__instance.m_animator, ImporterParams.ChangeIndexer));
                 }
                 // Without a local player, no controller is assigned to anyone.
                 if (!Context.SetParams(Player.m_localPlayer, Context.ExcludeProperty))

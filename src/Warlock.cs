@@ -24,7 +24,7 @@ namespace MagicOverhaul
 
                 HitData hitData = new HitData();
                 float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[reg];
-                hitData.m_damage.m_damage = MagicOverhaul.CancelDic(Damage, reg);
+                hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, reg);
 
                 List<Character> characters = new List<Character>();
 
@@ -73,7 +73,7 @@ namespace MagicOverhaul
 
                     HitData hitData = new HitData();
                     float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
-                    hitData.m_damage.m_damage = MagicOverhaul.CancelDic(Damage, key_Y);
+                    hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, key_Y);
 
                     foreach (Character character in characters)
                     {
@@ -118,7 +118,7 @@ namespace MagicOverhaul
 
                     HitData hitData = new HitData();
                     float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
-                    hitData.m_damage.m_damage = MagicOverhaul.CancelDic(Damage, key_Y);
+                    hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, key_Y);
 
                     foreach (Character character in characters)
                     {

@@ -37,7 +37,7 @@ namespace MagicOverhaul
                 if (ExcludePublisher())
                 {
                     var c = MagicOverhaul.mainData[MagicOverhaul.Class.Berserker.ToString()].values[3];
-                    __instance.m_animator.speed = MagicOverhaul.CancelDic(c, 3);
+                    __instance.m_animator.speed = MagicOverhaul.SlotValue(c, 3);
                 }
             }
 
@@ -157,7 +157,7 @@ namespace MagicOverhaul
                         var prefab = tornado.GetComponent<Projectile>();
 
                         var damage = MagicOverhaul.mainData[MagicOverhaul.Class.Berserker.ToString()].values[indexOf_info];
-                        prefab.m_damage.m_damage = MagicOverhaul.CancelDic(damage, indexOf_info);
+                        prefab.m_damage.m_damage = MagicOverhaul.SlotValue(damage, indexOf_info);
 
                         prefab.m_skill = Skills.SkillType.Swords;
 

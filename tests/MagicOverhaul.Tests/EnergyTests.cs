@@ -83,13 +83,13 @@ public class EnergyTests : World
     public void ClassLevelRisesWhenExpCoversTheNeedAndStopsAtOneHundred()
     {
         var skill = Skill(Plugin.Class.Ninja);
-        skill.RevertDic(250f);
+        skill.AddExp(250f);
         // 100 for level 0, 110 for level 1: 40 left over at level 2.
         Assert.Equal(2, skill.Level);
         Assert.Equal(40f, skill.CurrentExp);
 
         skill.Level = 100;
-        skill.RevertDic(10000f);
+        skill.AddExp(10000f);
         Assert.Equal(100, skill.Level);
     }
 }

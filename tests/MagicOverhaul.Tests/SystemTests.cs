@@ -130,12 +130,12 @@ public class SystemTests : World
     {
         var altar = Static<GameObject>("AtlasHandler", "UI");
         altar.SetActive(true);
-        Assert.True((bool)Static("AtlasHandler", "CreateWrapper"));
+        Assert.True((bool)Static("AtlasHandler", "IsOpen"));
         altar.transform.Find("Exit_Button").GetComponent<Button>().onClick.Invoke();
         Assert.False(altar.activeSelf);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         altar.transform.Find("Feedback_button").GetComponent<Button>().onClick.Invoke();
-        Assert.True((bool)Static("FeedbackUI", "RunWrapper"));
+        Assert.True((bool)Static("FeedbackUI", "IsOpen"));
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
     }
 
@@ -169,10 +169,10 @@ public class SystemTests : World
     public void BarShowsForTheLocalPlayerAndHidesOnLogout()
     {
         Patch(Nested("InitUIPlayer"), Nested("CloseUIMenuLogout"));
-        Assert.False((bool)Static("UIHandler", "FillWrapper"));
+        Assert.False((bool)Static("UIHandler", "IsShown"));
         Me.SetLocalPlayer();
-        Assert.True((bool)Static("UIHandler", "FillWrapper"));
+        Assert.True((bool)Static("UIHandler", "IsShown"));
         Make<Menu>("Menu").OnLogoutYes();
-        Assert.False((bool)Static("UIHandler", "FillWrapper"));
+        Assert.False((bool)Static("UIHandler", "IsShown"));
     }
 }

@@ -16,7 +16,7 @@ public class UpdateLoopTests : World
     public UpdateLoopTests()
     {
         Set("CurrentClass", Plugin.Class.Mage);
-        Static("UIHandler", "VerifyWrapper");
+        Static("UIHandler", "Show");
         Set("SpellUse", (Action<int>)used.Add);
     }
 

@@ -16,7 +16,7 @@ namespace MagicOverhaul.Tests;
 /// <summary>
 /// Sets up, for each test, what the plugin's start and the game would have: the game's singletons,
 /// a local player on flat ground, the plugin component, and the plugin's static state built by the
-/// plugin's own members (WriteDic, PrepareDic, the UI builders, ListDic, ResetDic). The start itself
+/// plugin's own members (WriteDefaultOptions, BuildMainData, the UI builders, LoadExternalAnimations, BuildSkillData). The start itself
 /// stops at its first hidden string, so the fields it assigns are assigned here.
 /// </summary>
 public abstract class World : IDisposable
@@ -86,13 +86,13 @@ public abstract class World : IDisposable
         foreach (var key in new[] { "$MO_hotkey_button_text_placeholder", "$MO_gui_player_name", "$MO_gui_player_class_name_text", "$MO_gui_player_class_name_text_placeholder" }) words[key] = key;
         BuildUi();
 
-        Call("WriteDic");
-        Call("PrepareDic", new object[] { null });
-        Static("UIHandler", "OrderWrapper");
-        Static("AtlasHandler", "CompareWrapper");
-        Static("FeedbackUI", "ListWrapper");
-        Call("ListDic");
-        Call("ResetDic");
+        Call("WriteDefaultOptions");
+        Call("BuildMainData", new object[] { null });
+        Static("UIHandler", "Build");
+        Static("AtlasHandler", "Build");
+        Static("FeedbackUI", "Build");
+        Call("LoadExternalAnimations");
+        Call("BuildSkillData");
     }
 
     public void Dispose()
