@@ -153,7 +153,7 @@ namespace MagicOverhaul
                 znet = GetComponent<ZNetView>();
             }
 
-            private void SetDic(int insert_ASSETAt)
+            private void Explode(int index)
             {
                 // Only the owner of the networked mine deals damage and destroys it. Without this
                 // check, each peer running FixedUpdate would apply the hit again.
@@ -165,10 +165,10 @@ namespace MagicOverhaul
                 Character.GetCharactersInRange(transform.position, 8f, c);
 
                 HitData hitData = new HitData();
-                float value = MagicOverhaul.mainData[Class.Archer.ToString()].values[insert_ASSETAt];
+                float value = MagicOverhaul.mainData[Class.Archer.ToString()].values[index];
                 // The index chosen by the caller picks both the config value and the SlotValue
                 // slot, so the damage scales with that index's setting.
-                hitData.m_damage.m_damage = MagicOverhaul.SlotValue(value, insert_ASSETAt);
+                hitData.m_damage.m_damage = MagicOverhaul.SlotValue(value, index);
 
                 // Players are never damaged, including the mine's owner. Every other character
                 // within 8 units takes the same hit.
@@ -184,15 +184,15 @@ namespace MagicOverhaul
                 // explosion above is spawned first, while transform.position is still valid.
                 ZNetScene.instance.Destroy(gameObject);
 
-                MagicOverhaul.SpellDuration?.Invoke(insert_ASSETAt, false, 0);
+                MagicOverhaul.SpellDuration?.Invoke(index, false, 0);
             }
 
             private void FixedUpdate()
             {
-                bool piece_destroyed = false;
+                bool triggered = false;
                 List<Character> characterList = new List<Character>();
                 
-                // The trigger radius of 4 is half the damage radius of 8 used in SetDic, so a
+                // The trigger radius of 4 is half the damage radius of 8 used in Explode, so a
                 // creature that sets the mine off is always inside the blast.
                 Character.GetCharactersInRange(transform.position, 4f, characterList);
 
@@ -200,17 +200,15 @@ namespace MagicOverhaul
                 {
                     if (!character.IsPlayer())
                     {
-                        piece_destroyed = true;
+                        triggered = true;
                         break;
                     }
                 }
 
-                bool prepare_capuring = piece_destroyed;
-                
-                if (!prepare_capuring)
+                if (!triggered)
                     return;
 
-                SetDic(0);
+                Explode(0);
             }
         }
         
@@ -218,17 +216,16 @@ namespace MagicOverhaul
         {
             private static readonly int Script_Layermask;
             
-            public static UnityEngine.Vector3 PostDic(UnityEngine.Vector3 setup, UnityEngine.Vector3 result, float role, float cont2)
+            public static UnityEngine.Vector3 ArcPoint(UnityEngine.Vector3 start, UnityEngine.Vector3 end, float height, float progress)
             {
-                float height = role;
                 float customHeight(float t) => height * 4f * (t - t * t);
                 Func<float, float> c = customHeight;
-                Vector3 v = Vector3.Lerp(setup, result, cont2);
+                Vector3 v = Vector3.Lerp(start, end, progress);
 
                 // Arc height is height * 4 * (t - t²), zero at both ends and peaking at t = 0.5.
-                // For example, with role = 2 and cont2 = 0.5 this gives 2 * 4 * 0.25 = 2 units
-                // above the straight line from setup to result.
-                Vector3 vector3 = new Vector3(v.x, c(cont2) + Mathf.Lerp(setup.y, result.y, cont2), v.z);
+                // For example, with height = 2 and progress = 0.5 this gives 2 * 4 * 0.25 = 2 units
+                // above the straight line from start to end.
+                Vector3 vector3 = new Vector3(v.x, c(progress) + Mathf.Lerp(start.y, end.y, progress), v.z);
                                                                 
                 return vector3;
             }

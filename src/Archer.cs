@@ -14,7 +14,7 @@ namespace MagicOverhaul
     {
         internal partial class ARCHER : MonoBehaviour, MagicOverhaul.IClass
         {
-            public void Use(int def_Low)
+            public void Use(int index)
             {
                 if (MagicOverhaul.CurrentClass != MagicOverhaul.Class.Archer)
                     return;
@@ -23,16 +23,16 @@ namespace MagicOverhaul
                 if (!player)
                     return;
 
-                if (def_Low == 0)
+                if (index == 0)
                 {
                     // The mine is placed at the player's feet with no rotation; duration is
                     // reported as 12.
                     Instantiate(Mine, player.transform.position, Quaternion.identity);
-                    SpellCooldown?.Invoke(def_Low);
-                    SpellDuration?.Invoke(def_Low, true, 12);
+                    SpellCooldown?.Invoke(index);
+                    SpellDuration?.Invoke(index, true, 12);
                 }
 
-                if (def_Low == 1)
+                if (index == 1)
                 {
                     // A leap can only start from the ground.
                     if (!player.IsOnGround())
@@ -45,15 +45,15 @@ namespace MagicOverhaul
                     // The ray starts at the camera along the player's look direction; its range
                     // comes from the archer entry for this spell index in the class data, so a
                     // missing entry throws here.
-                    bool raycast_ = Physics.Raycast(startPos, pitch, out RaycastHit raycastHit, mainData[def.ToString()].values[def_Low], Script_Layermask);
+                    bool hasHit = Physics.Raycast(startPos, pitch, out RaycastHit raycastHit, mainData[def.ToString()].values[index], Script_Layermask);
                     // Without a hit, or when encumbered, no cooldown is spent and only the center
                     // message shows.
-                    if (raycast_ && raycastHit.collider && !player.IsEncumbered())
+                    if (hasHit && raycastHit.collider && !player.IsEncumbered())
                     {
                         Vector3 hitPoint = raycastHit.point;
                         player.m_zanim.SetTrigger(Manger.Doer(2374));
-                        StartCoroutine(ChangeDic(player.transform.position, hitPoint));
-                        SpellCooldown?.Invoke(def_Low);
+                        StartCoroutine(Jump(player.transform.position, hitPoint));
+                        SpellCooldown?.Invoke(index);
                     }
                     else
                     {
@@ -63,14 +63,14 @@ namespace MagicOverhaul
                     return;
                 }
 
-                if (def_Low == 3)
+                if (index == 3)
                 {
                     // The ultimate key toggles: the first press starts the aura routine, a second
                     // press only clears the flag and lets the routine clean up.
                     if (UltimateMode == false)
                     {
-                        SpellToggle?.Invoke(def_Low, true);
-                        StartCoroutine(AwakeDic(def_Low));
+                        SpellToggle?.Invoke(index, true);
+                        StartCoroutine(Ultimate(index));
                     }
                     else
                     {

@@ -320,8 +320,8 @@ namespace MagicOverhaul
 
         internal partial class ARCHER
         {
-            IEnumerator ChangeDic(Vector3 startPos, Vector3 targetPos) => new JumpRoutine(0) { owner = this, startPos = startPos, targetPos = targetPos };
-            IEnumerator AwakeDic(int index) => new UltimateRoutine(0) { owner = this, index = index };
+            IEnumerator Jump(Vector3 startPos, Vector3 targetPos) => new JumpRoutine(0) { owner = this, startPos = startPos, targetPos = targetPos };
+            IEnumerator Ultimate(int index) => new UltimateRoutine(0) { owner = this, index = index };
         }
 
         internal partial class MAGE
