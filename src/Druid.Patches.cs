@@ -80,7 +80,7 @@ namespace MagicOverhaul
 			{
 				public static void Postfix(ObjectDB __instance)
 				{
-					PushDic(__instance);
+					AddDruidEffects(__instance);
 				}
 			}
 			/// <summary>
@@ -92,12 +92,12 @@ namespace MagicOverhaul
 			{
 				public static void Postfix(ObjectDB __instance)
 				{
-					PushDic(__instance);
+					AddDruidEffects(__instance);
 				}
 			}
 
 			private static void
-				PushDic(object config)
+				AddDruidEffects(ObjectDB objectDB)
 			{
 				bool plus;
 
@@ -128,22 +128,22 @@ namespace MagicOverhaul
 				// Each effect is added only when no existing entry matches its name, so repeated
 				// Awake or copy calls never create duplicates.
 				if (Context.SetParams(
-					((ObjectDB)config).m_StatusEffects.Find((se) =>
+					objectDB.m_StatusEffects.Find((se) =>
 						Template.SetParams(Reader.SetParams(se, Reader.FindParams), Symc
 							.pointer, Template.RevertProperty)),
 					Context.ExcludeProperty) ==
 				    false)
 				{
-					((ObjectDB)config).m_StatusEffects.Add((StatusEffect)ScriptableObject.CreateInstance(
+					objectDB.m_StatusEffects.Add((StatusEffect)ScriptableObject.CreateInstance(
 						typeof(SE_DruidRoot)));
 				}
 
 				if (!Context.SetParams(
-					((ObjectDB)config).m_StatusEffects.Find((se) => Template.SetParams(
+					objectDB.m_StatusEffects.Find((se) => Template.SetParams(
 						Reader.SetParams(se, Reader.FindParams), Symc
 							.blockHandler, Template.RevertProperty)), Context.ExcludeProperty))
 				{
-					((ObjectDB)config).m_StatusEffects.Add((StatusEffect)ScriptableObject.CreateInstance(
+					objectDB.m_StatusEffects.Add((StatusEffect)ScriptableObject.CreateInstance(
 						typeof(SE_DruidBuff)));
 				}
 			}

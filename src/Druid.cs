@@ -15,9 +15,9 @@ namespace MagicOverhaul
         {
             /// <summary>
             /// Entry point for the class's four abilities, subscribed to SpellUse in Awake;
-            /// paramPosition 0 to 3 selects one ability and any other value does nothing.
+            /// index 0 to 3 selects one ability and any other value does nothing.
             /// </summary>
-            public void Use(int paramPosition)
+            public void Use(int index)
             {
                 var local = default(an);
                 local = new an();
@@ -30,10 +30,10 @@ namespace MagicOverhaul
                 var hasPlayer = (bool)local.p;
                 if (!hasPlayer)
                     return;
-                var isAlt = paramPosition == 0;
-                var isDash = paramPosition == 1;
-                var isTp = paramPosition == 2;
-                var isUlt = paramPosition == 3;
+                var isAlt = index == 0;
+                var isDash = index == 1;
+                var isTp = index == 2;
+                var isUlt = index == 3;
 
                 if (isAlt)
                 {
@@ -42,7 +42,7 @@ namespace MagicOverhaul
                     {
                         Reg.SetParams(Mapper.SetParams(target, Mapper.PopIndexer), RuntimeSupport.HiddenStrings.MoveWriter(41358), false, Reg.LogoutIndexer);
                     }
-                    MagicOverhaul.SpellCooldown?.Invoke(paramPosition);
+                    MagicOverhaul.SpellCooldown?.Invoke(index);
                 }
                 if (isDash)
                 {
@@ -61,15 +61,15 @@ namespace MagicOverhaul
                     var projectile = projectileObject.GetComponent<Projectile>();
                     // Damage is read per class by enum name and indexed by ability position, so
                     // values must hold at least four entries for positions 0 to 3.
-                    float damage = MagicOverhaul.mainData[MagicOverhaul.Class.Druid.ToString()].values[paramPosition];
-                    projectile.m_damage.m_damage = MagicOverhaul.SlotValue(damage, paramPosition);
+                    float damage = MagicOverhaul.mainData[MagicOverhaul.Class.Druid.ToString()].values[index];
+                    projectile.m_damage.m_damage = MagicOverhaul.SlotValue(damage, index);
                     projectile.m_statusEffect = RuntimeSupport.HiddenStrings.MoveWriter(41336);
                     // Normalising then scaling gives a fixed speed of 16 regardless of target
                     // distance.
                     var dir = (target - projectileObject.transform.position).normalized * 16f;
                     projectile.m_skill = Skills.SkillType.Unarmed;
                     projectile.Setup(local.p, dir, -1f, null, null);
-                    MagicOverhaul.SpellCooldown?.Invoke(paramPosition);
+                    MagicOverhaul.SpellCooldown?.Invoke(index);
                 }
                 if (isTp)
                 {
@@ -87,9 +87,9 @@ namespace MagicOverhaul
                     // casting with no targets costs nothing.
                     if (utility.Count > 0)
                     {
-                        MagicOverhaul.SpellCooldown?.Invoke(paramPosition);
+                        MagicOverhaul.SpellCooldown?.Invoke(index);
                         StartCoroutine(InterruptDic(utility));
-                        StartCoroutine(StopDic(paramPosition));
+                        StartCoroutine(StopDic(index));
                     }
                 }
                 if (isUlt)
@@ -98,8 +98,8 @@ namespace MagicOverhaul
                     // another coroutine.
                     if (!UltimateMode)
                     {
-                        MagicOverhaul.SpellToggle?.Invoke(paramPosition, true);
-                        StartCoroutine(StopDic(paramPosition));
+                        MagicOverhaul.SpellToggle?.Invoke(index, true);
+                        StartCoroutine(StopDic(index));
                     }
                     else
                     {

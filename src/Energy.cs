@@ -20,7 +20,7 @@ namespace MagicOverhaul
 
         interface IClass
         {
-            void Use(int next_i);
+            void Use(int index);
         }
 
         private async Task<string> GetWebPage(string uri)

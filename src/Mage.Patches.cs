@@ -149,7 +149,7 @@ namespace MagicOverhaul
 
         internal abstract class MageDBPatches
         {
-            private static void CustomizeDic(object init)
+            private static void AddSlowEffect(ObjectDB objectDB)
             {
                 // This runs only once the item database is filled. It runs after both Awake and
                 // CopyOtherDB, and the Find check keeps the slow effect from being added twice.
@@ -160,13 +160,13 @@ namespace MagicOverhaul
                 if (!flag0)
                     return;
 
-                StatusEffect statusEffect = ((ObjectDB)init).m_StatusEffects.Find((StatusEffect se)
+                StatusEffect statusEffect = objectDB.m_StatusEffects.Find((StatusEffect se)
                                              => !(se.name != "SE_MageSlow"));
                 bool flag = statusEffect != null;
 
                 if (!flag)
                 {
-                    ((ObjectDB)init).m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_MageSlow>());
+                    objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_MageSlow>());
                 }
 
             }
@@ -174,13 +174,13 @@ namespace MagicOverhaul
             [HarmonyPatch(typeof(ObjectDB), "Awake")]
             internal abstract class ObjectDBAwake
             {
-                public static void Postfix(ObjectDB __instance) => CustomizeDic(__instance);
+                public static void Postfix(ObjectDB __instance) => AddSlowEffect(__instance);
             }
 
             [HarmonyPatch(typeof(ObjectDB), "CopyOtherDB")]
             internal abstract class ObjectDBCopyOtherDB
             {
-                public static void Postfix(ObjectDB __instance) => CustomizeDic(__instance);
+                public static void Postfix(ObjectDB __instance) => AddSlowEffect(__instance);
             }
         }
 

@@ -63,11 +63,11 @@ namespace MagicOverhaul
                 gameObject.transform.rotation = lookRotation;
             }
 
-            public void SearchDic(Vector3 config)
+            public void SetDestination(Vector3 destination)
             {
                 // Kept in the ZDO so the destination travels with the networked portal to other
                 // clients.
-                znet.m_zdo.Set("teleportTo", config);
+                znet.m_zdo.Set("teleportTo", destination);
             }
 
             public bool Interact(Humanoid user, bool includemap)
@@ -124,7 +124,7 @@ namespace MagicOverhaul
             public static GameObject Mage3AOE;
             public static GameObject Mage3Effect;
 
-            public void Use(int length_setup)
+            public void Use(int index)
             {
                 if (MagicOverhaul.CurrentClass != Class.Mage)
                     return;
@@ -133,20 +133,20 @@ namespace MagicOverhaul
                 if (!localPlayer)
                     return;
 
-                // length_setup selects the spell and also indexes the config values. Anything
+                // index selects the spell and also indexes the config values. Anything
                 // other than 0 to 3 does nothing.
-                bool castTransport = length_setup == 0;
-                bool Mage1b = length_setup == 1;
-                bool Mage1 = length_setup == 2;
-                bool WaterWalking = length_setup == 3;
+                bool castPortal = index == 0;
+                bool castFrostBolt = index == 1;
+                bool castPush = index == 2;
+                bool castWaterWalk = index == 3;
 
-                if (castTransport)
+                if (castPortal)
                 {
                     // The portal range is the configured value for slot 0.
                     var raycast = Physics.Raycast(Camera.main.transform.position,
                             localPlayer.GetLookDir(),
                             out var hitInfo,
-                            mainData[Class.Mage.ToString()].values[length_setup],
+                            mainData[Class.Mage.ToString()].values[index],
                             Script_Layermask);
                     // Fails when nothing is hit within range or the player is already teleporting.
                     if (!(raycast && (bool)hitInfo.collider && !localPlayer.IsTeleporting()))
@@ -191,19 +191,19 @@ namespace MagicOverhaul
                     if (endExit.y < ZoneSystem.instance.GetGroundHeight(endExit))
                         endExit.y = ZoneSystem.instance.GetGroundHeight(endExit);
 
-                    startPortal.GetComponent<PortalMechanics>().SearchDic(startExit);
-                    endPortal.GetComponent<PortalMechanics>().SearchDic(endExit);
+                    startPortal.GetComponent<PortalMechanics>().SetDestination(startExit);
+                    endPortal.GetComponent<PortalMechanics>().SetDestination(endExit);
 
                     // These events may have no subscribers, hence the null checks.
                     if (SpellCooldown != null)
-                        SpellCooldown(length_setup);
+                        SpellCooldown(index);
 
                     if (SpellDuration != null)
-                        SpellDuration(length_setup, true, 20);
+                        SpellDuration(index, true, 20);
                     return;
                 }
 
-                if (Mage1b)
+                if (castFrostBolt)
                 {
                     Vector3 target;
                     // Unlimited range. With no hit, the bolt aims at a point 1000 units along the
@@ -231,8 +231,8 @@ namespace MagicOverhaul
                     // Plain damage is zeroed so the configured value applies as frost only.
                     component.m_damage.m_damage = 0;
 
-                    float dmg = mainData[Class.Mage.ToString()].values[length_setup];
-                    component.m_damage.m_frost = SlotValue(dmg, length_setup);
+                    float dmg = mainData[Class.Mage.ToString()].values[index];
+                    component.m_damage.m_frost = SlotValue(dmg, index);
                     component.m_statusEffect = "SE_MageSlow";
 
                     // The bolt flies at 12 units per second toward the target.
@@ -241,11 +241,11 @@ namespace MagicOverhaul
                     component.Setup(localPlayer, velocity, -1f, null, null);
 
                     if (SpellCooldown != null)
-                        SpellCooldown(length_setup);
+                        SpellCooldown(index);
                     return;
                 }
 
-                if (Mage1)
+                if (castPush)
                 {
                     Instantiate(Mage3Effect,
                       localPlayer.transform.position,
@@ -255,20 +255,20 @@ namespace MagicOverhaul
                         Quaternion.identity);
 
                     if (SpellCooldown != null)
-                        SpellCooldown(length_setup);
+                        SpellCooldown(index);
 
                     if (SpellDuration != null)
-                        SpellDuration(length_setup, true, 30);
+                        SpellDuration(index, true, 30);
                     return;
                 }
 
-                if (WaterWalking) {
+                if (castWaterWalk) {
                     // The first use starts the effect. A second use only clears the flag.
                     if (WaterWalk == false) {
                         if (SpellToggle != null)
-                            SpellToggle(length_setup, true);
+                            SpellToggle(index, true);
 
-                        this.StartCoroutine(PopDic(length_setup));
+                        this.StartCoroutine(WalkOnWater(index));
                         return;
                     } else {  // cancel
                         WaterWalk = false;

@@ -326,7 +326,7 @@ namespace MagicOverhaul
 
         internal partial class MAGE
         {
-            IEnumerator PopDic(int index) => new u(0) { em = this, index = index };
+            IEnumerator WalkOnWater(int index) => new WaterWalkRoutine(0) { owner = this, index = index };
         }
 
         internal partial class DRUID

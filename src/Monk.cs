@@ -233,7 +233,7 @@ namespace MagicOverhaul
             /// routine, slot 1 the targeted skill, and slot 3 toggles the ultimate. Any other id
             /// does nothing.
             /// </summary>
-            public void Use(int ID_config)
+            public void Use(int index)
             {
                 if (MagicOverhaul.CurrentClass != MagicOverhaul.Class.Monk)
                 {
@@ -246,12 +246,12 @@ namespace MagicOverhaul
                     return;
                 }
 
-                if (ID_config == 0)
+                if (index == 0)
                 {
-                    Broadcaster.SetParams(this, ForgotDic(ID_config), Broadcaster.PublishProperty);
+                    Broadcaster.SetParams(this, ForgotDic(index), Broadcaster.PublishProperty);
                 }
 
-                if (ID_config == 1)
+                if (index == 1)
                 {
                     // Slot 1 does nothing while IsSecondSkill is set.
                     if (IsSecondSkill)
@@ -292,12 +292,12 @@ namespace MagicOverhaul
                     {
                         Character component = Stub.SetParams(ref raycastHit, Stub.ReflectProperty).GetComponentInParent<Character>();
                         Broadcaster.SetParams(this,
-                            CalculateDic(ID_config, player.transform.position, component),
+                            CalculateDic(index, player.transform.position, component),
                             Broadcaster.PublishProperty);
                     }
                 }
 
-                if (ID_config == 3)
+                if (index == 3)
                 {
                     // Using slot 3 again while the ultimate is active just clears the flag. The
                     // running loop then sees it, cleans up, and sends the toggle-off.
@@ -307,8 +307,8 @@ namespace MagicOverhaul
                         return;
                     }
 
-                    MagicOverhaul.SpellToggle?.Invoke(ID_config, true);
-                    Broadcaster.SetParams(this, PatchDic(ID_config), Broadcaster.PublishProperty);
+                    MagicOverhaul.SpellToggle?.Invoke(index, true);
+                    Broadcaster.SetParams(this, PatchDic(index), Broadcaster.PublishProperty);
                 }
             }
 

@@ -92,7 +92,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
     internal abstract class NinjaDBPatches
     {
-        private static void CheckObjectDB(object __instance)
+        private static void CheckObjectDB(ObjectDB objectDB)
         {
             // Skips until the database is fully populated; an ObjectDB without items or the
             // "bundles" prefab is not the real game database yet.
@@ -104,10 +104,10 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
             // Adds the burning effect only once, because both Awake and CopyOtherDB run this check
             // on the same database.
-            bool flag2 = !((ObjectDB)__instance).m_StatusEffects.Find((StatusEffect se) => se.name == "ninjaburning");
+            bool flag2 = !objectDB.m_StatusEffects.Find((StatusEffect se) => se.name == "ninjaburning");
             if (flag2)
             {
-                ((ObjectDB)__instance).m_StatusEffects.Add(ScriptableObject.CreateInstance<MagicOverhaul.SE_NinjaBurning>());
+                objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<MagicOverhaul.SE_NinjaBurning>());
             }
         }
 

@@ -15,12 +15,12 @@ namespace MagicOverhaul
             /// mainData at the same index. Nothing runs unless the ninja class is active and a
             /// local player exists.
             /// </summary>
-            public void Use(int no__last)
+            public void Use(int index)
             {
                 if (CurrentClass != Class.Ninja) return;
                 Player player = Player.m_localPlayer;
                 if (!player) return;
-                if (no__last == 0)
+                if (index == 0)
                 {
                     var castSound = Base.SoundDic[RuntimeSupport.HiddenStrings.MoveWriter(40776)];
                     var castPosition = player.transform.position;
@@ -32,15 +32,15 @@ namespace MagicOverhaul
 
                     var secondSound = Base.SoundDic[RuntimeSupport.HiddenStrings.MoveWriter(40828)];
                     UnityEngine.Object.Instantiate(secondSound, player.transform.position, Quaternion.identity, player.transform);
-                    var spellValue = mainData[Class.Ninja.ToString()].values[no__last];
+                    var spellValue = mainData[Class.Ninja.ToString()].values[index];
                     // The heal scales linearly with skill level: at a skill of 50 and a derived
                     // value of 40, the player heals 50 × 40 / 100 = 20.
-                    var healAmount = Base.Get_skill(player) * SlotValue(spellValue, no__last) / 100f;
+                    var healAmount = Base.Get_skill(player) * SlotValue(spellValue, index) / 100f;
                     player.Heal(healAmount, true);
-                    SpellCooldown?.Invoke(no__last);
+                    SpellCooldown?.Invoke(index);
                 }
 
-                else if (no__last == 1)
+                else if (index == 1)
                 {
                     ((Component) Player.m_localPlayer).GetComponent<Collider>().enabled = false;
                     // The player's collider is switched off only for this cast so the ray cannot
@@ -51,7 +51,7 @@ namespace MagicOverhaul
                     {
                         // The configured value for this skill is the maximum teleport distance in
                         // world units; a farther hit shows a message and no cooldown starts.
-                        if (Vector3.Distance(hit.transform.position, player.transform.position) > mainData[Class.Ninja.ToString()].values[no__last])
+                        if (Vector3.Distance(hit.transform.position, player.transform.position) > mainData[Class.Ninja.ToString()].values[index])
                         {
                             MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, RuntimeSupport.HiddenStrings.MoveWriter(38764));
                             return;
@@ -88,7 +88,7 @@ namespace MagicOverhaul
                         player.transform.rotation = Quaternion.LookRotation(faceDirection);
                         player.m_lookYaw = Quaternion.LookRotation(faceDirection);
                         player.m_lookPitch = 0;
-                        SpellCooldown?.Invoke(no__last);
+                        SpellCooldown?.Invoke(index);
                     }
                     else
                     {
@@ -96,7 +96,7 @@ namespace MagicOverhaul
                     }
                 }
                 
-                else if (no__last == 2)
+                else if (index == 2)
                 {
                     UnityEngine.Object.Instantiate(NinjutsuEffect4, player.transform.position, Quaternion.identity);
 
@@ -108,14 +108,14 @@ namespace MagicOverhaul
                         if (Vector3.Distance(character.transform.position, Player.m_localPlayer.transform.position) <= range && character.m_faction != Character.Faction.Players)
                         {
                             var statusEffect = character.GetSEMan().AddStatusEffect(RuntimeSupport.HiddenStrings.MoveWriter(40730), true);
-                            var burnValue = mainData[Class.Ninja.ToString()].values[no__last];
-                            ((SE_Burning) statusEffect).m_damage.m_fire = SlotValue(burnValue, no__last);
+                            var burnValue = mainData[Class.Ninja.ToString()].values[index];
+                            ((SE_Burning) statusEffect).m_damage.m_fire = SlotValue(burnValue, index);
                         }
                     }
-                    SpellCooldown?.Invoke(no__last);
+                    SpellCooldown?.Invoke(index);
                 }
                 
-                else if (no__last == 3)
+                else if (index == 3)
                 {
                     // Stealth starts only when no routine is already running and the player stands
                     // on ground no more than 1.1 units above the solid height; otherwise the hide

@@ -41,10 +41,10 @@ namespace MagicOverhaul
                 Script_Layermask2 = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "terrain", "character");
             }
 
-            internal sealed class u : IEnumerator<object>, IDisposable, IEnumerator
+            internal sealed class WaterWalkRoutine : IEnumerator<object>, IDisposable, IEnumerator
             {
                 [System.Diagnostics.DebuggerHidden]
-                public u(int initialState)
+                public WaterWalkRoutine(int initialState)
                 {
                     this.state = initialState;
                 }
@@ -139,7 +139,7 @@ namespace MagicOverhaul
 
                 public int index;
 
-                public MAGE em;
+                public MAGE owner;
             }
         }
 
@@ -249,7 +249,7 @@ namespace MagicOverhaul
 		internal abstract class PaladinDBPatches
         {
 			internal static PaladinDBPatches VisitDecorator;
-			private static void EnableDic(object param)
+			private static void AddSkill2Effect(ObjectDB objectDB)
 			{
 				// Skips an empty or partly loaded database, for example before items are filled
 				// in, or one lacking the skillData.json item.
@@ -258,10 +258,10 @@ namespace MagicOverhaul
 				{
 					// The name check stops a duplicate, because both Awake and CopyOtherDB run
 					// this on the same database.
-					bool flag2 = !((ObjectDB)param).m_StatusEffects.Find((StatusEffect se) => se.name == "paladin_skill2");
+					bool flag2 = !objectDB.m_StatusEffects.Find((StatusEffect se) => se.name == "paladin_skill2");
 					if (flag2)
 					{
-						((ObjectDB)param).m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_PaladinSkill2>());
+						objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_PaladinSkill2>());
 					}
 				}
 			}
@@ -276,7 +276,7 @@ namespace MagicOverhaul
 				private static ObjectDBAwake AddDecorator;
 				public static void Postfix(ObjectDB __instance)
 				{
-					PaladinDBPatches.EnableDic(__instance);
+					PaladinDBPatches.AddSkill2Effect(__instance);
 				}
 
 				internal static bool ConnectDecorator() => AddDecorator == null;
@@ -289,7 +289,7 @@ namespace MagicOverhaul
 				internal static ObjectDBCopyOtherDB CustomizeDecorator;
 				public static void Postfix(ObjectDB __instance)
 				{
-					PaladinDBPatches.EnableDic(__instance);
+					PaladinDBPatches.AddSkill2Effect(__instance);
 				}
 
 				internal static bool SortDecorator() => CustomizeDecorator == null;

@@ -75,7 +75,7 @@ internal partial class MagicOverhaul
         private static GameObject UltimateEffectPlayer;
         public static float Skill4Damage;
 
-        public void Use(int key_high)
+        public void Use(int index)
         {
             bool num = CurrentClass != Class.Paladin;
             if (num)
@@ -88,7 +88,7 @@ internal partial class MagicOverhaul
             {
                 return;
             }
-            switch (key_high)
+            switch (index)
             {
                 case 0:
                     {
@@ -96,13 +96,13 @@ internal partial class MagicOverhaul
                         Vector3 pos = player.transform.position;
                         Character.GetCharactersInRange(pos, mainData[Class.Paladin.ToString()].values[0], e);
                         StartCoroutine(RemoveDic(e));
-                        SpellCooldown?.Invoke(key_high);
+                        SpellCooldown?.Invoke(index);
                         Instantiate(Paladin1Explosion, Player.m_localPlayer.transform.position, Quaternion.identity);
                     }
                     break;
                 case 1:
                     StartCoroutine(Paladin2Ability());
-                    SpellCooldown?.Invoke(key_high);
+                    SpellCooldown?.Invoke(index);
                     break;
                 case 3:
                     // Key 3 acts as a toggle: turning it off here is immediate, and turning it on
@@ -113,7 +113,7 @@ internal partial class MagicOverhaul
                     }
                     else
                     {
-                        StartCoroutine(PaladinAbility(key_high));
+                        StartCoroutine(PaladinAbility(index));
                     }
                     break;
             }

@@ -105,7 +105,7 @@ namespace MagicOverhaul
         // Add ROGUE's StatusEffect Mark
         internal abstract class RogueDBPatches
         {
-            private static void AddMarkEffect(object config)
+            private static void AddMarkEffect(ObjectDB objectDB)
             {
                 // This returns while the item database is still empty or lacks the base game
                 // items, which happens during early Awake calls.
@@ -113,8 +113,8 @@ namespace MagicOverhaul
                 if (ObjectDB.instance.GetItemPrefab("LimpToggle") == null) return;
                 // This guard prevents a duplicate Mark entry, since Awake and CopyOtherDB can both
                 // run against the same database.
-                if (((ObjectDB)config).m_StatusEffects.Find(se => se.name == "Mark")) return;
-                ((ObjectDB)config).m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_RogueMark>());
+                if (objectDB.m_StatusEffects.Find(se => se.name == "Mark")) return;
+                objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_RogueMark>());
             }
 
             [HarmonyPatch(typeof(ObjectDB), "Awake")]
@@ -184,36 +184,36 @@ namespace MagicOverhaul
 
             public static int Script_Layermask = SHAMAN.Script_Layermask2;
 
-            public void Use(int indexOf_value)
+            public void Use(int index)
             {
                 if (MagicOverhaul.CurrentClass != MagicOverhaul.Class.Rogue) return;
                 Player player = Player.m_localPlayer;
                 if (!player) return;
-                if (indexOf_value == 0)
+                if (index == 0)
                 {
                     StartCoroutine(ManageDic());
-                    if (MagicOverhaul.SpellCooldown != null) MagicOverhaul.SpellCooldown(indexOf_value);
+                    if (MagicOverhaul.SpellCooldown != null) MagicOverhaul.SpellCooldown(index);
                     return;
                 }
-                if (indexOf_value == 1)
+                if (index == 1)
                 {
                     // The first use spawns the clone and the teleport effect and starts a 10
                     // second duration display; a second use clears the flag and ends the display
                     // early.
                     if (!IsCloneActive)
                     {
-                        StartCoroutine(ExcludeDic(indexOf_value, player.transform.position));
+                        StartCoroutine(ExcludeDic(index, player.transform.position));
                         Instantiate(RogueTeleport, Player.m_localPlayer.transform.position + Vector3.up, Quaternion.identity);
-                        if (MagicOverhaul.SpellDuration != null) MagicOverhaul.SpellDuration(indexOf_value, true, 10);
+                        if (MagicOverhaul.SpellDuration != null) MagicOverhaul.SpellDuration(index, true, 10);
                     }
                     else
                     {
                         IsCloneActive = false;
-                        if (MagicOverhaul.SpellDuration != null) MagicOverhaul.SpellDuration(indexOf_value, false, 10);
+                        if (MagicOverhaul.SpellDuration != null) MagicOverhaul.SpellDuration(index, false, 10);
                     }
                     return;
                 }
-                if (indexOf_value == 3)
+                if (index == 3)
                 {
                     // The player's own collider is disabled during the raycast so the ray cannot
                     // hit the caster, then it is re-enabled right away.
@@ -241,7 +241,7 @@ namespace MagicOverhaul
                     character.GetSEMan().AddStatusEffect("Mark", false);
                     // Cooldown starts only after the mark has been applied; failed targeting costs
                     // nothing.
-                    if (MagicOverhaul.SpellCooldown != null) MagicOverhaul.SpellCooldown(indexOf_value);
+                    if (MagicOverhaul.SpellCooldown != null) MagicOverhaul.SpellCooldown(index);
                 }
             }
 

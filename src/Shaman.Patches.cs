@@ -94,7 +94,7 @@ namespace MagicOverhaul
                 {
                     // Awake and CopyOtherDB both run the same registration, so the debuffs exist
                     // in whichever item database the game ends up using.
-                    ComputeDic(__instance);
+                    AddDebuffEffects(__instance);
                 }
             }
 
@@ -103,11 +103,11 @@ namespace MagicOverhaul
             {
                 public static void Postfix(ObjectDB __instance)
                 {
-                    ComputeDic(__instance);
+                    AddDebuffEffects(__instance);
                 }
             }
 
-            private static void ComputeDic(object setup)
+            private static void AddDebuffEffects(ObjectDB objectDB)
             {
                 // 物品数据库尚未就绪时跳过
                 if (Candidate.SetParams(Manager.SetParams(Manager.AssetProperty), null, Candidate.CalculateProperty)
@@ -121,16 +121,16 @@ namespace MagicOverhaul
                 }
 
                 // 检验状态效果(debuff)的注册情况
-                if (!Context.SetParams(((ObjectDB)setup).m_StatusEffects.Find(se => Template.SetParams(Reader.SetParams(se, Reader.FindParams), "SE_ShamanDebuff1", Template.RevertProperty)), Context.ExcludeProperty))
+                if (!Context.SetParams(objectDB.m_StatusEffects.Find(se => Template.SetParams(Reader.SetParams(se, Reader.FindParams), "SE_ShamanDebuff1", Template.RevertProperty)), Context.ExcludeProperty))
                 {
-                    ((ObjectDB)setup).m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_ShamanDebuff1>());//添加一个元素SE_ShamanDebuff1
+                    objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_ShamanDebuff1>());//添加一个元素SE_ShamanDebuff1
                 }
 
                 // The name check stops a second copy being added when both Awake and CopyOtherDB
                 // run on the same database.
-                if (!Context.SetParams(((ObjectDB)setup).m_StatusEffects.Find(se => Template.SetParams(Reader.SetParams(se, Reader.FindParams), "SE_ShamanDebuff2", Template.RevertProperty)), Context.ExcludeProperty))
+                if (!Context.SetParams(objectDB.m_StatusEffects.Find(se => Template.SetParams(Reader.SetParams(se, Reader.FindParams), "SE_ShamanDebuff2", Template.RevertProperty)), Context.ExcludeProperty))
                 {
-                    ((ObjectDB)setup).m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_ShamanDebuff2>());//添加一个元素SE_ShamanDebuff2
+                    objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_ShamanDebuff2>());//添加一个元素SE_ShamanDebuff2
                 }
             }
 

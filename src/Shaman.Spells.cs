@@ -16,14 +16,14 @@ namespace MagicOverhaul
         #region SHAMAN
         internal partial class SHAMAN : MonoBehaviour, IClass
         {
-            public void Use(int spec)
+            public void Use(int index)
             {
                 // Use is subscribed to the shared SpellUse event, so every call is ignored unless
                 // the Shaman class is active.
                 if (CurrentClass != Class.Shaman) return;
                 Player player = Player.m_localPlayer;
                 if (player == null) return;
-                if (spec == 0)
+                if (index == 0)
                 {
                     // Casts from the camera along the look direction, 30 units max. This mask
                     // includes character layers, so an enemy can be the hit point. On a miss no
@@ -41,14 +41,14 @@ namespace MagicOverhaul
                             enemy.GetSEMan().AddStatusEffect("SE_ShamanDebuff1", false);
                         }
                         Object.Instantiate(Shaman1Explosion, point, Quaternion.identity);
-                        SpellCooldown?.Invoke(spec);
+                        SpellCooldown?.Invoke(index);
                     }
                     else
                     {
                         MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "激活图腾，再次按下抛射极寒岩浆", 0, null);
                     }
                 }
-                if (spec == 1)
+                if (index == 1)
                 {
                     Vector3 point;
                     // Unlimited range, so any surface along the look direction becomes the target.
@@ -64,22 +64,22 @@ namespace MagicOverhaul
                     }
                     // Launches one unit above the player's root position, not from the camera.
                     StartCoroutine(ShamanCours(player.transform.position + Vector3.up, point));
-                    SpellCooldown?.Invoke(spec);
+                    SpellCooldown?.Invoke(index);
                 }
-                if (spec == 2)
+                if (index == 2)
                 {
                     if (Physics.Raycast(GameCamera.instance.transform.position, player.GetLookDir(), out var hit, 40f, Script_Layermask2) && hit.collider && !player.IsDead())
                     {
                         Vector3 point = hit.point;
                         Object.Instantiate(Shaman3Totem, point, Quaternion.identity);
-                        SpellCooldown?.Invoke(spec);
+                        SpellCooldown?.Invoke(index);
                     }
                     else
                     {
                         MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "激活图腾，再次按下抛射极寒岩浆", 0, null);
                     }
                 }
-                if (spec == 3)
+                if (index == 3)
                 {
                     // A second press while the ultimate is active only switches it off. No raycast
                     // runs and no cooldown starts.
@@ -93,8 +93,8 @@ namespace MagicOverhaul
                     if (Physics.Raycast(GameCamera.instance.transform.position, player.GetLookDir(), out var hit, 50f, Script_Layermask) && hit.collider)
                     {
                         Vector3 point = hit.point;
-                        SpellToggle?.Invoke(spec, true);
-                        StartCoroutine(UltimateCourse(spec, point));
+                        SpellToggle?.Invoke(index, true);
+                        StartCoroutine(UltimateCourse(index, point));
                     }
                 }
             }

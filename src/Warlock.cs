@@ -44,10 +44,10 @@ namespace MagicOverhaul
             }
 
             /// <summary>
-            /// key_Y selects the spell: 0 projectiles, 1 targeted area strike, 2 summon ring, 3
+            /// index selects the spell: 0 projectiles, 1 targeted area strike, 2 summon ring, 3
             /// ultimate toggle. Any other value does nothing.
             /// </summary>
-            public void Use(int key_Y)
+            public void Use(int index)
             {
                 // Only acts when the active class is Warlock, because the handler stays attached
                 // to SpellUse for every class.
@@ -61,7 +61,7 @@ namespace MagicOverhaul
                 {
                     return;
                 }
-                bool is_1 = key_Y == 0;
+                bool is_1 = index == 0;
                 if (is_1)
                 {
                     List<Character> characters = new List<Character>();
@@ -72,8 +72,8 @@ namespace MagicOverhaul
                     Method.SetParams(Client.SetParams(Callback.SetParams(player, Callback.LogoutParams), Client.VisitProperty), 20f, characters, Method.SetupProperty);
 
                     HitData hitData = new HitData();
-                    float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
-                    hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, key_Y);
+                    float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[index];
+                    hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, index);
 
                     foreach (Character character in characters)
                     {
@@ -93,17 +93,17 @@ namespace MagicOverhaul
                     {
                         Broadcaster.SetParams(this, RateDic(keyValuePairs), Broadcaster.PublishProperty);
                     }
-                    MagicOverhaul.SpellCooldown?.Invoke(key_Y);
+                    MagicOverhaul.SpellCooldown?.Invoke(index);
                     return;
 
                 }
-                bool is_2 = key_Y == 1; 
+                bool is_2 = index == 1; 
                 if(is_2)
                 { 
                     RaycastHit raycastHit = default(RaycastHit);
                     // The ray reads its range from the Mage entry of mainData at index 1, not the
                     // Warlock entry, so changing the Warlock range value has no effect here.
-                    bool RayCastStatus = Watcher.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.VisitProperty), Client.SetParams(player, Client.GetProperty), ref raycastHit, MagicOverhaul.mainData[MagicOverhaul.Class.Mage.ToString()].values[key_Y], Script_Layermask, Watcher.SearchProperty);
+                    bool RayCastStatus = Watcher.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.VisitProperty), Client.SetParams(player, Client.GetProperty), ref raycastHit, MagicOverhaul.mainData[MagicOverhaul.Class.Mage.ToString()].values[index], Script_Layermask, Watcher.SearchProperty);
                     bool Usable = RayCastStatus && Context.SetParams(Stub.SetParams(ref raycastHit, Stub.ReflectProperty), Context.ExcludeProperty) && !Struct.SetParams(player, Struct.CloneProperty);
                     if (!Usable)
                     {
@@ -117,8 +117,8 @@ namespace MagicOverhaul
                     Method.SetParams(hitdestroyPos, 4f, characters, Method.SetupProperty);
 
                     HitData hitData = new HitData();
-                    float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
-                    hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, key_Y);
+                    float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[index];
+                    hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, index);
 
                     foreach (Character character in characters)
                     {
@@ -129,11 +129,11 @@ namespace MagicOverhaul
                         Role.SetParams(character, hitData, Role.ConnectProperty);
                         Reponse.SetParams(character, Collection.SetParams(Collection.ViewProperty), Reponse.ViewIndexer);
                     }
-                    MagicOverhaul.SpellCooldown?.Invoke(key_Y);
+                    MagicOverhaul.SpellCooldown?.Invoke(index);
                     return;
                 }
 
-                bool is_3 = key_Y == 2;
+                bool is_3 = index == 2;
                 if (is_3)
                 {
                     GameObject summonPrefab = Page.SetParams(Attr.SetParams(Attr.CalculateParams), RuntimeSupport.HiddenStrings.MoveWriter(41834), Page.CompareParams);
@@ -141,7 +141,7 @@ namespace MagicOverhaul
                     // The configured value is cast to int and used as the summon count; a
                     // fractional value is truncated, and zero or less spawns nothing but still
                     // starts the cooldown and the 30-second duration.
-                    int reg = (int)MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[key_Y];
+                    int reg = (int)MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[index];
                     for (int i = 0; i < reg; i++)
                     {
                         // Each step is 360 / reg degrees, so the summons form an even ring.
@@ -160,12 +160,12 @@ namespace MagicOverhaul
                         timedDestruction.m_timeout = 30f;
                         Algo.SetParams(timedDestruction, Algo.PrintIndexer);
                     }
-                    MagicOverhaul.SpellCooldown?.Invoke(key_Y);
-                    MagicOverhaul.SpellDuration?.Invoke(key_Y, true, 30);
+                    MagicOverhaul.SpellCooldown?.Invoke(index);
+                    MagicOverhaul.SpellDuration?.Invoke(index, true, 30);
                     return;
                 }
 
-                bool is_4 = key_Y == 3;
+                bool is_4 = index == 3;
                 if (!is_4)
                 {
                     return;
@@ -182,8 +182,8 @@ namespace MagicOverhaul
                 bool HealthEnough = (int)Creator.SetParams(Player.m_localPlayer, Creator.ResolveIndexer) > HealthMinus;
                 if (HealthEnough)
                 {
-                    MagicOverhaul.SpellToggle?.Invoke(key_Y, true);
-                    Broadcaster.SetParams(this, GetDic(key_Y), Broadcaster.PublishProperty);
+                    MagicOverhaul.SpellToggle?.Invoke(index, true);
+                    Broadcaster.SetParams(this, GetDic(index), Broadcaster.PublishProperty);
                 }
                 else
                 {

@@ -136,7 +136,7 @@ namespace MagicOverhaul
                 return SpellToggle(v_count);
             }
 
-            public void Use(int indexOf_info)
+            public void Use(int index)
             {
                 if (InitPublisher == null)
                 {
@@ -145,7 +145,7 @@ namespace MagicOverhaul
                     var player = Player.m_localPlayer;
                     if (!player) return;
 
-                    if (indexOf_info == 0)
+                    if (index == 0)
                     {
                         Vector3 aimPos;
                         if (Physics.Raycast(GameCamera.instance.transform.position, player.GetLookDir(), out var hitInfo, Mathf.Infinity, Script_Layermask) && hitInfo.collider)
@@ -156,17 +156,17 @@ namespace MagicOverhaul
                         var tornado = UnityEngine.Object.Instantiate(Tornado, player.transform.position + player.transform.forward * 1.2f + Vector3.up * 1.5f, Quaternion.Euler(0, UnityEngine.Random.value * 360f, 0));
                         var prefab = tornado.GetComponent<Projectile>();
 
-                        var damage = MagicOverhaul.mainData[MagicOverhaul.Class.Berserker.ToString()].values[indexOf_info];
-                        prefab.m_damage.m_damage = MagicOverhaul.SlotValue(damage, indexOf_info);
+                        var damage = MagicOverhaul.mainData[MagicOverhaul.Class.Berserker.ToString()].values[index];
+                        prefab.m_damage.m_damage = MagicOverhaul.SlotValue(damage, index);
 
                         prefab.m_skill = Skills.SkillType.Swords;
 
                         prefab.Setup(player, (aimPos - tornado.transform.position).normalized * 12, 10f, null, null);
 
-                        MagicOverhaul.SpellCooldown?.Invoke(indexOf_info);
+                        MagicOverhaul.SpellCooldown?.Invoke(index);
                     }
 
-                    if (indexOf_info == 1)
+                    if (index == 1)
                     {
                         Player.m_localPlayer.GetComponent<Collider>().enabled = false;
                         var hit = Physics.Raycast(GameCamera.instance.transform.position, player.GetLookDir(), out var hitInfo, 80f, Script_Layermask2);
@@ -174,7 +174,7 @@ namespace MagicOverhaul
 
                         if (hit && hitInfo.collider && hitInfo.collider.GetComponentInParent<Character>() && hitInfo.collider.GetComponentInParent<Character>() != player && !player.IsDead())
                         {
-                            if (Vector3.Distance(hitInfo.point, player.transform.position) > MagicOverhaul.mainData[MagicOverhaul.Class.Berserker.ToString()].values[indexOf_info])
+                            if (Vector3.Distance(hitInfo.point, player.transform.position) > MagicOverhaul.mainData[MagicOverhaul.Class.Berserker.ToString()].values[index])
                             {
                                 MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "$msg_berserker_outofrange");
                                 return;
@@ -196,7 +196,7 @@ namespace MagicOverhaul
                             pkg.Write(pos);
                             nview.InvokeRPC("berserker", new object[] { pkg });
 
-                            MagicOverhaul.SpellCooldown?.Invoke(indexOf_info);
+                            MagicOverhaul.SpellCooldown?.Invoke(index);
                         }
                         else
                         {
@@ -204,12 +204,12 @@ namespace MagicOverhaul
                         }
                     }
 
-                    if (indexOf_info == 3)
+                    if (index == 3)
                     {
                         if (!UltimateMode)
                         {
-                            MagicOverhaul.SpellToggle?.Invoke(indexOf_info, true);
-                            StartCoroutine(StartDic(indexOf_info));
+                            MagicOverhaul.SpellToggle?.Invoke(index, true);
+                            StartCoroutine(StartDic(index));
                             return;
                         }
 
