@@ -89,7 +89,7 @@ namespace MagicOverhaul
                 Mine.AddComponent<MineComponent>();
                 // Subscribes Use to the shared spell event; Use ignores calls unless the archer is
                 // the current class.
-                SpellUse = (Action<int>)Delegate.Combine(SpellUse, new Action<int>(Use));
+                SpellUse += Use;
             }
 
             static ARCHER()

@@ -303,12 +303,12 @@ namespace MagicOverhaul
 
         internal abstract partial class PaladinSkill1SZNV
         {
-            internal sealed partial class aa
+            internal sealed partial class Locals
             {
                 /// <summary>
                 /// The owner of the character takes it out of the world.
                 /// </summary>
-                internal void DeleteDic(long sender, ZPackage pkg)
+                internal void RPC_DespawnZeroMass(long sender, ZPackage pkg)
                 {
                     if (__instance.m_nview.IsOwner())
                     {

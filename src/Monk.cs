@@ -322,8 +322,7 @@ namespace MagicOverhaul
                 MonkWeapon = MagicOverhaul.asset.LoadAsset<GameObject>("MonkWeapon");
                 // Use is added to the SpellUse multicast delegate on every Awake, so each new MONK
                 // instance adds one more subscription.
-                MagicOverhaul.SpellUse = (Action<int>)Delegate.Combine(MagicOverhaul.SpellUse,
-                    new Action<int>(Use));
+                MagicOverhaul.SpellUse += Use;
             }
 
             static MONK()

@@ -148,10 +148,10 @@ namespace MagicOverhaul
 		{
 			internal static PaladinSkill1SZNV ListDecorator;
 
-			internal sealed partial class aa
+			internal sealed partial class Locals
 			{
 				public Character __instance;
-				private static aa ResolveDecorator;
+				private static Locals ResolveDecorator;
 			}
 		}
 

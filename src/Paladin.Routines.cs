@@ -15,17 +15,13 @@ namespace MagicOverhaul
             /// UltimateMode is cleared elsewhere before then; otherwise the loop times out and no
             /// damage is dealt.
             /// </summary>
-            private IEnumerator PaladinAbility(int index)
+            private IEnumerator AbsorbAndRelease(int index)
             {
                 PaladinPlayerText = UnityEngine.Object.Instantiate(PaladinText, Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams));
                 // Reset before the window opens so damage gathered in an earlier cast never
                 // carries into this one.
                 Skill4Damage = 0f;
-                Action<int, bool, int> collectionOfData = SpellDuration;
-                if (collectionOfData != null)
-                {
-                    collectionOfData(index, true, 20);
-                }
+                SpellDuration?.Invoke(index, true, 20);
                 UltimateMode = true;
                 // Any effect left over from an earlier cast is removed before a new one is
                 // created, so only one ultimate effect follows the player.
@@ -71,22 +67,14 @@ namespace MagicOverhaul
                 {
                     Repository.SetParams(Attr.SetParams(Attr.CalculateParams), UltimateEffectPlayer, Repository.SortProperty);
                 }
-                Action<int, bool, int> diagnosticCache = SpellDuration;
-                if (diagnosticCache != null)
-                {
-                    diagnosticCache(index, false, 0);
-                }
-                Action<int> program = SpellCooldown;
-                if (program != null)
-                {
-                    program(index);
-                }
+                SpellDuration?.Invoke(index, false, 0);
+                SpellCooldown?.Invoke(index);
                 // Cleared last so the loop's release check cannot fire again after cleanup.
                 UltimateMode = false;
                 GlobalParams.SetParams(PaladinPlayerText, GlobalParams.VisitIndexer);
             }
 
-            private IEnumerator Paladin2Ability()
+            private IEnumerator RootSlam()
             {
                 UnityEngine.Object.Instantiate(Paladin2Explosion, Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams));
                 // Real-time wait, so game time scaling does not affect it. It lets the explosion

@@ -32,11 +32,11 @@ internal partial class MagicOverhaul
     {
         static void Postfix(Character __instance)
         {
-            PaladinSkill1SZNV.aa locals = new PaladinSkill1SZNV.aa();
+            PaladinSkill1SZNV.Locals locals = new PaladinSkill1SZNV.Locals();
             locals.__instance = __instance;
             // Registers the handler on every character's network view, so the RPC can reach
             // any character, not only the player.
-            locals.__instance.m_nview.Register<ZPackage>("DespawnZeroMass", new Action<long, ZPackage>(locals.DeleteDic));
+            locals.__instance.m_nview.Register<ZPackage>("DespawnZeroMass", new Action<long, ZPackage>(locals.RPC_DespawnZeroMass));
             // Runs as a Postfix on Character, so every character gets this handler on every
             // client.
             __instance.m_nview.Register<ZPackage>("PaladinSkill1SZNV", (sender, pkg) =>
@@ -95,13 +95,13 @@ internal partial class MagicOverhaul
                         List<Character> e = new List<Character>();
                         Vector3 pos = player.transform.position;
                         Character.GetCharactersInRange(pos, mainData[Class.Paladin.ToString()].values[0], e);
-                        StartCoroutine(RemoveDic(e));
+                        StartCoroutine(Taunt(e));
                         SpellCooldown?.Invoke(index);
                         Instantiate(Paladin1Explosion, Player.m_localPlayer.transform.position, Quaternion.identity);
                     }
                     break;
                 case 1:
-                    StartCoroutine(Paladin2Ability());
+                    StartCoroutine(RootSlam());
                     SpellCooldown?.Invoke(index);
                     break;
                 case 3:
@@ -113,17 +113,17 @@ internal partial class MagicOverhaul
                     }
                     else
                     {
-                        StartCoroutine(PaladinAbility(index));
+                        StartCoroutine(AbsorbAndRelease(index));
                     }
                     break;
             }
         }
 
-        private IEnumerator RemoveDic(List<Character> last)
+        private IEnumerator Taunt(List<Character> targets)
         {
             // Built once and reused for every RPC and pass; it carries only the caster's ZDOID.
-            ZPackage closesttarget = new ZPackage();
-            closesttarget.Write(Player.m_localPlayer.GetZDOID());
+            ZPackage casterId = new ZPackage();
+            casterId.Write(Player.m_localPlayer.GetZDOID());
             Player.m_localPlayer.HideHandItems(false, true);
             // Ten passes one second apart hold the taunt for about ten seconds, re-sent each pass
             // so the monster's AI cannot drop the caster as its target in between.
@@ -134,11 +134,11 @@ internal partial class MagicOverhaul
                 {
                     yield break;
                 }
-                foreach (Character tcsp in last)
+                foreach (Character target in targets)
                 {
                     // Entries may be destroyed or dead between passes, and players are never
                     // taunted because they have no MonsterAI.
-                    bool skip = !tcsp || tcsp.IsDead() || tcsp is Player;
+                    bool skip = !target || target.IsDead() || target is Player;
                     if (skip)
                     {
                         continue;
@@ -146,9 +146,9 @@ internal partial class MagicOverhaul
                     // Sent to every peer so that whichever one owns the creature applies the
                     // retarget; each receiver returns early unless its view is valid and the
                     // creature has a MonsterAI.
-                    tcsp.GetComponent<ZNetView>().InvokeRPC(ZNetView.Everybody, "PaladinSkill1SZNV", new object[]
+                    target.GetComponent<ZNetView>().InvokeRPC(ZNetView.Everybody, "PaladinSkill1SZNV", new object[]
                     {
-                        closesttarget
+                        casterId
                     });
                 }
                 // Realtime wait, so the ten-second length does not follow the game's time scale.
@@ -167,7 +167,7 @@ internal partial class MagicOverhaul
             PaladinText.AddComponent<PaladinTextComponent>();
             // Adds Use to the shared spell dispatcher; Use ignores the call unless the current
             // class is Paladin.
-            SpellUse = (Action<int>)Delegate.Combine(SpellUse, new Action<int>(Use));
+            SpellUse += Use;
         }
 
     }

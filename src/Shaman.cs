@@ -73,14 +73,8 @@ namespace MagicOverhaul {
                 if (Context.SetParams(ult, Context.ExcludeProperty)) {
                     Repository.SetParams(Attr.SetParams(Attr.CalculateParams), ult, Repository.SortProperty);
                 }
-                System.Action<int, bool> spellToggle = SpellToggle;
-                if (spellToggle != null) {
-                    spellToggle.Invoke(index, false);
-                }
-                System.Action<int> spellCooldown = SpellCooldown;
-                if (spellCooldown != null) {
-                    spellCooldown.Invoke(index);
-                }
+                SpellToggle?.Invoke(index, false);
+                SpellCooldown?.Invoke(index);
             }
 
             /// <summary>

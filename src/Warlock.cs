@@ -204,7 +204,7 @@ namespace MagicOverhaul
 
                 // Use is added to SpellUse once per Awake; a second Awake would run every spell
                 // twice for each key press.
-                SpellUse = SpellUse = (Action<int>)Delegate.Combine(SpellUse, new Action<int>(Use));
+                SpellUse = SpellUse += Use;
             }
         }
     }
