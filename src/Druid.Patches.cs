@@ -42,12 +42,12 @@ namespace MagicOverhaul
 
 				// The handler is registered on every Awake, before the ZDO check, so remote
 				// players' copies also respond to the toggle call.
-				__instance.m_nview.Register(Symc
-					.theUser, (Action<long, bool>)ConcatDic);
+				__instance.m_nview.Register(DruidTexts
+					.HideRpcName, (Action<long, bool>)RPC_Hide);
 
 				if (__instance.m_nview is { } context && context.m_zdo is { } zdo &&
-				    PolicyParams.SetParams(zdo, Symc
-					    .hiddenKey, false,
+				    PolicyParams.SetParams(zdo, DruidTexts
+					    .StealthKey, false,
 					    PolicyParams.CloneIndexer) ==
 				    true)
 				{
@@ -64,11 +64,11 @@ namespace MagicOverhaul
 
 				// Local function so the RPC handler captures this player instance; sender is
 				// ignored and tf alone drives the visual state.
-				void ConcatDic(long sender, bool tf)
+				void RPC_Hide(long sender, bool tf)
 				{
 					Bridge.SetParams(__instance.m_visual, tf, Bridge.ConnectIndexer);
-					GetterParams.SetParams(__instance.m_animator, Symc
-						.animatorKey, false, GetterParams.FlushIndexer);
+					GetterParams.SetParams(__instance.m_animator, DruidTexts
+						.HiddenAnimatorBool, false, GetterParams.FlushIndexer);
 				}
 			}
 		}
@@ -113,8 +113,8 @@ namespace MagicOverhaul
 				}
 				else
 				{
-					plus = Candidate.SetParams(Page.SetParams(Manager.SetParams(Manager.AssetProperty), Symc
-							.itemKey, Page.CheckProperty), null,
+					plus = Candidate.SetParams(Page.SetParams(Manager.SetParams(Manager.AssetProperty), DruidTexts
+							.CheckedItemName, Page.CheckProperty), null,
 						Candidate.CalculateProperty);
 				}
 
@@ -129,8 +129,8 @@ namespace MagicOverhaul
 				// Awake or copy calls never create duplicates.
 				if (Context.SetParams(
 					objectDB.m_StatusEffects.Find((se) =>
-						Template.SetParams(Reader.SetParams(se, Reader.FindParams), Symc
-							.pointer, Template.RevertProperty)),
+						Template.SetParams(Reader.SetParams(se, Reader.FindParams), DruidTexts
+							.RootEffectName, Template.RevertProperty)),
 					Context.ExcludeProperty) ==
 				    false)
 				{
@@ -140,8 +140,8 @@ namespace MagicOverhaul
 
 				if (!Context.SetParams(
 					objectDB.m_StatusEffects.Find((se) => Template.SetParams(
-						Reader.SetParams(se, Reader.FindParams), Symc
-							.blockHandler, Template.RevertProperty)), Context.ExcludeProperty))
+						Reader.SetParams(se, Reader.FindParams), DruidTexts
+							.BuffEffectName, Template.RevertProperty)), Context.ExcludeProperty))
 				{
 					objectDB.m_StatusEffects.Add((StatusEffect)ScriptableObject.CreateInstance(
 						typeof(SE_DruidBuff)));
@@ -153,18 +153,18 @@ namespace MagicOverhaul
 		{
 			public SE_DruidRoot()
 			{
-				Dispatcher.SetParams(this, Symc
-					.pointer, Dispatcher.CalcIndexer);
-				m_tooltip = Symc
-					.mappingTable;
+				Dispatcher.SetParams(this, DruidTexts
+					.RootEffectName, Dispatcher.CalcIndexer);
+				m_tooltip = DruidTexts
+					.RootTooltip;
 				m_icon = mainData[Class.Druid.ToString()]
 					.sprite[1];
-				m_name = Symc
-					.hashData;
+				m_name = DruidTexts
+					.RootName;
 				// Root lasts 3 seconds.
 				m_ttl = 3f;
-				EffectList m_startEvk = new EffectList();
-				m_startEvk.m_effectPrefabs = new EffectList.EffectData[]
+				EffectList startEffects = new EffectList();
+				startEffects.m_effectPrefabs = new EffectList.EffectData[]
 					{
 						new()
 						{
@@ -173,16 +173,16 @@ namespace MagicOverhaul
 							m_randomRotation = false, m_scale = true,
 						},
 					};
-				m_startEffects = m_startEvk;
+				m_startEffects = startEffects;
 			}
 
 			/// <summary>
 			/// Forces speed to zero whatever other effects computed, which is what holds the target
 			/// in place.
 			/// </summary>
-			public override void ModifySpeed(ref float res)
+			public override void ModifySpeed(ref float speed)
 			{
-				res = 0;
+				speed = 0;
 			}
 		}
 
@@ -190,18 +190,18 @@ namespace MagicOverhaul
 		{
 			public SE_DruidBuff()
 			{
-				Dispatcher.SetParams(this, Symc
-					.blockHandler, Dispatcher.CalcIndexer);
-				m_tooltip = Symc
-					.schema;
+				Dispatcher.SetParams(this, DruidTexts
+					.BuffEffectName, Dispatcher.CalcIndexer);
+				m_tooltip = DruidTexts
+					.BuffText;
 				m_icon = mainData[Class.Druid.ToString()]
 					.sprite[0];
-				m_name = Symc
-					.schema;
+				m_name = DruidTexts
+					.BuffText;
 				// Buff lasts 20 seconds.
 				m_ttl = 20f;
-				EffectList m_startEvk = new EffectList();
-				m_startEvk.m_effectPrefabs = new EffectList.EffectData[]
+				EffectList startEffects = new EffectList();
+				startEffects.m_effectPrefabs = new EffectList.EffectData[]
 					{
 						new()
 						{
@@ -210,24 +210,24 @@ namespace MagicOverhaul
 							m_randomRotation = false, m_scale = true,
 						},
 					};
-				m_startEffects = m_startEvk;
+				m_startEffects = startEffects;
 			}
 
-			public override void ModifySpeed(ref float key)
+			public override void ModifySpeed(ref float speed)
 			{
 				// Doubles speed, e.g. 5 becomes 10.
-				key = key * 2f;
+				speed = speed * 2f;
 			}
 
-			public override void ModifyJumpStaminaUsage(float task, ref float reg)
+			public override void ModifyJumpStaminaUsage(float baseStaminaUse, ref float staminaUse)
 			{
 				// Halves jump stamina, e.g. 10 becomes 5.
-				reg = reg * 0.5f;
+				staminaUse = staminaUse * 0.5f;
 			}
 
-			public override void ModifyRunStaminaDrain(float first, ref float selection)
+			public override void ModifyRunStaminaDrain(float baseDrain, ref float drain)
 			{
-				selection = selection * 0.5f;
+				drain = drain * 0.5f;
 			}
 		}
 

@@ -6,7 +6,7 @@ using BepInEx.Configuration;
 using MagicOverhaul;
 using System.Collections;
 using System.Diagnostics;
-using static MagicOverhaul.Sth;
+using static MagicOverhaul.ZdoKeys;
 using System.Media;
 using Random = UnityEngine.Random;
 using Debug = System.Diagnostics.Debug;

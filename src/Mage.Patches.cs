@@ -23,42 +23,42 @@ namespace MagicOverhaul
             /// for example 0.5 s at speed 2. The bolt is destroyed when the target is gone or dead,
             /// the local player dies, or no further target is found.
             /// </summary>
-            IEnumerator<object> Helper(GameObject go, List<Character> list, Vector3 startPos, Character target, float speed)
+            IEnumerator<object> ChainLightning(GameObject bolt, List<Character> list, Vector3 startPos, Character target, float speed)
             {
-                float native = 0f;
+                float progress = 0f;
                 while (true)
                 {
-                    while (native <= 1f)
+                    while (progress <= 1f)
                     {
                         bool flag = !target
                             || target.IsDead()
                             || Player.m_localPlayer.IsDead();
                         if (flag)
                         {
-                            if (go)
-                                ZNetScene.instance.Destroy(go);
+                            if (bolt)
+                                ZNetScene.instance.Destroy(bolt);
                             yield break;
                         }
                         // The end point is read again every frame, so the bolt follows a moving
                         // target. It aims 1.2 units above the target's origin.
-                        Vector3 vector3 = target.transform.position + Vector3.up * 1.2f;
+                        Vector3 end = target.transform.position + Vector3.up * 1.2f;
                         // The control point is the midpoint of the start and end points. The
                         // nested lerps are a quadratic Bezier, which with this control point stays
                         // on the straight line between them.
-                        Vector3 vector1 = startPos + (vector3 - startPos) / 2f;
-                        Vector3 vector2 = Vector3.Lerp(startPos, vector1, native);
-                        Vector3 vector = Vector3.Lerp(vector1, vector3, native);
-                        go.transform.position = Vector3.Lerp(vector2, vector, native);
+                        Vector3 control = startPos + (end - startPos) / 2f;
+                        Vector3 vector2 = Vector3.Lerp(startPos, control, progress);
+                        Vector3 vector = Vector3.Lerp(control, end, progress);
+                        bolt.transform.position = Vector3.Lerp(vector2, vector, progress);
                         // Progress depends on frame time, so the flight time does not depend on
                         // frame rate.
-                        native += Time.deltaTime * speed;
+                        progress += Time.deltaTime * speed;
                         yield return null;
                     }
 
                     if (!target)
                     {
-                        if (go)
-                            ZNetScene.instance.Destroy(go);
+                        if (bolt)
+                            ZNetScene.instance.Destroy(bolt);
                         yield break;
                     }
 
@@ -81,22 +81,22 @@ namespace MagicOverhaul
                         && !x.IsDead()
                         && !x.IsPlayer()
                         && !list.Contains(x)
-                        && Vector3.Distance(x.transform.position, go.transform.position) < 10f;
+                        && Vector3.Distance(x.transform.position, bolt.transform.position) < 10f;
                     });
                     // The limit counts every creature hit so far, including the first target.
                     int maxTargets = Mathf.RoundToInt(SlotValue(10f, 1));
                     bool flag2 = next && list.Count < maxTargets;
                     if (!flag2)
                     {
-                        if (go)
-                            ZNetScene.instance.Destroy(go);
+                        if (bolt)
+                            ZNetScene.instance.Destroy(bolt);
                         yield break;
                     }
 
                     // The next hop starts from where the bolt is now, with progress reset to 0.
-                    native = 0f;
+                    progress = 0f;
                     target = next;
-                    startPos = go.transform.position;
+                    startPos = bolt.transform.position;
                 }
             }
         }
@@ -194,7 +194,7 @@ namespace MagicOverhaul
             /// <summary>
             /// Halves the movement speed while the effect is active.
             /// </summary>
-            public override void ModifySpeed(ref float first) => first *= 0.5f;
+            public override void ModifySpeed(ref float speed) => speed *= 0.5f;
         }
 
         [HarmonyPatch(typeof(Character), "UpdateWater")]

@@ -13,7 +13,7 @@ namespace MagicOverhaul
     /// <summary>
     /// Names whose own text is the key they stand for.
     /// </summary>
-    internal static class Sth
+    internal static class ZdoKeys
     {
         internal const string msInStealth = nameof(msInStealth);
     }
@@ -24,17 +24,17 @@ namespace MagicOverhaul
         /// Texts the druid code reads by name. Each one that the code also writes as a hidden
         /// string is that string; the others are hidden and not part of this source.
         /// </summary>
-        internal static class Symc
+        internal static class DruidTexts
         {
-            internal static string hiddenKey => Sth.msInStealth;
-            internal static string theUser => RuntimeSupport.HiddenStrings.MoveWriter(41270);
-            internal static string animatorKey => RuntimeSupport.HiddenStrings.MoveWriter(41320);
-            internal static string pointer => RuntimeSupport.HiddenStrings.MoveWriter(41336);
-            internal static string blockHandler => RuntimeSupport.HiddenStrings.MoveWriter(41358);
-            internal static string itemKey;
-            internal static string mappingTable;
-            internal static string hashData;
-            internal static string schema;
+            internal static string StealthKey => ZdoKeys.msInStealth;
+            internal static string HideRpcName => RuntimeSupport.HiddenStrings.MoveWriter(41270);
+            internal static string HiddenAnimatorBool => RuntimeSupport.HiddenStrings.MoveWriter(41320);
+            internal static string RootEffectName => RuntimeSupport.HiddenStrings.MoveWriter(41336);
+            internal static string BuffEffectName => RuntimeSupport.HiddenStrings.MoveWriter(41358);
+            internal static string CheckedItemName;
+            internal static string RootTooltip;
+            internal static string RootName;
+            internal static string BuffText;
         }
 
         /// <summary>

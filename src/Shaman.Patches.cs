@@ -11,7 +11,7 @@ namespace MagicOverhaul
     {
         internal partial class WARRIOR : MonoBehaviour, IClass //加入MonoBehaviour这个类
         {
-            private IEnumerator SpellToggle(int index)
+            private IEnumerator Frenzy(int index)
             {
                 UltimateMode = true; //让UltimateMode为true
                 // A leftover aura from an earlier cast is handled before a new one is created, so
@@ -173,10 +173,10 @@ namespace MagicOverhaul
                 };
             }
 
-            public override void ModifyAttack(Skills.SkillType value, ref HitData b)
+            public override void ModifyAttack(Skills.SkillType skill, ref HitData hitData)
             {
                 // While this debuff is active, outgoing hits are passed through with a value of 0.
-                Exception.SetParams(b, 0f, Exception.UpdateIndexer);
+                Exception.SetParams(hitData, 0f, Exception.UpdateIndexer);
             }
         }
 
@@ -187,11 +187,11 @@ namespace MagicOverhaul
                 name = "SE_ShamanDebuff2";
             }
 
-            public override void ModifySpeed(ref float item) //对速度参数的覆写，以实现减速
+            public override void ModifySpeed(ref float speed) //对速度参数的覆写，以实现减速
             {
                 // Halves movement speed on top of the frost effect, so a base speed of 6 becomes
                 // 3.
-                item *= 0.5f;
+                speed *= 0.5f;
             }
         }
 

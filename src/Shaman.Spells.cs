@@ -63,7 +63,7 @@ namespace MagicOverhaul
                         point = GameCamera.instance.transform.position + player.GetLookDir() * 1000f;
                     }
                     // Launches one unit above the player's root position, not from the camera.
-                    StartCoroutine(ShamanCours(player.transform.position + Vector3.up, point));
+                    StartCoroutine(LightningBolt(player.transform.position + Vector3.up, point));
                     SpellCooldown?.Invoke(index);
                 }
                 if (index == 2)
@@ -94,7 +94,7 @@ namespace MagicOverhaul
                     {
                         Vector3 point = hit.point;
                         SpellToggle?.Invoke(index, true);
-                        StartCoroutine(UltimateCourse(index, point));
+                        StartCoroutine(Storm(index, point));
                     }
                 }
             }

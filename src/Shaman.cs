@@ -17,7 +17,7 @@ namespace MagicOverhaul {
             /// UIHandler.GetEnergy drops to 3 or below; whichever ends it, the toggle and
             /// cooldown for index fire once afterwards.
             /// </summary>
-            internal IEnumerator UltimateCourse(int index, Vector3 pos) {
+            internal IEnumerator Storm(int index, Vector3 pos) {
                 Player localPlayer = Player.m_localPlayer;
                 GameObject ult = UnityEngine.Object.Instantiate(UltimateEffect, pos, Account.SetParams(Account.PatchProperty));
                 UltimateMode = true;
@@ -81,7 +81,7 @@ namespace MagicOverhaul {
             /// Moves the bolt forward for up to 2.2 seconds of frame time and stops at the first
             /// creature it finds; a chain to a second target is handed to a new coroutine.
             /// </summary>
-            internal IEnumerator ShamanCours(Vector3 startPos,Vector3 rot) {
+            internal IEnumerator LightningBolt(Vector3 startPos,Vector3 rot) {
                 float timer = 0f;
                 GameObject shamanProjectile = UnityEngine.Object.Instantiate(Shaman2Projectile, startPos, Account.SetParams(Account.PatchProperty));
                 Vector3 eulerAngles = Info.SetParams(rot, Client.SetParams(Callback.SetParams(shamanProjectile, Callback.PopProperty), Client.VisitProperty), Info.StartProperty);
@@ -144,7 +144,7 @@ namespace MagicOverhaul {
                             float speed = 2f;
                             // The projectile is passed to the chain coroutine instead of being
                             // removed here.
-                            Broadcaster.SetParams(this, Helper(shamanProjectile, list, Client.SetParams(Callback.SetParams(shamanProjectile, Callback.PopProperty), Client.VisitProperty), relevantCharacter, speed), Broadcaster.PublishProperty);
+                            Broadcaster.SetParams(this, ChainLightning(shamanProjectile, list, Client.SetParams(Callback.SetParams(shamanProjectile, Callback.PopProperty), Client.VisitProperty), relevantCharacter, speed), Broadcaster.PublishProperty);
                             yield break;
                         }
                         // With no chain target the bolt ends at its first hit.

@@ -90,13 +90,11 @@ namespace MagicOverhaul
             {
                 if (PublishPublisher == null)
                 {
-                    __instance.m_nview.Register("berserker", new Action<long, ZPackage>(InstantiateDic));
+                    __instance.m_nview.Register("berserker", new Action<long, ZPackage>(MoveToPosition));
 
-                    void InstantiateDic(long sender, ZPackage pkg)
+                    void MoveToPosition(long sender, ZPackage pkg)
                     {
-                        var b = !__instance.m_nview.IsOwner();
-
-                        if (b) return;
+                        if (!__instance.m_nview.IsOwner()) return;
 
                         var pos = pkg.ReadVector3();
 
@@ -130,11 +128,6 @@ namespace MagicOverhaul
 
             private readonly static int Script_Layermask = LayerMask.GetMask("item", "Default_small", "piece", "piece_nonsolid", "Default", "static_solid", "character", "character_net", "character_ghost", "hitbox", "character_noenv", "vehicle");
             public static int Script_Layermask2 = Script_Layermask;
-
-            IEnumerator StartDic(int v_count)
-            {
-                return SpellToggle(v_count);
-            }
 
             public void Use(int index)
             {
@@ -209,7 +202,7 @@ namespace MagicOverhaul
                         if (!UltimateMode)
                         {
                             MagicOverhaul.SpellToggle?.Invoke(index, true);
-                            StartCoroutine(StartDic(index));
+                            StartCoroutine(Frenzy(index));
                             return;
                         }
 
