@@ -18,7 +18,7 @@ namespace MagicOverhaul
   {
     internal partial class DRUID : MonoBehaviour, IClass
     {
-      internal sealed partial class al : IEnumerator<object>, IDisposable, IEnumerator
+      internal sealed partial class RavenFlightRoutine : IEnumerator<object>, IDisposable, IEnumerator
       {
         /// <summary>
         /// Coroutine body. State 0 starts the flight and state 1 resumes it each frame. Any other
@@ -26,132 +26,132 @@ namespace MagicOverhaul
         /// </summary>
         bool IEnumerator.MoveNext()
         {
-          switch (hb)
+          switch (state)
           {
             default:
               return false;
             case 0:
-              hb = -1;
-              he = Player.m_localPlayer;
+              state = -1;
+              player = Player.m_localPlayer;
               // The same RPC is sent with true when the flight ends, so every client sees the pair
               // as a matched on/off.
-              he.m_nview.InvokeRPC(ZNetView.Everybody, RuntimeSupport.HiddenStrings.MoveWriter(41270), new object[] { false });
-              GetterParams.SetParams(he.m_nview.m_zdo, nameof(msInStealth), true, GetterParams.InvokeIndexer);
-              he.m_zanim.SetTrigger(RuntimeSupport.HiddenStrings.MoveWriter(2768));
-              Object.Instantiate<GameObject>(Druid4Explosion, he.transform.position + Vector3.up, Quaternion.identity);
-              hf = Object.Instantiate<GameObject>(Druid4Raven, he.transform.position + Vector3.up, Quaternion.LookRotation(Strategy.SetParams(Strategy.QueryProperty).transform.forward));
+              player.m_nview.InvokeRPC(ZNetView.Everybody, RuntimeSupport.HiddenStrings.MoveWriter(41270), new object[] { false });
+              GetterParams.SetParams(player.m_nview.m_zdo, nameof(msInStealth), true, GetterParams.InvokeIndexer);
+              player.m_zanim.SetTrigger(RuntimeSupport.HiddenStrings.MoveWriter(2768));
+              Object.Instantiate<GameObject>(Druid4Explosion, player.transform.position + Vector3.up, Quaternion.identity);
+              raven = Object.Instantiate<GameObject>(Druid4Raven, player.transform.position + Vector3.up, Quaternion.LookRotation(Strategy.SetParams(Strategy.QueryProperty).transform.forward));
 
               // Gravity is off while the position is driven by hand, and it is turned back on
               // during teardown.
-              he.m_body.useGravity = false;
+              player.m_body.useGravity = false;
 
               UltimateMode = true;
-              hg = 0f;
+              flightTime = 0f;
               break;
             case 1:
-              hb = -1;
-              hh = default(Vector3);
-              hi = default(Vector3);
+              state = -1;
+              position = default(Vector3);
+              forward = default(Vector3);
               break;
           }
 
           // Seconds of flight. It is kept but not read in this method.
-          hg += 1f * Time.deltaTime;
+          flightTime += 1f * Time.deltaTime;
           // The raven always faces the same way as the transform from Strategy. Key-driven tilts
           // below override this only for the current frame.
-          hf.transform.rotation = Quaternion.LookRotation(Strategy.SetParams(Strategy.QueryProperty).transform.forward);
-          hh = hf.transform.position;
-          hi = Strategy.SetParams(Strategy.QueryProperty).transform.forward;
+          raven.transform.rotation = Quaternion.LookRotation(Strategy.SetParams(Strategy.QueryProperty).transform.forward);
+          position = raven.transform.position;
+          forward = Strategy.SetParams(Strategy.QueryProperty).transform.forward;
 
           // Speed is doubled (16 instead of 8) while the first checked input is held. For example,
           // 8 units/s at 0.02 s per frame gives 0.16 units per frame.
-          hj = Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41644), Definition.RunProperty) ? 16f : 8f;
+          speed = Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41644), Definition.RunProperty) ? 16f : 8f;
 
           if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41206), Definition.RunProperty))
           {
-            hh += hi * hj * Time.deltaTime;
+            position += forward * speed * Time.deltaTime;
           }
           if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41236), Definition.RunProperty))
           {
-            hh -= hi * hj * Time.deltaTime;
+            position -= forward * speed * Time.deltaTime;
           }
           if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(41654), Definition.RunProperty))
           {
             // A 1:2 blend of down and forward tilts the nose about 27 degrees while descending.
-            hf.transform.rotation = Quaternion.LookRotation(-hf.transform.up + hf.transform.forward * 2f);
-            hh.y -= hj * Time.deltaTime;
+            raven.transform.rotation = Quaternion.LookRotation(-raven.transform.up + raven.transform.forward * 2f);
+            position.y -= speed * Time.deltaTime;
           }
           if (Definition.SetParams(RuntimeSupport.HiddenStrings.MoveWriter(39936), Definition.RunProperty))
           {
-            hf.transform.rotation = Quaternion.LookRotation(hf.transform.up + hf.transform.forward * 2f);
-            hh.y += hj * Time.deltaTime;
+            raven.transform.rotation = Quaternion.LookRotation(raven.transform.up + raven.transform.forward * 2f);
+            position.y += speed * Time.deltaTime;
           }
 
           // The clamp keeps the position at least 1 unit above the height returned for the current
           // spot.
-          if (hh.y < Connection.SetParams(Expression.SetParams(Expression.ExcludeIndexer), hh, Connection.PostIndexer) + 1f)
+          if (position.y < Connection.SetParams(Expression.SetParams(Expression.ExcludeIndexer), position, Connection.PostIndexer) + 1f)
           {
-            hh.y = Connection.SetParams(Expression.SetParams(Expression.ExcludeIndexer), hh, Connection.PostIndexer) + 1f;
+            position.y = Connection.SetParams(Expression.SetParams(Expression.ExcludeIndexer), position, Connection.PostIndexer) + 1f;
           }
 
           // This fixed floor is applied after the height clamp, so it wins wherever the returned
           // height plus 1 is below 31.
-          if (hh.y < 31f)
+          if (position.y < 31f)
           {
-            hh.y = 31f;
+            position.y = 31f;
           }
 
-          hf.transform.position = hh;
-          he.transform.position = hh;
-          he.transform.rotation = hf.transform.rotation;
+          raven.transform.position = position;
+          player.transform.position = position;
+          player.transform.rotation = raven.transform.rotation;
 
           // These values are reset every frame and again at teardown, so fall tracking starts
           // fresh once gravity returns.
-          he.m_maxAirAltitude = 0f;
-          he.m_lastGroundTouch = 0f;
+          player.m_maxAirAltitude = 0f;
+          player.m_lastGroundTouch = 0f;
 
           // The NonAlloc call writes only as many entries as it hits. Clearing first stops hits
           // from earlier frames from being rescanned, and nulls are skipped.
-          Array.Clear(hd.COL, 0, hd.COL.Length);
-          Physics.OverlapSphereNonAlloc(he.transform.position, 0.1f, hd.COL, Script_Layermask);
-          hk = hd.COL;
-          for (hl = 0; hl < hk.Length; hl++)
+          Array.Clear(owner.COL, 0, owner.COL.Length);
+          Physics.OverlapSphereNonAlloc(player.transform.position, 0.1f, owner.COL, Script_Layermask);
+          colliders = owner.COL;
+          for (colliderIndex = 0; colliderIndex < colliders.Length; colliderIndex++)
           {
-            hm = hk[hl];
+            collider = colliders[colliderIndex];
             // Touching a qualifying Player ends the flight and starts the cooldown. The loop keeps
             // scanning the rest of the buffer.
-            if (hm != null && Candidate.SetParams(hm.GetComponentInParent<Player>(), null, Candidate.CalculateProperty))
+            if (collider != null && Candidate.SetParams(collider.GetComponentInParent<Player>(), null, Candidate.CalculateProperty))
             {
               UltimateMode = false;
               SpellCooldown?.Invoke(index);
             }
-            hm = null;
+            collider = null;
           }
-          hk = null;
+          colliders = null;
 
           // Flying continues only while all three conditions hold. Otherwise control falls through
           // to teardown in the same frame.
-          if (UIHandler.GetEnergy() > 3f && UltimateMode && !Struct.SetParams(he, Struct.ComputeIndexer))
+          if (UIHandler.GetEnergy() > 3f && UltimateMode && !Struct.SetParams(player, Struct.ComputeIndexer))
           {
-            hc = null;
-            hb = 1;
+            current = null;
+            state = 1;
             return true;
           }
 
           UltimateMode = false;
-          GetterParams.SetParams(he.m_nview.m_zdo, nameof(msInStealth), false, GetterParams.InvokeIndexer);
+          GetterParams.SetParams(player.m_nview.m_zdo, nameof(msInStealth), false, GetterParams.InvokeIndexer);
           // Velocity is zeroed before gravity is re-enabled, so no speed built up during flight
           // carries over.
-          he.m_body.velocity = Vector3.zero;
-          he.m_body.useGravity = true;
-          he.m_lastGroundTouch = 0f;
-          he.m_maxAirAltitude = 0f;
-          he.m_nview.InvokeRPC(ZNetView.Everybody, RuntimeSupport.HiddenStrings.MoveWriter(41270), new object[] { true });
-          Object.Instantiate<GameObject>(Druid4Explosion, he.transform.position, Quaternion.identity);
+          player.m_body.velocity = Vector3.zero;
+          player.m_body.useGravity = true;
+          player.m_lastGroundTouch = 0f;
+          player.m_maxAirAltitude = 0f;
+          player.m_nview.InvokeRPC(ZNetView.Everybody, RuntimeSupport.HiddenStrings.MoveWriter(41270), new object[] { true });
+          Object.Instantiate<GameObject>(Druid4Explosion, player.transform.position, Quaternion.identity);
           // The raven is removed only if it still exists.
-          if (hf != null)
+          if (raven != null)
           {
-            Repository.SetParams(Attr.SetParams(Attr.CalculateParams), hf, Repository.SortProperty);
+            Repository.SetParams(Attr.SetParams(Attr.CalculateParams), raven, Repository.SortProperty);
           }
 
           SpellToggle?.Invoke(index, false);
@@ -164,7 +164,7 @@ namespace MagicOverhaul
           [DebuggerHidden]
           get
           {
-            return hc;
+            return current;
           }
         }
 
@@ -179,7 +179,7 @@ namespace MagicOverhaul
           [DebuggerHidden]
           get
           {
-            return hc;
+            return current;
           }
         }
       }
@@ -190,12 +190,12 @@ namespace MagicOverhaul
       /// Coroutine that moves each projectile (key) toward its target Player along an arc from its
       /// stored start point, then applies the hit.
       /// </summary>
-      internal sealed class am : IEnumerator<object>, IDisposable, IEnumerator
+      internal sealed class HealProjectilesRoutine : IEnumerator<object>, IDisposable, IEnumerator
       {
         private int state;
         private object current;
-        public Dictionary<GameObject, KeyValuePair<Player, Vector3>> instance;
-        public DRUID hp;
+        public Dictionary<GameObject, KeyValuePair<Player, Vector3>> projectiles;
+        public DRUID owner;
         private float progress;
         private float baseValue;
         private float effectValue;
@@ -230,7 +230,7 @@ namespace MagicOverhaul
         }
 
         [DebuggerHidden]
-        public am(int initialState)
+        public HealProjectilesRoutine(int initialState)
         {
           state = initialState;
         }
@@ -261,7 +261,7 @@ namespace MagicOverhaul
           if (progress < 1f && Player.m_localPlayer != null)
           {
             progress += 1f * Time.deltaTime;
-            moveEnumerator = instance.GetEnumerator();
+            moveEnumerator = projectiles.GetEnumerator();
             try
             {
               while (moveEnumerator.MoveNext())
@@ -298,7 +298,7 @@ namespace MagicOverhaul
           // The base value is read once, at impact time, so later changes apply to the next cast.
           baseValue = mainData[Class.Druid.ToString()].values[2];
           effectValue = SlotValue(baseValue, 2);
-          hitEnumerator = instance.GetEnumerator();
+          hitEnumerator = projectiles.GetEnumerator();
           try
           {
             while (hitEnumerator.MoveNext())
@@ -331,9 +331,9 @@ namespace MagicOverhaul
         }
       }
 
-      internal sealed partial class an
+      internal sealed partial class Locals
       {
-        public Player p;
+        public Player player;
       }
     }
   }

@@ -19,45 +19,44 @@ namespace MagicOverhaul
             /// </summary>
             public void Use(int index)
             {
-                var local = default(an);
-                local = new an();
+                var local = new Locals();
                 var isDruid = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Druid;
                 if (!isDruid)
                     return;
-                local.p = Player.m_localPlayer;
+                local.player = Player.m_localPlayer;
                 // Unity's bool conversion on the player object is false both for null and for a
                 // destroyed object, so this also guards against a stale local player.
-                var hasPlayer = (bool)local.p;
+                var hasPlayer = (bool)local.player;
                 if (!hasPlayer)
                     return;
-                var isAlt = index == 0;
-                var isDash = index == 1;
-                var isTp = index == 2;
-                var isUlt = index == 3;
+                var castBuff = index == 0;
+                var castRoot = index == 1;
+                var castHeal = index == 2;
+                var castRaven = index == 3;
 
-                if (isAlt)
+                if (castBuff)
                 {
-                    var targets = Player.GetAllPlayers().Where(local.InitDic).ToList();
+                    var targets = Player.GetAllPlayers().Where(local.InBuffRange).ToList();
                     foreach (var target in targets)
                     {
                         Reg.SetParams(Mapper.SetParams(target, Mapper.PopIndexer), RuntimeSupport.HiddenStrings.MoveWriter(41358), false, Reg.LogoutIndexer);
                     }
                     MagicOverhaul.SpellCooldown?.Invoke(index);
                 }
-                if (isDash)
+                if (castRoot)
                 {
                     var cameraPosition = GameCamera.instance.transform.position;
                     Vector3 target;
                     // A hit requires a collider; otherwise the aim point falls 1000 units along
                     // the look direction, so the projectile still flies where the camera faces.
-                    if (Physics.Raycast(cameraPosition, local.p.GetLookDir(), out var hitInfo, float.PositiveInfinity, Script_Layermask2) && hitInfo.collider)
+                    if (Physics.Raycast(cameraPosition, local.player.GetLookDir(), out var hitInfo, float.PositiveInfinity, Script_Layermask2) && hitInfo.collider)
                         target = hitInfo.point;
                     else
-                        target = GameCamera.instance.transform.position + local.p.GetLookDir() * 1000f;
+                        target = GameCamera.instance.transform.position + local.player.GetLookDir() * 1000f;
 
                     // Spawned 1 unit ahead of the player and 1.5 units up rather than at the
                     // player's origin.
-                    var projectileObject = UnityEngine.Object.Instantiate(Druid2Projectile, local.p.transform.position + local.p.transform.forward * 1f + Vector3.up * 1.5f, Quaternion.identity);
+                    var projectileObject = UnityEngine.Object.Instantiate(Druid2Projectile, local.player.transform.position + local.player.transform.forward * 1f + Vector3.up * 1.5f, Quaternion.identity);
                     var projectile = projectileObject.GetComponent<Projectile>();
                     // Damage is read per class by enum name and indexed by ability position, so
                     // values must hold at least four entries for positions 0 to 3.
@@ -68,38 +67,38 @@ namespace MagicOverhaul
                     // distance.
                     var dir = (target - projectileObject.transform.position).normalized * 16f;
                     projectile.m_skill = Skills.SkillType.Unarmed;
-                    projectile.Setup(local.p, dir, -1f, null, null);
+                    projectile.Setup(local.player, dir, -1f, null, null);
                     MagicOverhaul.SpellCooldown?.Invoke(index);
                 }
-                if (isTp)
+                if (castHeal)
                 {
                     // Each spawned projectile is keyed to its target player and its spawn
                     // position, which the coroutine receives as a whole.
-                    var utility = new Dictionary<GameObject, System.Collections.Generic.KeyValuePair<Player, Vector3>>();
-                    var targets = Player.GetAllPlayers().Where(local.UpdateDic).ToList();
+                    var projectiles = new Dictionary<GameObject, System.Collections.Generic.KeyValuePair<Player, Vector3>>();
+                    var targets = Player.GetAllPlayers().Where(local.InHealRange).ToList();
                     foreach (var target in targets)
                     {
-                        var projectile = UnityEngine.Object.Instantiate(Druid3Projectile, local.p.transform.position + Vector3.up, Quaternion.identity);
+                        var projectile = UnityEngine.Object.Instantiate(Druid3Projectile, local.player.transform.position + Vector3.up, Quaternion.identity);
                         var pair = new System.Collections.Generic.KeyValuePair<Player, Vector3>(target, projectile.transform.position);
-                        utility.Add(projectile, pair);
+                        projectiles.Add(projectile, pair);
                     }
                     // Cooldown and coroutines start only when at least one target was found, so
                     // casting with no targets costs nothing.
-                    if (utility.Count > 0)
+                    if (projectiles.Count > 0)
                     {
                         MagicOverhaul.SpellCooldown?.Invoke(index);
-                        StartCoroutine(InterruptDic(utility));
-                        StartCoroutine(StopDic(index));
+                        StartCoroutine(HealProjectiles(projectiles));
+                        StartCoroutine(RavenFlight(index));
                     }
                 }
-                if (isUlt)
+                if (castRaven)
                 {
                     // A second use while the ultimate is active switches it off without starting
                     // another coroutine.
                     if (!UltimateMode)
                     {
                         MagicOverhaul.SpellToggle?.Invoke(index, true);
-                        StartCoroutine(StopDic(index));
+                        StartCoroutine(RavenFlight(index));
                     }
                     else
                     {

@@ -331,28 +331,28 @@ namespace MagicOverhaul
 
         internal partial class DRUID
         {
-            IEnumerator StopDic(int index) => new al(0) { hd = this, index = index };
-            IEnumerator InterruptDic(Dictionary<GameObject, KeyValuePair<Player, Vector3>> instance) => new am(0) { hp = this, instance = instance };
+            IEnumerator RavenFlight(int index) => new RavenFlightRoutine(0) { owner = this, index = index };
+            IEnumerator HealProjectiles(Dictionary<GameObject, KeyValuePair<Player, Vector3>> projectiles) => new HealProjectilesRoutine(0) { owner = this, projectiles = projectiles };
 
-            internal sealed partial class al
+            internal sealed partial class RavenFlightRoutine
             {
-                private int hb;
-                private object hc;
-                public DRUID hd;
-                private Player he;
-                private GameObject hf;
-                private float hg;
-                private Vector3 hh;
-                private Vector3 hi;
-                private float hj;
-                private Collider[] hk;
-                private int hl;
-                private Collider hm;
+                private int state;
+                private object current;
+                public DRUID owner;
+                private Player player;
+                private GameObject raven;
+                private float flightTime;
+                private Vector3 position;
+                private Vector3 forward;
+                private float speed;
+                private Collider[] colliders;
+                private int colliderIndex;
+                private Collider collider;
                 public int index;
 
-                public al(int state)
+                public RavenFlightRoutine(int state)
                 {
-                    hb = state;
+                    this.state = state;
                 }
 
                 void IDisposable.Dispose()

@@ -13,10 +13,10 @@ namespace MagicOverhaul
     {
         internal partial class DRUID : MonoBehaviour, IClass
         {
-            internal sealed partial class an
+            internal sealed partial class Locals
             {
-                internal bool InitDic(Player d) => Vector3.Distance(p.transform.position, d.transform.position) <= 20f;
-                internal bool UpdateDic(Player d) => Vector3.Distance(p.transform.position, d.transform.position) <= 20f;
+                internal bool InBuffRange(Player d) => Vector3.Distance(player.transform.position, d.transform.position) <= 20f;
+                internal bool InHealRange(Player d) => Vector3.Distance(player.transform.position, d.transform.position) <= 20f;
             }
         }
 
