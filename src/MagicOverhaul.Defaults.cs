@@ -363,27 +363,27 @@ namespace MagicOverhaul
 
         internal partial class WARLOCK
         {
-            IEnumerator GetDic(int index) => new at(0) { jj = this, index = index };
+            IEnumerator BurningField(int index) => new BurningFieldRoutine(0) { owner = this, index = index };
 
-            internal sealed partial class ar
+            internal sealed partial class DrainProjectilesRoutine
             {
-                private int iu;
-                private object iv;
-                private float ix;
-                private float iy;
-                private Player iz;
-                public Dictionary<GameObject, Vector3> instance;
-                private Dictionary<GameObject, Vector3>.Enumerator ja;
-                private KeyValuePair<GameObject, Vector3> jb;
-                private Vector3 jc;
-                private Vector3 jd;
-                private Vector3 je;
-                private Dictionary<GameObject, Vector3>.Enumerator jf;
-                private KeyValuePair<GameObject, Vector3> jg;
+                private int state;
+                private object current;
+                private float progress;
+                private float heal;
+                private Player player;
+                public Dictionary<GameObject, Vector3> projectiles;
+                private Dictionary<GameObject, Vector3>.Enumerator moveEnumerator;
+                private KeyValuePair<GameObject, Vector3> moving;
+                private Vector3 arcPeak;
+                private Vector3 firstLerp;
+                private Vector3 secondLerp;
+                private Dictionary<GameObject, Vector3>.Enumerator destroyEnumerator;
+                private KeyValuePair<GameObject, Vector3> projectile;
 
-                public ar(int state)
+                public DrainProjectilesRoutine(int state)
                 {
-                    iu = state;
+                    this.state = state;
                 }
 
                 void IDisposable.Dispose()

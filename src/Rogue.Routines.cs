@@ -75,9 +75,9 @@ namespace MagicOverhaul
             /// Flies each projectile from its target back to the caster, then heals the caster for
             /// every target hit.
             /// </summary>
-            private IEnumerator RateDic(Dictionary<GameObject, Vector3> instance)
+            private IEnumerator DrainProjectiles(Dictionary<GameObject, Vector3> projectiles)
             {
-                return new ar(0) { instance = instance };
+                return new DrainProjectilesRoutine(0) { projectiles = projectiles };
             }
         }
 

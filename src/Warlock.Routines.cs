@@ -17,84 +17,84 @@ namespace MagicOverhaul
 
         internal partial class WARLOCK : MonoBehaviour, IClass
         {
-            internal sealed partial class ar : IEnumerator<object>, IDisposable, IEnumerator
+            internal sealed partial class DrainProjectilesRoutine : IEnumerator<object>, IDisposable, IEnumerator
             {
                 /// <summary>
-                /// Hand-written iterator state. State 0 is the first call and starts the factor ix
+                /// Hand-written iterator state. State 0 is the first call and starts the factor progress
                 /// at 0. State 1 resumes after a yield. Any other state means the sequence has
                 /// already finished.
                 /// </summary>
                 bool IEnumerator.MoveNext()
                 {
-                    switch (iu)
+                    switch (state)
                     {
                         case 0:
-                            iu = -1;
-                            ix = 0f;
+                            state = -1;
+                            progress = 0f;
                             break;
                         case 1:
-                            iu = -1;
-                            iz = null;
+                            state = -1;
+                            player = null;
                             break;
                         default:
                             return false;
                     }
-                    // Each call does one step while ix is below 1 and the local player still
+                    // Each call does one step while progress is below 1 and the local player still
                     // exists. If the player disappears, the loop ends early and goes straight to
                     // the cleanup below.
-                    if (ix < 1f && Context.SetParams(Player.m_localPlayer, Context.ExcludeProperty))
+                    if (progress < 1f && Context.SetParams(Player.m_localPlayer, Context.ExcludeProperty))
                     {
-                        // ix grows by the value returned on each step. The number of steps
-                        // therefore depends on that value, and the loop ends once ix reaches 1.
-                        ix += 1f * Schema.SetParams(Schema.LoginProperty);
-                        iz = Player.m_localPlayer;
+                        // progress grows by the value returned on each step. The number of steps
+                        // therefore depends on that value, and the loop ends once progress reaches 1.
+                        progress += 1f * Schema.SetParams(Schema.LoginProperty);
+                        player = Player.m_localPlayer;
                         // For every entry, the key's position is moved along a path between its
-                        // stored Vector3 and the player's position, weighted by ix. The Dictionary
+                        // stored Vector3 and the player's position, weighted by progress. The Dictionary
                         // enumerator is a struct, so it is kept in a field to survive across
                         // yields.
-                        ja = instance.GetEnumerator();
+                        moveEnumerator = projectiles.GetEnumerator();
                         try
                         {
-                            while (ja.MoveNext())
+                            while (moveEnumerator.MoveNext())
                             {
-                                jb = ja.Current;
-                                jc = Info.SetParams(Info.SetParams(jb.Value, Iterator.SetParams(Info.SetParams(Info.SetParams(Client.SetParams(Callback.SetParams(iz, Callback.LogoutParams), Client.VisitProperty), Collection.SetParams(Collection.WriteProperty), Info.ResolveProperty), jb.Value, Info.StartProperty), 2f, Iterator.PrintProperty), Info.ResolveProperty), Iterator.SetParams(Collection.SetParams(Collection.WriteProperty), 7f, Iterator.ChangeProperty), Info.ResolveProperty);
-                                jd = Attribute.SetParams(jb.Value, jc, ix, Attribute.DeleteProperty);
-                                je = Attribute.SetParams(jc, Info.SetParams(Client.SetParams(Callback.SetParams(iz, Callback.LogoutParams), Client.VisitProperty), Collection.SetParams(Collection.WriteProperty), Info.ResolveProperty), ix, Attribute.DeleteProperty);
-                                Reponse.SetParams(Callback.SetParams(jb.Key, Callback.PopProperty), Attribute.SetParams(jd, je, ix, Attribute.DeleteProperty), Reponse.InsertProperty);
+                                moving = moveEnumerator.Current;
+                                arcPeak = Info.SetParams(Info.SetParams(moving.Value, Iterator.SetParams(Info.SetParams(Info.SetParams(Client.SetParams(Callback.SetParams(player, Callback.LogoutParams), Client.VisitProperty), Collection.SetParams(Collection.WriteProperty), Info.ResolveProperty), moving.Value, Info.StartProperty), 2f, Iterator.PrintProperty), Info.ResolveProperty), Iterator.SetParams(Collection.SetParams(Collection.WriteProperty), 7f, Iterator.ChangeProperty), Info.ResolveProperty);
+                                firstLerp = Attribute.SetParams(moving.Value, arcPeak, progress, Attribute.DeleteProperty);
+                                secondLerp = Attribute.SetParams(arcPeak, Info.SetParams(Client.SetParams(Callback.SetParams(player, Callback.LogoutParams), Client.VisitProperty), Collection.SetParams(Collection.WriteProperty), Info.ResolveProperty), progress, Attribute.DeleteProperty);
+                                Reponse.SetParams(Callback.SetParams(moving.Key, Callback.PopProperty), Attribute.SetParams(firstLerp, secondLerp, progress, Attribute.DeleteProperty), Reponse.InsertProperty);
                             }
                         }
                         finally
                         {
                             // Disposing in finally releases the enumerator even if a call inside
                             // the loop throws.
-                            ja.Dispose();
+                            moveEnumerator.Dispose();
                         }
                         // The enumerator field is cleared so this iterator holds no stale copy
                         // into the next step.
-                        ja = default(Dictionary<GameObject, Vector3>.Enumerator);
-                        iv = null;
+                        moveEnumerator = default(Dictionary<GameObject, Vector3>.Enumerator);
+                        current = null;
                         // Yield null and resume in state 1 on the next MoveNext.
-                        iu = 1;
+                        state = 1;
                         return true;
                     }
-                    // This point is reached once ix reaches 1 or the player is gone. Every key
+                    // This point is reached once progress reaches 1 or the player is gone. Every key
                     // object is handed to the same call, then one explosion is spawned at the
                     // player.
-                    jf = instance.GetEnumerator();
+                    destroyEnumerator = projectiles.GetEnumerator();
                     try
                     {
-                        while (jf.MoveNext())
+                        while (destroyEnumerator.MoveNext())
                         {
-                            jg = jf.Current;
-                            Repository.SetParams(Attr.SetParams(Attr.CalculateParams), jg.Key, Repository.SortProperty);
+                            projectile = destroyEnumerator.Current;
+                            Repository.SetParams(Attr.SetParams(Attr.CalculateParams), projectile.Key, Repository.SortProperty);
                         }
                     }
                     finally
                     {
-                        jf.Dispose();
+                        destroyEnumerator.Dispose();
                     }
-                    jf = default(Dictionary<GameObject, Vector3>.Enumerator);
+                    destroyEnumerator = default(Dictionary<GameObject, Vector3>.Enumerator);
                     // A player that is gone gets no explosion and nothing applied.
                     if (!Context.SetParams(Player.m_localPlayer, Context.ExcludeProperty))
                     {
@@ -104,15 +104,15 @@ namespace MagicOverhaul
                     // The value applied scales with the dictionary size at 0.05 per entry. For
                     // example, 4 entries give 0.2 times the value read from the player, and an
                     // empty dictionary gives 0.
-                    iy = Creator.SetParams(Player.m_localPlayer, Creator.CustomizeIndexer) * (0.05f * instance.Count);
-                    DecoratorParams.SetParams(Player.m_localPlayer, iy, true, DecoratorParams.SortIndexer);
+                    heal = Creator.SetParams(Player.m_localPlayer, Creator.CustomizeIndexer) * (0.05f * projectiles.Count);
+                    DecoratorParams.SetParams(Player.m_localPlayer, heal, true, DecoratorParams.SortIndexer);
                     return false;
                 }
 
                 object IEnumerator<object>.Current
                 {
                     [System.Diagnostics.DebuggerHidden]
-                    get { return iv; }
+                    get { return current; }
                 }
 
                 [System.Diagnostics.DebuggerHidden]
@@ -124,7 +124,7 @@ namespace MagicOverhaul
                 object IEnumerator.Current
                 {
                     [System.Diagnostics.DebuggerHidden]
-                    get { return iv; }
+                    get { return current; }
                 }
             }
 
@@ -133,17 +133,17 @@ namespace MagicOverhaul
             /// off, the player is gone, the check on the player succeeds, or health drops below
             /// HealthMinus.
             /// </summary>
-            internal sealed class at : IEnumerator<object>, IDisposable, IEnumerator
+            internal sealed class BurningFieldRoutine : IEnumerator<object>, IDisposable, IEnumerator
             {
                 private int state;
                 private object current;
                 public int index;
-                public MagicOverhaul.WARLOCK jj;
+                public MagicOverhaul.WARLOCK owner;
                 private float elapsed;
                 private float remaining;
 
                 [System.Diagnostics.DebuggerHidden]
-                public at(int state)
+                public BurningFieldRoutine(int state)
                 {
                     RuntimeSupport.HiddenStrings.CalculateWriter();
                     RuntimeSupport.RuntimeState.AssetField();
@@ -210,9 +210,9 @@ namespace MagicOverhaul
                             }
                             Exception.SetParams(Player.m_localPlayer, remaining, Exception.WriteIndexer);
                             elapsed = 0f;
-                            // After each charge, FlushDic runs at the player's current position
+                            // After each charge, DamageAround runs at the player's current position
                             // with this spell's index.
-                            jj.FlushDic(Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), index);
+                            owner.DamageAround(Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), index);
                         }
                         current = null;
                         state = 1;
@@ -221,11 +221,7 @@ namespace MagicOverhaul
                     // Shutdown order: clear the mode, tell SpellToggle listeners that this index
                     // is off, then remove both effect objects.
                     MagicOverhaul.WARLOCK.UltimateMode = false;
-                    var spell = MagicOverhaul.SpellToggle;
-                    if (spell != null)
-                    {
-                        spell(index, false);
-                    }
+                    MagicOverhaul.SpellToggle?.Invoke(index, false);
                     if (Context.SetParams(MagicOverhaul.WARLOCK.Warlock4EffectOnPlayer[0], Context.ExcludeProperty))
                     {
                         Repository.SetParams(Attr.SetParams(Attr.CalculateParams), MagicOverhaul.WARLOCK.Warlock4EffectOnPlayer[0], Repository.SortProperty);

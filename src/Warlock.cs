@@ -16,19 +16,19 @@ namespace MagicOverhaul
             }
 
             /// <summary>
-            /// Deals the damage configured at index reg to every non-player within 25 units of key,
+            /// Deals the damage configured at index to every non-player within 25 units of position,
             /// and spawns the explosion effect on each one hit.
             /// </summary>
-            void FlushDic(Vector3 key, int reg)
+            void DamageAround(Vector3 position, int index)
             {
 
                 HitData hitData = new HitData();
-                float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[reg];
-                hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, reg);
+                float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[index];
+                hitData.m_damage.m_damage = MagicOverhaul.SlotValue(Damage, index);
 
                 List<Character> characters = new List<Character>();
 
-                Method.SetParams(key, 25f, characters, Method.SetupProperty);
+                Method.SetParams(position, 25f, characters, Method.SetupProperty);
 
                 foreach (Character character in characters)
                 {
@@ -91,7 +91,7 @@ namespace MagicOverhaul
                     // cooldown applies even when nothing was hit.
                     if (keyValuePairs.Count > 0)
                     {
-                        Broadcaster.SetParams(this, RateDic(keyValuePairs), Broadcaster.PublishProperty);
+                        Broadcaster.SetParams(this, DrainProjectiles(keyValuePairs), Broadcaster.PublishProperty);
                     }
                     MagicOverhaul.SpellCooldown?.Invoke(index);
                     return;
@@ -183,7 +183,7 @@ namespace MagicOverhaul
                 if (HealthEnough)
                 {
                     MagicOverhaul.SpellToggle?.Invoke(index, true);
-                    Broadcaster.SetParams(this, GetDic(index), Broadcaster.PublishProperty);
+                    Broadcaster.SetParams(this, BurningField(index), Broadcaster.PublishProperty);
                 }
                 else
                 {
