@@ -68,8 +68,8 @@ namespace MagicOverhaul
                 {
                     // Players and the creature already struck are left out, so the blast never
                     // hurts allies or double-hits the target.
-                    bool value = (item as Player) != null || item == __instance;
-                    if (!value)
+                    bool skip = (item as Player) != null || item == __instance;
+                    if (!skip)
                     {
                         item.Damage(hitData);
                     }
@@ -178,7 +178,7 @@ namespace MagicOverhaul
             /// Ultimate loop. It attaches lightning fists to both hands and keeps them while the
             /// mode stays active.
             /// </summary>
-            private IEnumerator PatchDic(int length_value)
+            private IEnumerator LightningFists(int index)
             {
                 UltimateMode = true;
                 GameObject leftFists = UnityEngine.Object.Instantiate(MONK.Monk4Fists,
@@ -215,17 +215,7 @@ namespace MagicOverhaul
                 // the UI always gets a matching false after the true sent when the ultimate
                 // started.
                 UltimateMode = false;
-                MagicOverhaul.SpellToggle?.Invoke(length_value, false);
-            }
-
-            private IEnumerator ForgotDic(int instance_Y)
-            {
-                return SpeedUpCoodwon(instance_Y);
-            }
-
-            private IEnumerator CalculateDic(int endvar1, Vector3 second, Character filter)
-            {
-                return SecondSkill(endvar1, second, filter);
+                MagicOverhaul.SpellToggle?.Invoke(index, false);
             }
 
             /// <summary>
@@ -248,7 +238,7 @@ namespace MagicOverhaul
 
                 if (index == 0)
                 {
-                    Broadcaster.SetParams(this, ForgotDic(index), Broadcaster.PublishProperty);
+                    Broadcaster.SetParams(this, Shield(index), Broadcaster.PublishProperty);
                 }
 
                 if (index == 1)
@@ -263,7 +253,7 @@ namespace MagicOverhaul
                     // the ray cannot stop on the caster. It is switched back on right after.
                     Bridge.SetParams(Player.m_localPlayer.GetComponent<Collider>(), false, Bridge.CreateProperty);
                     RaycastHit raycastHit = default(RaycastHit);
-                    bool flag4 = Watcher.SetParams(
+                    bool hasHit = Watcher.SetParams(
                         Strategy.SetParams(Strategy.QueryProperty).transform.position,
                         Client.SetParams(player, Client.GetProperty), ref raycastHit, 80f,
                         MONK.Script_Layermask2,
@@ -272,12 +262,12 @@ namespace MagicOverhaul
 
                     // The target must be a Character other than the caster. The Struct check on
                     // the player must also be false.
-                    bool value = flag4 &&
+                    bool validTarget = hasHit &&
                                  Stub.SetParams(ref raycastHit, Stub.ReflectProperty) != null &&
                                  Stub.SetParams(ref raycastHit, Stub.ReflectProperty).GetComponentInParent<Character>() != null &&
                                  Stub.SetParams(ref raycastHit, Stub.ReflectProperty).GetComponentInParent<Character>() != player &&
                                  !Struct.SetParams(player, Struct.CloneProperty);
-                    if (!value)
+                    if (!validTarget)
                     {
                         Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center,
                             Constant.CommonString["Monk3Speed"], 0, null);
@@ -292,7 +282,7 @@ namespace MagicOverhaul
                     {
                         Character component = Stub.SetParams(ref raycastHit, Stub.ReflectProperty).GetComponentInParent<Character>();
                         Broadcaster.SetParams(this,
-                            CalculateDic(index, player.transform.position, component),
+                            LeapStrike(index, player.transform.position, component),
                             Broadcaster.PublishProperty);
                     }
                 }
@@ -308,7 +298,7 @@ namespace MagicOverhaul
                     }
 
                     MagicOverhaul.SpellToggle?.Invoke(index, true);
-                    Broadcaster.SetParams(this, PatchDic(index), Broadcaster.PublishProperty);
+                    Broadcaster.SetParams(this, LightningFists(index), Broadcaster.PublishProperty);
                 }
             }
 

@@ -153,7 +153,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
     internal partial class MONK : MonoBehaviour, IClass
     {
-        private IEnumerator SpeedUpCoodwon(int index)
+        private IEnumerator Shield(int index)
         {
             MagicOverhaul.SpellCooldown(index);
             MONK.IsArmorBuff = true;
@@ -173,7 +173,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             MONK.IsArmorBuff = false;
         }
 
-        private IEnumerator SecondSkill(int index, Vector3 startPos, Character target)
+        private IEnumerator LeapStrike(int index, Vector3 startPos, Character target)
         {
             MONK.IsSecondSkill = true;
             MagicOverhaul.SpellCooldown(index);

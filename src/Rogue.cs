@@ -191,7 +191,7 @@ namespace MagicOverhaul
                 if (!player) return;
                 if (index == 0)
                 {
-                    StartCoroutine(ManageDic());
+                    StartCoroutine(Grenade());
                     if (MagicOverhaul.SpellCooldown != null) MagicOverhaul.SpellCooldown(index);
                     return;
                 }
@@ -202,7 +202,7 @@ namespace MagicOverhaul
                     // early.
                     if (!IsCloneActive)
                     {
-                        StartCoroutine(ExcludeDic(index, player.transform.position));
+                        StartCoroutine(CloneAndReturn(index, player.transform.position));
                         Instantiate(RogueTeleport, Player.m_localPlayer.transform.position + Vector3.up, Quaternion.identity);
                         if (MagicOverhaul.SpellDuration != null) MagicOverhaul.SpellDuration(index, true, 10);
                     }
@@ -245,16 +245,16 @@ namespace MagicOverhaul
                 }
             }
 
-            private IEnumerator ExcludeDic(int size_value, Vector3 cont)
+            private IEnumerator CloneAndReturn(int index, Vector3 position)
             {
                 var routine = new CloneRoutine(0);
                 routine.owner = this;
-                routine.index = size_value;
-                routine.vec = cont;
+                routine.index = index;
+                routine.vec = position;
                 return routine;
             }
 
-            private IEnumerator ManageDic()
+            private IEnumerator Grenade()
             {
                 var routine = new GrenadeRoutine(0);
                 routine.owner = this;
