@@ -147,8 +147,8 @@ namespace MagicOverhaul
                 Close();
                 UnityEngine.Object.Instantiate<GameObject>(ChangeClassEffect, Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams));
                 Algo.SetParams(_thistype.Config, Algo.CustomizeSingleton);
-                Product.SetParams(((Character)player).m_animator, ClassControllers[(int)CurrentClass], Product.PrepareParams);
-                ConfigurationParams.SetParams(((Character)player).m_nview.m_zdo, RuntimeSupport.HiddenStrings.MoveWriter(42188), (int)CurrentClass, ConfigurationParams.CalcSingleton);
+                Product.SetParams(player.m_animator, ClassControllers[(int)CurrentClass], Product.PrepareParams);
+                ConfigurationParams.SetParams(player.m_nview.m_zdo, RuntimeSupport.HiddenStrings.MoveWriter(42188), (int)CurrentClass, ConfigurationParams.CalcSingleton);
 
                 // The package carries the player value from Producer followed by the class index,
                 // and is sent to everybody so other clients can apply the change.
@@ -285,17 +285,17 @@ namespace MagicOverhaul
 
         /// <summary>
         /// Coroutine state machine that waits until the end of the frame, then hides the player's
-        /// visual and sets an animator bool to false. Both are skipped when the Context check on p
+        /// visual and sets an animator bool to false. Both are skipped when the Context check on player
         /// fails.
         /// </summary>
-        private sealed class az : IEnumerator<object>, IDisposable, IEnumerator
+        private sealed class HideVisualRoutine : IEnumerator<object>, IDisposable, IEnumerator
         {
             private int state;
 
             private object current;
-            public Player p;
+            public Player player;
 
-            public MagicOverhaul kr;
+            public MagicOverhaul owner;
 
             [System.Diagnostics.DebuggerHidden]
             void IDisposable.Dispose()
@@ -315,10 +315,10 @@ namespace MagicOverhaul
                         return true;
                     case 1:
                         state = -1;
-                        if (Context.SetParams(p, Context.ExcludeProperty))
+                        if (Context.SetParams(player, Context.ExcludeProperty))
                         {
-                            Bridge.SetParams(((Character)p).m_visual, false, Bridge.ConnectIndexer);
-                            GetterParams.SetParams(((Character)p).m_animator, RuntimeSupport.HiddenStrings.MoveWriter(41320), false, GetterParams.FlushIndexer);
+                            Bridge.SetParams(player.m_visual, false, Bridge.ConnectIndexer);
+                            GetterParams.SetParams(player.m_animator, RuntimeSupport.HiddenStrings.MoveWriter(41320), false, GetterParams.FlushIndexer);
                         }
                         return false;
                     default:
@@ -346,19 +346,19 @@ namespace MagicOverhaul
         }
 
         [Serializable]
-        private sealed class ba
+        private sealed class ComponentTypes
         {
-            public static readonly ba ks;
+            public static readonly ComponentTypes Instance;
             public static Func<Type, bool> kt;
 
-            static ba()
+            static ComponentTypes()
             {
                 RuntimeSupport.HiddenStrings.CalculateWriter();
                 RuntimeState.AssetField();
-                ks = new ba();
+                Instance = new ComponentTypes();
             }
 
-            public ba()
+            public ComponentTypes()
             {
                 RuntimeSupport.HiddenStrings.CalculateWriter();
                 RuntimeState.AssetField();
@@ -369,17 +369,17 @@ namespace MagicOverhaul
             /// MonoBehaviour, and IClass passes the check against it. The first failure returns
             /// false without running the later checks.
             /// </summary>
-            internal bool IsClassComponent(Type p)
+            internal bool IsClassComponent(Type type)
             {
-                if (!Struct.SetParams(p, Struct.ManageSingleton))
+                if (!Struct.SetParams(type, Struct.ManageSingleton))
                 {
                     return false;
                 }
-                if (!AlgoParams.SetParams(p, Service.SetParams(typeof(MonoBehaviour).TypeHandle, Service.ConcatParams), AlgoParams.SelectSingleton))
+                if (!AlgoParams.SetParams(type, Service.SetParams(typeof(MonoBehaviour).TypeHandle, Service.ConcatParams), AlgoParams.SelectSingleton))
                 {
                     return false;
                 }
-                return AlgoParams.SetParams(Service.SetParams(typeof(IClass).TypeHandle, Service.ConcatParams), p, AlgoParams.CollectSingleton);
+                return AlgoParams.SetParams(Service.SetParams(typeof(IClass).TypeHandle, Service.ConcatParams), type, AlgoParams.CollectSingleton);
             }
         }
     }

@@ -56,7 +56,7 @@ namespace MagicOverhaul
 
 				if (commit == true)
 				{
-					Broadcaster.SetParams(_thistype, _thistype.AssetDic(__instance),
+					Broadcaster.SetParams(_thistype, _thistype.HideVisual(__instance),
 						Broadcaster.DestroyIndexer);
 				}
 

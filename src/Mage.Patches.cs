@@ -244,7 +244,7 @@ namespace MagicOverhaul
                     MAGE.IsInWaterWalk = false;
                     __instance.m_flying = false;
                     __instance.transform.position = new Vector3(_x, ___m_waterLevel + 0.2f, _z);
-                    ((Character)Player.m_localPlayer).m_lastGroundTouch = 0;
+                    Player.m_localPlayer.m_lastGroundTouch = 0;
                     Player.m_localPlayer.Jump();
                 }
             }
@@ -260,7 +260,7 @@ namespace MagicOverhaul
                 switch (MAGE.IsInWaterWalk)
                 {
                     case true:
-                        ((Character)Player.m_localPlayer).m_zanim.SetBool(Character.onGround, true);
+                        Player.m_localPlayer.m_zanim.SetBool(Character.onGround, true);
                         break;
                     default:
                         break;

@@ -227,7 +227,7 @@ namespace MagicOverhaul
             Cursor.lockState = open ? CursorLockMode.None : CursorLockMode.Locked;
         }
 
-        static bool IsAutoCreatedComponent(Type t) => ba.ks.IsClassComponent(t);
+        static bool IsAutoCreatedComponent(Type t) => ComponentTypes.Instance.IsClassComponent(t);
 
         /// <summary>
         /// The class data as the server sends it, keyed by class name; sprites stay local.

@@ -112,9 +112,9 @@ namespace MagicOverhaul
         /// Encrypts a string: UTF-8 bytes, through HideClass, then Base64. DecryptText reverses this.
         /// Both need Awake to have created the transforms first.
         /// </summary>
-        public static string EncryptText(object v)
+        public static string EncryptText(string text)
         {
-            var data = Encoding.UTF8.GetBytes((string)v);
+            var data = Encoding.UTF8.GetBytes(text);
             data = HideClass.TransformFinalBlock(data, 0, data.Length);
             return Convert.ToBase64String(data);
         }
@@ -123,9 +123,9 @@ namespace MagicOverhaul
         /// Decrypting input that is not valid Base64, or that was produced with a different key,
         /// throws.
         /// </summary>
-        public static string DecryptText(object i)
+        public static string DecryptText(string text)
         {
-            var data = Convert.FromBase64String((string)i);
+            var data = Convert.FromBase64String(text);
             data = UnhideClass.TransformFinalBlock(data, 0, data.Length);
             return Encoding.UTF8.GetString(data);
         }
@@ -248,9 +248,8 @@ namespace MagicOverhaul
         }
 
 
-        public static AssetBundle LoadBundle(object first)
+        public static AssetBundle LoadBundle(string filename)
         {
-            var filename = (string)first;
             Assembly execAssembly = Assembly.GetExecutingAssembly();
             // Single throws if no resource name ends with filename, or if more than one does.
             string resourceName = execAssembly.GetManifestResourceNames().Single(x => x.EndsWith(filename));

@@ -83,9 +83,9 @@ namespace MagicOverhaul
         /// Hides the player's visual at the end of the frame and clears its animator flag, as the
         /// hide RPC does.
         /// </summary>
-        private IEnumerator AssetDic(Player reference)
+        private IEnumerator HideVisual(Player player)
         {
-            return new az { kr = this, p = reference };
+            return new HideVisualRoutine { owner = this, player = player };
         }
 
         static bool IsInDelayedInvoke;
@@ -96,11 +96,11 @@ namespace MagicOverhaul
         /// Creates a world text element at the given position by reusing the game's damage-text
         /// template. It is added to the game's own list, so that list owns and updates it.
         /// </summary>
-        static void CreateWorldText(Vector3 reference)
+        static void CreateWorldText(Vector3 position)
         {
             DamageText.WorldTextInstance worldTextInstance = new DamageText.WorldTextInstance
             {
-                m_worldPos = reference,
+                m_worldPos = position,
                 m_gui = UnityEngine.Object.Instantiate<GameObject>(DamageText.instance.m_worldTextBase, DamageText.instance.transform)
             };
 
@@ -148,25 +148,24 @@ namespace MagicOverhaul
             FillReplacementMaps();
         }
         /// <summary>
-        /// Builds an override controller from the base controller b, swapping every clip whose name
-        /// is a key in res for a fresh copy of the mapped external clip. A key whose mapped name is
+        /// Builds an override controller from baseController, swapping every clip whose name
+        /// is a key in clipMap for a fresh copy of the mapped external clip. A key whose mapped name is
         /// missing from ExternalAnimations throws KeyNotFoundException, so LoadExternalAnimations must have loaded
         /// the clips first.
         /// </summary>
-        public static RuntimeAnimatorController BuildOverrideController(Dictionary<string, string> res, object b)
+        public static RuntimeAnimatorController BuildOverrideController(Dictionary<string, string> clipMap, RuntimeAnimatorController baseController)
         {
-            var controller = (RuntimeAnimatorController)b;
-            var runtimeAnimatorController = new AnimatorOverrideController(controller);
+            var runtimeAnimatorController = new AnimatorOverrideController(baseController);
 
             List<KeyValuePair<AnimationClip, AnimationClip>> overrideClips = new List<KeyValuePair<AnimationClip, AnimationClip>>();
             foreach (var animationClip in runtimeAnimatorController.animationClips)
             {
                 string key = animationClip.name;
-                if (res.ContainsKey(key))
+                if (clipMap.ContainsKey(key))
                 {
                     // Each override gets its own instance of the loaded clip, so controllers built
                     // from the same map share no clip object.
-                    AnimationClip newClip = (AnimationClip)UnityEngine.Object.Instantiate(MagicOverhaul.ExternalAnimations[res[key]]);
+                    AnimationClip newClip = (AnimationClip)UnityEngine.Object.Instantiate(MagicOverhaul.ExternalAnimations[clipMap[key]]);
                     overrideClips.Add(new KeyValuePair<AnimationClip, AnimationClip>(animationClip, newClip));
                 }
                 else
@@ -265,7 +264,7 @@ namespace MagicOverhaul
                 ZPackage zpackagedebug = new ZPackage();
                 zpackagedebug.Write(Player.m_localPlayer.GetZDOID());
                 // 100 serves as the flying marker, so no class value may equal 100.
-                zpackagedebug.Write((int)100);
+                zpackagedebug.Write(100);
 
                 ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "sender_VFX", new object[]
                 {

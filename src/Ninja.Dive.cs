@@ -14,12 +14,12 @@ namespace MagicOverhaul
             /// the player, stage 2 moves them hidden under the ground, and stage 3 raises them back
             /// out.
             /// </summary>
-            IEnumerator coroutineNinjutsu()
+            IEnumerator NinjutsuDive()
             {
                 // Both flags are set before anything else. Stages 1 and 2 keep going only while
                 // NinjutsuHide stays true.
                 NinjutsuHide = true;
-                coroutStatus = true;
+                IsDiving = true;
                 Player player = Player.m_localPlayer;
                 Vector3 position = Client.SetParams(Callback.SetParams(player, Callback.LogoutParams), Client.VisitProperty);
                 Quaternion rotation = HelperParams.SetParams(Callback.SetParams(player, Callback.LogoutParams), HelperParams.DefineIndexer);
@@ -189,9 +189,9 @@ namespace MagicOverhaul
                             Bridge.SetParams(player.GetComponent<Collider>(), true, Bridge.CreateProperty);
                             player.m_ghostMode = false;
                             if (SpellToggle != null) SpellToggle(3, false);
-                            // coroutStatus stays true until this point, so it marks the whole dive
+                            // IsDiving stays true until this point, so it marks the whole dive
                             // as running, including the rise.
-                            coroutStatus = false;
+                            IsDiving = false;
                             yield break;
                         }
 

@@ -145,7 +145,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         public static GameObject NinjutsuEffect3;
         public static GameObject NinjutsuEffect4;
         public static GameObject NinjutsuEffect5;
-        public static bool coroutStatus;
+        public static bool IsDiving;
         public static bool NinjutsuHide;
         public static Sprite icon;
         public static int Script_Layermask = SHAMAN.Script_Layermask2;

@@ -22,7 +22,7 @@ namespace MagicOverhaul
                 if (!player) return;
                 if (index == 0)
                 {
-                    var castSound = Base.SoundDic[RuntimeSupport.HiddenStrings.MoveWriter(40776)];
+                    var castSound = Base.Prefabs[RuntimeSupport.HiddenStrings.MoveWriter(40776)];
                     var castPosition = player.transform.position;
                     var castInstance = UnityEngine.Object.Instantiate(castSound, castPosition, Quaternion.identity, player.transform);
                     var destruction = castInstance.AddComponent<TimedDestruction>();
@@ -30,7 +30,7 @@ namespace MagicOverhaul
                     // the second instance is not given a timed destruction here.
                     destruction.Trigger(4f);
 
-                    var secondSound = Base.SoundDic[RuntimeSupport.HiddenStrings.MoveWriter(40828)];
+                    var secondSound = Base.Prefabs[RuntimeSupport.HiddenStrings.MoveWriter(40828)];
                     UnityEngine.Object.Instantiate(secondSound, player.transform.position, Quaternion.identity, player.transform);
                     var spellValue = mainData[Class.Ninja.ToString()].values[index];
                     // The heal scales linearly with skill level: at a skill of 50 and a derived
@@ -42,11 +42,11 @@ namespace MagicOverhaul
 
                 else if (index == 1)
                 {
-                    ((Component) Player.m_localPlayer).GetComponent<Collider>().enabled = false;
+                    Player.m_localPlayer.GetComponent<Collider>().enabled = false;
                     // The player's collider is switched off only for this cast so the ray cannot
                     // hit the player first; it is switched back on before any result is used.
                     bool hitSomething = Physics.Raycast(Camera.main.transform.position, player.GetLookDir(), out var hit, 60f, Script_Layermask);
-                    ((Component) Player.m_localPlayer).GetComponent<Collider>().enabled = true;
+                    Player.m_localPlayer.GetComponent<Collider>().enabled = true;
                     if (hitSomething && hit.collider && hit.collider.GetComponentInParent<Character>() && hit.collider.GetComponentInParent<Character>() != player && !hit.collider.GetComponentInParent<Character>().IsBoss())
                     {
                         // The configured value for this skill is the maximum teleport distance in
@@ -120,10 +120,10 @@ namespace MagicOverhaul
                     // Stealth starts only when no routine is already running and the player stands
                     // on ground no more than 1.1 units above the solid height; otherwise the hide
                     // flag is cleared instead.
-                    if (!coroutStatus && Player.m_localPlayer.IsOnGround() && Player.m_localPlayer.transform.position.y - ZoneSystem.instance.GetSolidHeight(Player.m_localPlayer.transform.position) <= 1.1f)
+                    if (!IsDiving && Player.m_localPlayer.IsOnGround() && Player.m_localPlayer.transform.position.y - ZoneSystem.instance.GetSolidHeight(Player.m_localPlayer.transform.position) <= 1.1f)
                     {
                         SpellToggle?.Invoke(3, true);
-                        StartCoroutine(coroutineNinjutsu());
+                        StartCoroutine(NinjutsuDive());
                     }
                     else
                     {

@@ -96,7 +96,7 @@ namespace MagicOverhaul
                         return true;
                     }
 
-                    ((Character)Player.m_localPlayer).m_flying = false;
+                    Player.m_localPlayer.m_flying = false;
                     WaterWalk = false;
                     // The index field tells SpellToggle listeners which spell slot to switch off.
                     SpellToggle?.Invoke(this.index, false);

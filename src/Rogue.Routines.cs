@@ -179,8 +179,8 @@ namespace MagicOverhaul
                         // After moving the player, m_maxAirAltitude and m_lastGroundTouch are
                         // reset so the jump counts as a fresh start and not as a long fall.
                         Reponse.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), vec, Reponse.InsertProperty);
-                        ((Character)Player.m_localPlayer).m_maxAirAltitude = 0f;
-                        ((Character)Player.m_localPlayer).m_lastGroundTouch = 0f;
+                        Player.m_localPlayer.m_maxAirAltitude = 0f;
+                        Player.m_localPlayer.m_lastGroundTouch = 0f;
                         Object.Instantiate(ROGUE.RogueTeleport, Info.SetParams(Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), Collection.SetParams(Collection.WriteProperty), Info.ResolveProperty), Account.SetParams(Account.PatchProperty));
                         return false;
                     }

@@ -350,7 +350,7 @@ internal sealed class Base
 {
     internal static Base TestIndexer;
     /// <summary>The game's prefabs by name; the ninja's heal effects are taken from here.</summary>
-    internal static Dictionary<string, GameObject> SoundDic => ZNetScene.instance.m_prefabs.GroupBy(p => p.name).ToDictionary(g => g.Key, g => g.First());
+    internal static Dictionary<string, GameObject> Prefabs => ZNetScene.instance.m_prefabs.GroupBy(p => p.name).ToDictionary(g => g.Key, g => g.First());
     /// <summary>The player's class skill level, 0 to 100; the plugin sets it with the skill data.</summary>
     internal static Func<Player, float> Get_skill;
     internal static void SetParams(Array array, int index, int length, Base f) => Array.Clear(array, index, length);
