@@ -108,7 +108,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
         private static void ChangeOtherPlayerAnimator(long sender, ZPackage pkg)
         {
-            var sender2 = pkg.ReadZDOID();
+            var playerId = pkg.ReadZDOID();
             var classIndex = pkg.ReadInt();
             // 100 is a sentinel index: instead of a class controller, the sender's animator gets
             // CustomDebugFly.
@@ -118,7 +118,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
                 // Any other index is used directly as a slot in ClassControllers, so the sender
                 // and receiver must agree on the Class enum order.
                 var playerClass = (Class)classIndex;
-                var selectedPlayer = ZNetScene.instance.FindInstance(sender2);
+                var selectedPlayer = ZNetScene.instance.FindInstance(playerId);
                 if (selectedPlayer && selectedPlayer.GetComponent<Player>())
                 {
                     selectedPlayer.GetComponent<Player>().m_animator.runtimeAnimatorController =
@@ -128,7 +128,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
                 return;
             }
 
-            var otherPlayer = ZNetScene.instance.FindInstance(sender2);
+            var otherPlayer = ZNetScene.instance.FindInstance(playerId);
             if (otherPlayer && otherPlayer.GetComponent<Player>())
             {
                 otherPlayer.GetComponent<Player>().m_animator.runtimeAnimatorController = CustomDebugFly;
@@ -175,7 +175,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
     internal class AltarClass : MonoBehaviour, Interactable, Hoverable
     {
-        public bool Interact(Humanoid asset, bool ispol)
+        public bool Interact(Humanoid user, bool hold)
         {
             // The altar counts as used only when IsOpen returns false; then Open
             // runs and the interaction is consumed.
@@ -188,7 +188,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             return false;
         }
 
-        public bool UseItem(Humanoid user, ItemDrop.ItemData connection)
+        public bool UseItem(Humanoid user, ItemDrop.ItemData item)
         {
             return false;
         }

@@ -38,7 +38,7 @@ namespace MagicOverhaul
 			{
 				// Set only when the ZDO exists and the hidden flag read with default false comes
 				// back true; a missing view or ZDO leaves it false.
-				bool commit = false;
+				bool hidden = false;
 
 				// The handler is registered on every Awake, before the ZDO check, so remote
 				// players' copies also respond to the toggle call.
@@ -51,10 +51,10 @@ namespace MagicOverhaul
 					    PolicyParams.CloneIndexer) ==
 				    true)
 				{
-					commit = true;
+					hidden = true;
 				}
 
-				if (commit == true)
+				if (hidden == true)
 				{
 					Broadcaster.SetParams(_thistype, _thistype.HideVisual(__instance),
 						Broadcaster.DestroyIndexer);
@@ -64,9 +64,9 @@ namespace MagicOverhaul
 
 				// Local function so the RPC handler captures this player instance; sender is
 				// ignored and tf alone drives the visual state.
-				void RPC_Hide(long sender, bool tf)
+				void RPC_Hide(long sender, bool visible)
 				{
-					Bridge.SetParams(__instance.m_visual, tf, Bridge.ConnectIndexer);
+					Bridge.SetParams(__instance.m_visual, visible, Bridge.ConnectIndexer);
 					GetterParams.SetParams(__instance.m_animator, DruidTexts
 						.HiddenAnimatorBool, false, GetterParams.FlushIndexer);
 				}
@@ -99,28 +99,28 @@ namespace MagicOverhaul
 			private static void
 				AddDruidEffects(ObjectDB objectDB)
 			{
-				bool plus;
+				bool skip;
 
 				if (Candidate.SetParams(Manager.SetParams(Manager.AssetProperty), null,
 					    Candidate.CalculateProperty))
 				{
-					plus = true;
+					skip = true;
 				}
 				else if (Manager.SetParams(Manager.AssetProperty)
 					         .m_items.Count == 0)
 				{
-					plus = true;
+					skip = true;
 				}
 				else
 				{
-					plus = Candidate.SetParams(Page.SetParams(Manager.SetParams(Manager.AssetProperty), DruidTexts
+					skip = Candidate.SetParams(Page.SetParams(Manager.SetParams(Manager.AssetProperty), DruidTexts
 							.CheckedItemName, Page.CheckProperty), null,
 						Candidate.CalculateProperty);
 				}
 
 				// Registration is abandoned when the item list is empty or the lookups above
 				// report a missing entry.
-				if (plus == true)
+				if (skip == true)
 				{
 					return;
 				}

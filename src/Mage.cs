@@ -19,18 +19,18 @@ namespace MagicOverhaul
                 Character.GetCharactersInRange(position, 25f, characters);
                 foreach (var character in characters)
                 {
-                    var nbAdd = false;
+                    var push = false;
                     // Players are never pushed. Creatures are moved only by the client that owns
                     // their network object, so one client applies the push.
                     if ((character as Player) == null
                             && (bool)character)
                     {
                         var znetView = character.GetComponent<ZNetView>();
-                        nbAdd = (bool)znetView
+                        push = (bool)znetView
                                 && znetView.IsValid()
                                 && znetView.IsOwner();
                     }
-                    if (nbAdd)
+                    if (push)
                     {
                         var launchDirection = character.transform.position - position;
                         // The push is 0.15 units per physics step and is not scaled by time. A
@@ -70,7 +70,7 @@ namespace MagicOverhaul
                 znet.m_zdo.Set("teleportTo", destination);
             }
 
-            public bool Interact(Humanoid user, bool includemap)
+            public bool Interact(Humanoid user, bool hold)
             {
                 Instantiate(MAGE.PortalUse,
                         Player.m_localPlayer.transform.position,
@@ -90,7 +90,7 @@ namespace MagicOverhaul
                 return false;
             }
 
-            public bool UseItem(Humanoid user, ItemDrop.ItemData connection)
+            public bool UseItem(Humanoid user, ItemDrop.ItemData item)
             {
                 return false;
             }

@@ -21,12 +21,12 @@ namespace MagicOverhaul
         /// </summary>
         private static void AcceptServerMagicSettings(long sender, ZPackage pkg)
         {
-            bool firstrun = pkg.ReadBool();
+            bool altarBuildable = pkg.ReadBool();
 
             // When the bool is false, the altar is taken out of that item's build list and marked
             // so it cannot be removed. The Contains check means repeated packages do not fail on
             // the Remove.
-            if (!firstrun)
+            if (!altarBuildable)
             {
                 var ItemAvailableForAltar = ObjectDB.instance.GetItemPrefab(RuntimeSupport.HiddenStrings.MoveWriter(2792)).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
                 if (ItemAvailableForAltar.m_pieces.Contains(ALTAR))
@@ -36,10 +36,10 @@ namespace MagicOverhaul
                 }
             }
 
-            var SETTINGS = pkg.ReadString();
+            var json = pkg.ReadString();
             // Each key is a Class enum name. BuildMainData looks up every enum value, so a package
             // missing any class throws KeyNotFoundException.
-            var content = LitJson.JsonMapper.ToObject<Dictionary<string, ClassData>>(SETTINGS);
+            var content = LitJson.JsonMapper.ToObject<Dictionary<string, ClassData>>(json);
             _thistype.BuildMainData(content);
             // The UI is reset after mainData is rebuilt so it reads the new values.
             UIHandler.RefreshClass();
@@ -60,31 +60,31 @@ namespace MagicOverhaul
             mainData = new Dictionary<string, ClassData>();
             for (int i = 0; i < (Enum.GetValues(typeof(Class)) as Class[]).Length; i++)
             {
-                var dt = new ClassData();
+                var data = new ClassData();
                 var c = (Class)i;
-                dt.sprite = CustomOptionsSside.CLASS[i].icons;
-                dt.DelayedAnimation = CustomOptionsSside.CLASS[i].DelayedAnimation;
-                dt.DelayedInvoke = CustomOptionsSside.CLASS[i].DelayedInvoke;
+                data.sprite = CustomOptionsSside.CLASS[i].icons;
+                data.DelayedAnimation = CustomOptionsSside.CLASS[i].DelayedAnimation;
+                data.DelayedInvoke = CustomOptionsSside.CLASS[i].DelayedInvoke;
                 // A null config means the local defaults. The four-slot arrays are copied element
-                // by element, so later edits to dt do not change CustomOptionsSside. Each source
+                // by element, so later edits to data do not change CustomOptionsSside. Each source
                 // array needs at least four entries.
                 if (config == null)
                 {
-                    dt.ClassNAME = CustomOptionsSside.CLASS[i].Name;
-                    dt.NeededItem = CustomOptionsSside.CLASS[i].NeededItemPrefab;
-                    dt.description = CustomOptionsSside.CLASS[i].description;
-                    dt.EXTERNALVALUE = CustomOptionsSside.CLASS[i].EXTERNALVALUE;
-                    dt.IsEnabled = CustomOptionsSside.CLASS[i].IsEnabled;
-                    dt.color = CustomOptionsSside.CLASS[i].Color;
-                    dt.Manacost = new int[] { CustomOptionsSside.CLASS[i].Manacost[0],
+                    data.ClassNAME = CustomOptionsSside.CLASS[i].Name;
+                    data.NeededItem = CustomOptionsSside.CLASS[i].NeededItemPrefab;
+                    data.description = CustomOptionsSside.CLASS[i].description;
+                    data.EXTERNALVALUE = CustomOptionsSside.CLASS[i].EXTERNALVALUE;
+                    data.IsEnabled = CustomOptionsSside.CLASS[i].IsEnabled;
+                    data.color = CustomOptionsSside.CLASS[i].Color;
+                    data.Manacost = new int[] { CustomOptionsSside.CLASS[i].Manacost[0],
                     CustomOptionsSside.CLASS[i].Manacost[1],
                     CustomOptionsSside.CLASS[i].Manacost[2],
                     CustomOptionsSside.CLASS[i].Manacost[3]};
-                    dt.Cooldowns = new int[] { CustomOptionsSside.CLASS[i].Cooldowns[0],
+                    data.Cooldowns = new int[] { CustomOptionsSside.CLASS[i].Cooldowns[0],
                     CustomOptionsSside.CLASS[i].Cooldowns[1],
                     CustomOptionsSside.CLASS[i].Cooldowns[2],
                     CustomOptionsSside.CLASS[i].Cooldowns[3]};
-                    dt.values = new float[] { CustomOptionsSside.CLASS[i].Values[0],
+                    data.values = new float[] { CustomOptionsSside.CLASS[i].Values[0],
                     CustomOptionsSside.CLASS[i].Values[1],
                     CustomOptionsSside.CLASS[i].Values[2],
                     CustomOptionsSside.CLASS[i].Values[3]};
@@ -93,18 +93,18 @@ namespace MagicOverhaul
                 {
                     // Server arrays are assigned by reference and keep whatever length the JSON
                     // gave them.
-                    dt.ClassNAME = config[c.ToString()].ClassNAME;
-                    dt.IsEnabled = config[c.ToString()].IsEnabled;
-                    dt.color = config[c.ToString()].color;
-                    dt.Manacost = config[c.ToString()].Manacost;
-                    dt.Cooldowns = config[c.ToString()].Cooldowns;
-                    dt.values = config[c.ToString()].values;
-                    dt.description = config[c.ToString()].description;
-                    dt.EXTERNALVALUE = config[c.ToString()].EXTERNALVALUE;
-                    dt.NeededItem = config[c.ToString()].NeededItem;
+                    data.ClassNAME = config[c.ToString()].ClassNAME;
+                    data.IsEnabled = config[c.ToString()].IsEnabled;
+                    data.color = config[c.ToString()].color;
+                    data.Manacost = config[c.ToString()].Manacost;
+                    data.Cooldowns = config[c.ToString()].Cooldowns;
+                    data.values = config[c.ToString()].values;
+                    data.description = config[c.ToString()].description;
+                    data.EXTERNALVALUE = config[c.ToString()].EXTERNALVALUE;
+                    data.NeededItem = config[c.ToString()].NeededItem;
                 }
 
-                mainData.Add(c.ToString(), dt);
+                mainData.Add(c.ToString(), data);
             }
         }
 
@@ -159,23 +159,23 @@ namespace MagicOverhaul
                 File.WriteAllBytes(_localizeFile, Convert.FromBase64String(RuntimeSupport.HiddenStrings.MoveWriter(18222)));
             }
 
-            var _consoleList = File.ReadAllLines(_localizeFile).ToList();
+            var lines = File.ReadAllLines(_localizeFile).ToList();
             var language = Localization.instance.GetSelectedLanguage();
             // If the selected language has no header line, a fixed fallback language is used
             // instead.
-            if (!_consoleList.Contains(string.Concat(RuntimeSupport.HiddenStrings.MoveWriter(38370), language, RuntimeSupport.HiddenStrings.MoveWriter(38376))))
+            if (!lines.Contains(string.Concat(RuntimeSupport.HiddenStrings.MoveWriter(38370), language, RuntimeSupport.HiddenStrings.MoveWriter(38376))))
             {
                 language = RuntimeSupport.HiddenStrings.MoveWriter(38382);
             }
             // If the fallback header is also absent, IndexOf returns -1 and index becomes 0, so
             // parsing starts at the top of the file.
-            int index = _consoleList.IndexOf(string.Concat(RuntimeSupport.HiddenStrings.MoveWriter(38370), language, RuntimeSupport.HiddenStrings.MoveWriter(38376))) + 1;
+            int index = lines.IndexOf(string.Concat(RuntimeSupport.HiddenStrings.MoveWriter(38370), language, RuntimeSupport.HiddenStrings.MoveWriter(38376))) + 1;
             // Reads key=value lines until a blank line, the next section header, or the end of the
             // file. A line with no '=' throws on part[1]. A duplicate key throws from
             // Dictionary.Add.
-            while (index < _consoleList.Count && !string.IsNullOrEmpty(_consoleList[index]) && !_consoleList[index].StartsWith(RuntimeSupport.HiddenStrings.MoveWriter(38370)))
+            while (index < lines.Count && !string.IsNullOrEmpty(lines[index]) && !lines[index].StartsWith(RuntimeSupport.HiddenStrings.MoveWriter(38370)))
             {
-                var part = _consoleList[index].Split(new char[] { '=' });
+                var part = lines[index].Split(new char[] { '=' });
                 var part0 = part[0].Trim(new char[] { ' ' });
                 var part1 = part[1].Trim(new char[] { ' ' });
                 _magicLocalization.Add(part0, part1);

@@ -178,14 +178,14 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             MONK.IsSecondSkill = true;
             MagicOverhaul.SpellCooldown(index);
             startPos += Vector3.up * 1.5f;
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Monk2Effect, Player.m_localPlayer.transform);
-            float iterator = 0f;
+            GameObject effect = UnityEngine.Object.Instantiate<GameObject>(Monk2Effect, Player.m_localPlayer.transform);
+            float progress = 0f;
             Player.m_localPlayer.m_zanim.SetTrigger("");
             Vector3 endPos = target.transform.position;
             // Progress advances by the fixed step once per rendered frame, so the leap length in
             // frames is about 0.97 / fixedDeltaTime, roughly 49 frames at the default 0.02; faster
             // frame rates make the leap shorter in real time.
-            while (iterator <= 0.97f)
+            while (progress <= 0.97f)
             {
                 // The end point is re-read every frame while the target exists, so the leap
                 // follows a moving target and ends where it was last seen.
@@ -195,14 +195,14 @@ internal partial class MagicOverhaul : BaseUnityPlugin
                 }
                 Vector3 effectDirection = (endPos - Player.m_localPlayer.transform.position).normalized;
                 Player.m_localPlayer.transform.rotation = Quaternion.LookRotation(effectDirection);
-                iterator += Time.fixedDeltaTime;
+                progress += Time.fixedDeltaTime;
                 // Midpoint control point of a quadratic Bezier: two nested lerps from start
                 // through this point to the target trace a curved leap rather than a straight
                 // line.
-                Vector3 key = startPos + (endPos - startPos) / 2f;
-                Vector3 key2 = Vector3.Lerp(startPos, key, iterator);
-                Vector3 key3 = Vector3.Lerp(key, endPos, iterator);
-                Player.m_localPlayer.transform.position = Vector3.Lerp(key2, key3, iterator);
+                Vector3 control = startPos + (endPos - startPos) / 2f;
+                Vector3 firstLerp = Vector3.Lerp(startPos, control, progress);
+                Vector3 secondLerp = Vector3.Lerp(control, endPos, progress);
+                Player.m_localPlayer.transform.position = Vector3.Lerp(firstLerp, secondLerp, progress);
                 Vector3 position = Player.m_localPlayer.transform.position;
                 // Keeps the curve from carrying the player below the terrain surface.
                 bool flag = position.y < ZoneSystem.instance.GetGroundHeight(position);
@@ -244,10 +244,10 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             }
 
             UnityEngine.Object.Instantiate<GameObject>(Monk2Explosion, endPos, Quaternion.identity);
-            bool flag4 = gameObject;
+            bool flag4 = effect;
             if (flag4)
             {
-                ZNetScene.instance.Destroy(gameObject);
+                ZNetScene.instance.Destroy(effect);
             }
 
             MONK.IsSecondSkill = false;

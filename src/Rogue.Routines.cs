@@ -22,9 +22,9 @@ namespace MagicOverhaul
             {
                 // The prefabs are registered only when this check returns true. Otherwise the
                 // method returns before touching the scene's lists.
-                bool NOT_EXIST_VANILLA = Candidate.SetParams(__instance, null, Candidate.RemoveProperty);
+                bool exists = Candidate.SetParams(__instance, null, Candidate.RemoveProperty);
                 
-                if (NOT_EXIST_VANILLA == false) return;
+                if (exists == false) return;
 
                 // Each prefab goes into both m_prefabs and m_namedPrefabs, keyed by the stable
                 // hash of its name. Dictionary.Add throws on a duplicate key, so every name must

@@ -15,8 +15,8 @@ namespace MagicOverhaul
         {
             internal sealed partial class Locals
             {
-                internal bool InBuffRange(Player d) => Vector3.Distance(player.transform.position, d.transform.position) <= 20f;
-                internal bool InHealRange(Player d) => Vector3.Distance(player.transform.position, d.transform.position) <= 20f;
+                internal bool InBuffRange(Player other) => Vector3.Distance(player.transform.position, other.transform.position) <= 20f;
+                internal bool InHealRange(Player other) => Vector3.Distance(player.transform.position, other.transform.position) <= 20f;
             }
         }
 

@@ -114,18 +114,18 @@ namespace MagicOverhaul
 
 			public static void RefreshHotkeyLabels()
 			{
-				string format;
-				Transform initiator;
+				string label;
+				Transform skillSlot;
 				KeyCode keycode;
-				int buffer = 0;
-				while (buffer < 4)
+				int slot = 0;
+				while (slot < 4)
 				{
-					keycode = MagicOverhaul.SpellHotkey[buffer].Value;
+					keycode = MagicOverhaul.SpellHotkey[slot].Value;
 					// The displayed hotkey label is the key name with these replacements applied.
-					format = keycode.ToString().Replace("LvlBar", "").Replace("Image", "HealthImage");
-					initiator = UI.transform.Find("SKILL (" + (buffer + 1) + ")");
-					initiator.Find("HOTKEY").GetComponent<Text>().text = format;
-					buffer++;
+					label = keycode.ToString().Replace("LvlBar", "").Replace("Image", "HealthImage");
+					skillSlot = UI.transform.Find("SKILL (" + (slot + 1) + ")");
+					skillSlot.Find("HOTKEY").GetComponent<Text>().text = label;
+					slot++;
 				}
 				return;
 			}
@@ -150,16 +150,16 @@ namespace MagicOverhaul
 				// Each build starts the energy meter full at 100.
 				Energy = 100f;
 
-				int buffer = 0;
-				while (buffer < 4)
+				int slot = 0;
+				while (slot < 4)
 				{
-					var skill = UI.transform.Find("SKILL (" + (buffer + 1) + ")");
-					Sprites[buffer] = skill.GetComponent<Image>();
-					Cooldowns[buffer] = skill.GetChild(0).GetComponent<Image>();
-					Cancel[buffer] = skill.GetChild(1);
-					ManaValue[buffer] = skill.Find("ManaBackground/MANA").GetComponent<Text>();
-					DurationBar[buffer] = skill.transform.Find("DurationBarBG/DurationBar");
-					buffer++;
+					var skill = UI.transform.Find("SKILL (" + (slot + 1) + ")");
+					Sprites[slot] = skill.GetComponent<Image>();
+					Cooldowns[slot] = skill.GetChild(0).GetComponent<Image>();
+					Cancel[slot] = skill.GetChild(1);
+					ManaValue[slot] = skill.Find("ManaBackground/MANA").GetComponent<Text>();
+					DurationBar[slot] = skill.transform.Find("DurationBarBG/DurationBar");
+					slot++;
 				}
 
 				MagicOverhaul.SpellCooldown += OnSpellCooldown;

@@ -51,8 +51,8 @@ namespace MagicOverhaul
             {
                 // Only acts when the active class is Warlock, because the handler stays attached
                 // to SpellUse for every class.
-                bool ToggleStatus = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Warlock;
-                if (!ToggleStatus)
+                bool isWarlock = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Warlock;
+                if (!isWarlock)
                 {
                     return;
                 }
@@ -61,8 +61,8 @@ namespace MagicOverhaul
                 {
                     return;
                 }
-                bool is_1 = index == 0;
-                if (is_1)
+                bool castDrain = index == 0;
+                if (castDrain)
                 {
                     List<Character> characters = new List<Character>();
                     Dictionary<GameObject, Vector3> keyValuePairs = new Dictionary<GameObject, Vector3>();
@@ -97,24 +97,24 @@ namespace MagicOverhaul
                     return;
 
                 }
-                bool is_2 = index == 1; 
-                if(is_2)
+                bool castBlast = index == 1; 
+                if(castBlast)
                 { 
                     RaycastHit raycastHit = default(RaycastHit);
                     // The ray reads its range from the Mage entry of mainData at index 1, not the
                     // Warlock entry, so changing the Warlock range value has no effect here.
-                    bool RayCastStatus = Watcher.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.VisitProperty), Client.SetParams(player, Client.GetProperty), ref raycastHit, MagicOverhaul.mainData[MagicOverhaul.Class.Mage.ToString()].values[index], Script_Layermask, Watcher.SearchProperty);
-                    bool Usable = RayCastStatus && Context.SetParams(Stub.SetParams(ref raycastHit, Stub.ReflectProperty), Context.ExcludeProperty) && !Struct.SetParams(player, Struct.CloneProperty);
-                    if (!Usable)
+                    bool hasHit = Watcher.SetParams(Client.SetParams(Callback.SetParams(Strategy.SetParams(Strategy.QueryProperty), Callback.LogoutParams), Client.VisitProperty), Client.SetParams(player, Client.GetProperty), ref raycastHit, MagicOverhaul.mainData[MagicOverhaul.Class.Mage.ToString()].values[index], Script_Layermask, Watcher.SearchProperty);
+                    bool validTarget = hasHit && Context.SetParams(Stub.SetParams(ref raycastHit, Stub.ReflectProperty), Context.ExcludeProperty) && !Struct.SetParams(player, Struct.CloneProperty);
+                    if (!validTarget)
                     {
                         Order.SetParams(Order.FlushProperty).ShowMessage(MessageHud.MessageType.Center, RuntimeSupport.HiddenStrings.MoveWriter(38764), 0, null);
                         return;
                     }
-                    Vector3 hitdestroyPos = Utils.SetParams(ref raycastHit, Utils.DestroyProperty);
-                    UnityEngine.Object.Instantiate<GameObject>(Warlock2AOE, hitdestroyPos, Account.SetParams(Account.PatchProperty));
+                    Vector3 blastPosition = Utils.SetParams(ref raycastHit, Utils.DestroyProperty);
+                    UnityEngine.Object.Instantiate<GameObject>(Warlock2AOE, blastPosition, Account.SetParams(Account.PatchProperty));
                     List<Character> characters = new List<Character>();
                     // The 4-unit damage radius is fixed here and does not come from mainData.
-                    Method.SetParams(hitdestroyPos, 4f, characters, Method.SetupProperty);
+                    Method.SetParams(blastPosition, 4f, characters, Method.SetupProperty);
 
                     HitData hitData = new HitData();
                     float Damage = MagicOverhaul.mainData[MagicOverhaul.Class.Warlock.ToString()].values[index];
@@ -133,8 +133,8 @@ namespace MagicOverhaul
                     return;
                 }
 
-                bool is_3 = index == 2;
-                if (is_3)
+                bool castSummons = index == 2;
+                if (castSummons)
                 {
                     GameObject summonPrefab = Page.SetParams(Attr.SetParams(Attr.CalculateParams), RuntimeSupport.HiddenStrings.MoveWriter(41834), Page.CompareParams);
                     UnityEngine.Object.Instantiate<GameObject>(Warlock3AOE, Client.SetParams(Callback.SetParams(Player.m_localPlayer, Callback.LogoutParams), Client.VisitProperty), Account.SetParams(Account.PatchProperty));
@@ -165,8 +165,8 @@ namespace MagicOverhaul
                     return;
                 }
 
-                bool is_4 = index == 3;
-                if (!is_4)
+                bool castField = index == 3;
+                if (!castField)
                 {
                     return;
                 }
@@ -179,8 +179,8 @@ namespace MagicOverhaul
                 }
                 // Health is truncated to int before comparing, and the comparison is strict: with
                 // HealthMinus at 20, health of 20.9 reads as 20 and is refused.
-                bool HealthEnough = (int)Creator.SetParams(Player.m_localPlayer, Creator.ResolveIndexer) > HealthMinus;
-                if (HealthEnough)
+                bool healthEnough = (int)Creator.SetParams(Player.m_localPlayer, Creator.ResolveIndexer) > HealthMinus;
+                if (healthEnough)
                 {
                     MagicOverhaul.SpellToggle?.Invoke(index, true);
                     Broadcaster.SetParams(this, BurningField(index), Broadcaster.PublishProperty);
