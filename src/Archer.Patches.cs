@@ -66,9 +66,7 @@ namespace MagicOverhaul
         {
             static void Postfix(ZNetScene __instance)
             {
-                bool sceneReady = __instance != null;
-                
-                if (!sceneReady) 
+                if (__instance == null) 
                     return;
                 
                 // Each effect prefab is added to both the prefab list and the name-hash table so
@@ -157,8 +155,7 @@ namespace MagicOverhaul
             {
                 // Only the owner of the networked mine deals damage and destroys it. Without this
                 // check, each peer running FixedUpdate would apply the hit again.
-                bool isOwner = znet.IsOwner();
-                if(!isOwner)
+                if (!znet.IsOwner())
                     return;
                 
                 List<Character> c = new List<Character>();

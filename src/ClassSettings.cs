@@ -53,8 +53,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
     {
         private static void Postfix(ZNetScene __instance)
         {
-            var flag = __instance != null;
-            if (!flag) return;
+            if (__instance == null) return;
             // Both the prefab list and the name-hash lookup must hold the altar, or a saved or
             // networked altar cannot be resolved by its hash.
             __instance.m_prefabs.Add(ALTAR);
@@ -64,8 +63,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             var table = ZNetScene.instance.GetPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
             // The Contains check keeps the altar from being added to the hammer's piece table
             // twice when the scene awakes again.
-            var flag2 = !table.m_pieces.Contains(ALTAR);
-            if (flag2) table.m_pieces.Add(ALTAR);
+            if (!table.m_pieces.Contains(ALTAR)) table.m_pieces.Add(ALTAR);
         }
     }
 
@@ -112,8 +110,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             var classIndex = pkg.ReadInt();
             // 100 is a sentinel index: instead of a class controller, the sender's animator gets
             // CustomDebugFly.
-            var flag = classIndex != 100;
-            if (flag)
+            if (classIndex != 100)
             {
                 // Any other index is used directly as a slot in ClassControllers, so the sender
                 // and receiver must agree on the Class enum order.
@@ -253,8 +250,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
                 var text = mainData[@class.ToString()].ClassNAME;
                 // Names are cut to 7 characters to fit the label, e.g. a 9-letter name keeps its
                 // first 7.
-                var flag = text.Length > 7;
-                if (flag) text = text.Substring(0, 7);
+                if (text.Length > 7) text = text.Substring(0, 7);
                 t.Find("Name").GetComponent<Text>().text = text;
                 // The stored color omits the leading '#'. If parsing fails, val is left at its
                 // default value, which is fully transparent.

@@ -20,14 +20,12 @@ namespace MagicOverhaul
             public void Use(int index)
             {
                 var local = new Locals();
-                var isDruid = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Druid;
-                if (!isDruid)
+                if (MagicOverhaul.CurrentClass != MagicOverhaul.Class.Druid)
                     return;
                 local.player = Player.m_localPlayer;
                 // Unity's bool conversion on the player object is false both for null and for a
                 // destroyed object, so this also guards against a stale local player.
-                var hasPlayer = (bool)local.player;
-                if (!hasPlayer)
+                if (!local.player)
                     return;
                 var castBuff = index == 0;
                 var castRoot = index == 1;

@@ -85,8 +85,7 @@ namespace MagicOverhaul
                     });
                     // The limit counts every creature hit so far, including the first target.
                     int maxTargets = Mathf.RoundToInt(SlotValue(10f, 1));
-                    bool flag2 = next && list.Count < maxTargets;
-                    if (!flag2)
+                    if (!(next && list.Count < maxTargets))
                     {
                         if (bolt)
                             ZNetScene.instance.Destroy(bolt);
@@ -106,9 +105,7 @@ namespace MagicOverhaul
         {
             private static void Postfix(ZNetScene __instance)
             {
-                bool m_loaded = __instance != null;
-
-                if (!m_loaded)
+                if (__instance == null)
                     return;
 
                 // Each effect is registered in the prefab list and under the stable hash of its

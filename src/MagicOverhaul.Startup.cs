@@ -152,8 +152,7 @@ namespace MagicOverhaul
             }
             // On first run the translation file is written from an embedded Base64 default.
             // Existing files are never overwritten, so user edits persist.
-            bool flag = !File.Exists(_localizeFile);
-            if (flag)
+            if (!File.Exists(_localizeFile))
             {
                 File.Create(_localizeFile).Close();
                 File.WriteAllBytes(_localizeFile, Convert.FromBase64String(RuntimeSupport.HiddenStrings.MoveWriter(18222)));

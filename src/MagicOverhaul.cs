@@ -258,8 +258,7 @@ namespace MagicOverhaul
         {
             Player player = Player.m_localPlayer;
             
-            bool flycheck = player.m_debugFly;
-            if (flycheck)
+            if (player.m_debugFly)
             {
                 ZPackage zpackagedebug = new ZPackage();
                 zpackagedebug.Write(Player.m_localPlayer.GetZDOID());

@@ -41,8 +41,7 @@ namespace MagicOverhaul
             /// </summary>
             static void Prefix(HitData hit)
             {
-                bool result = hit.m_skill == Skills.SkillType.Unarmed && CurrentClass == Class.Monk && (bool)Candidate.SetParams(PropertyParams.SetParams(hit, PropertyParams.CallIndexer), Player.m_localPlayer, Candidate.CalculateProperty);
-                if (result)
+                if (hit.m_skill == Skills.SkillType.Unarmed && CurrentClass == Class.Monk && (bool)Candidate.SetParams(PropertyParams.SetParams(hit, PropertyParams.CallIndexer), Player.m_localPlayer, Candidate.CalculateProperty))
                 {
                     // Raising the tool tier to 10 lets fists pass tool-tier requirements on these
                     // objects.
@@ -61,8 +60,7 @@ namespace MagicOverhaul
         {
             static void Prefix(HitData hit)
             {
-                bool result = hit.m_skill == Skills.SkillType.Unarmed && CurrentClass == Class.Monk && (bool)Candidate.SetParams(PropertyParams.SetParams(hit, PropertyParams.CallIndexer), Player.m_localPlayer, Candidate.CalculateProperty);
-                if (result)
+                if (hit.m_skill == Skills.SkillType.Unarmed && CurrentClass == Class.Monk && (bool)Candidate.SetParams(PropertyParams.SetParams(hit, PropertyParams.CallIndexer), Player.m_localPlayer, Candidate.CalculateProperty))
                 {
                     if (hit.m_toolTier != 10)
                     {
@@ -77,8 +75,7 @@ namespace MagicOverhaul
         {
             static void Prefix(HitData hit)
             {
-                bool result = hit.m_skill == Skills.SkillType.Unarmed && CurrentClass == Class.Monk && (bool)Candidate.SetParams(PropertyParams.SetParams(hit, PropertyParams.CallIndexer), Player.m_localPlayer, Candidate.CalculateProperty);
-                if (result)
+                if (hit.m_skill == Skills.SkillType.Unarmed && CurrentClass == Class.Monk && (bool)Candidate.SetParams(PropertyParams.SetParams(hit, PropertyParams.CallIndexer), Player.m_localPlayer, Candidate.CalculateProperty))
                 {
                     if (hit.m_toolTier != 10)
                     {
@@ -115,8 +112,7 @@ namespace MagicOverhaul
             {
                 // Reentrancy guard. The off-hand block lookup below can call GetBlockPower again,
                 // and without this flag the bonus would recurse.
-                bool DEBUG = MagicOverhaul.DEBUGblock;
-                if (DEBUG)
+                if (MagicOverhaul.DEBUGblock)
                 {
                     return;
                 }

@@ -70,8 +70,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
     {
         private static void Postfix(ZNetScene __instance)
         {
-            bool flag = __instance != null;
-            if (flag)
+            if (__instance != null)
             {
                 // Each effect goes into both the prefab list and the name-hash lookup so the
                 // network scene can find it by name; adding the same name twice would throw in the
@@ -96,16 +95,14 @@ internal partial class MagicOverhaul : BaseUnityPlugin
         {
             // Skips until the database is fully populated; an ObjectDB without items or the
             // "bundles" prefab is not the real game database yet.
-            bool flag = ObjectDB.instance == null || ObjectDB.instance.m_items.Count == 0 || ObjectDB.instance.GetItemPrefab("bundles") == null;
-            if (flag)
+            if (ObjectDB.instance == null || ObjectDB.instance.m_items.Count == 0 || ObjectDB.instance.GetItemPrefab("bundles") == null)
             {
                 return;
             }
 
             // Adds the burning effect only once, because both Awake and CopyOtherDB run this check
             // on the same database.
-            bool flag2 = !objectDB.m_StatusEffects.Find((StatusEffect se) => se.name == "ninjaburning");
-            if (flag2)
+            if (!objectDB.m_StatusEffects.Find((StatusEffect se) => se.name == "ninjaburning"))
             {
                 objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<MagicOverhaul.SE_NinjaBurning>());
             }
@@ -164,8 +161,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             yield return new WaitForSecondsRealtime(10f);
             // The shield is parented to the player and may already be gone with it, so it is
             // destroyed only if it still exists.
-            bool flag = gameObject;
-            if (flag)
+            if (gameObject)
             {
                 ZNetScene.instance.Destroy(gameObject);
             }
@@ -205,8 +201,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
                 Player.m_localPlayer.transform.position = Vector3.Lerp(firstLerp, secondLerp, progress);
                 Vector3 position = Player.m_localPlayer.transform.position;
                 // Keeps the curve from carrying the player below the terrain surface.
-                bool flag = position.y < ZoneSystem.instance.GetGroundHeight(position);
-                if (flag)
+                if (position.y < ZoneSystem.instance.GetGroundHeight(position))
                 {
                     position.y = ZoneSystem.instance.GetGroundHeight(position);
                     Player.m_localPlayer.transform.position = position;
@@ -221,8 +216,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             // The target may have been destroyed during the leap; Unity's overloaded bool
             // conversion is false for a destroyed object, so damage is applied only to one that
             // still exists.
-            bool flag2 = target;
-            if (flag2)
+            if (target)
             {
                 HitData hitData = new HitData();
                 float num = MagicOverhaul.mainData[MagicOverhaul.Class.Monk.ToString()].values[index];
@@ -233,8 +227,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
                 {
                     // Every character within 4 units of the target is hit except players, so the
                     // caster and other players never take this damage.
-                    bool flag3 = character is Player;
-                    if (flag3)
+                    if (character is Player)
                     {
                         continue;
                     }
@@ -244,8 +237,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
             }
 
             UnityEngine.Object.Instantiate<GameObject>(Monk2Explosion, endPos, Quaternion.identity);
-            bool flag4 = effect;
-            if (flag4)
+            if (effect)
             {
                 ZNetScene.instance.Destroy(effect);
             }

@@ -164,8 +164,7 @@ namespace MagicOverhaul
 			{
 				// Damage counts only when the local paladin is hit and slot 3's duration flag is
 				// set.
-				bool flag = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Paladin && __instance == Player.m_localPlayer && MagicOverhaul.UIHandler.DurationUse[3];
-				if (flag)
+				if (MagicOverhaul.CurrentClass == MagicOverhaul.Class.Paladin && __instance == Player.m_localPlayer && MagicOverhaul.UIHandler.DurationUse[3])
 				{
 					float num = MagicOverhaul.mainData[MagicOverhaul.Class.Paladin.ToString()].values[3];
 					// Example: 40 total damage with a factor of 0.25 from SlotValue adds 10 to the
@@ -186,8 +185,7 @@ namespace MagicOverhaul
 			private static PaladinArmorGet InvokeDecorator;
 			private static void Postfix(ref float __result)
 			{
-				bool flag = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Paladin;
-				if (flag)
+				if (MagicOverhaul.CurrentClass == MagicOverhaul.Class.Paladin)
 				{
 					// values[2] is a multiplier: 1.5 turns 20 armor into 30, and 0 would remove
 					// armor completely.
@@ -204,11 +202,9 @@ namespace MagicOverhaul
 			private static void Prefix(Character __instance, ref HitData hit)
 			{
 				bool flag = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Paladin;
-				bool flag2 = flag;
-				if (flag2)
+				if (flag)
 				{
-					bool flag3 = hit.GetAttacker() == Player.m_localPlayer;
-					if (flag3)
+					if (hit.GetAttacker() == Player.m_localPlayer)
 					{
 						// Runs before Damage is applied, so every part of a hit the local player
 						// deals is halved, for example 30 to 15.
@@ -253,13 +249,11 @@ namespace MagicOverhaul
 			{
 				// Skips an empty or partly loaded database, for example before items are filled
 				// in, or one lacking the skillData.json item.
-				bool flag = ObjectDB.instance == null || ObjectDB.instance.m_items.Count == 0 || ObjectDB.instance.GetItemPrefab("skillData.json") == null;
-				if (!flag)
+				if (!(ObjectDB.instance == null || ObjectDB.instance.m_items.Count == 0 || ObjectDB.instance.GetItemPrefab("skillData.json") == null))
 				{
 					// The name check stops a duplicate, because both Awake and CopyOtherDB run
 					// this on the same database.
-					bool flag2 = !objectDB.m_StatusEffects.Find((StatusEffect se) => se.name == "paladin_skill2");
-					if (flag2)
+					if (!objectDB.m_StatusEffects.Find((StatusEffect se) => se.name == "paladin_skill2"))
 					{
 						objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_PaladinSkill2>());
 					}

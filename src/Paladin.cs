@@ -41,17 +41,14 @@ internal partial class MagicOverhaul
             // client.
             __instance.m_nview.Register<ZPackage>("PaladinSkill1SZNV", (sender, pkg) =>
             {
-                bool invalidView = !__instance.m_nview.IsValid();
-                if (invalidView) return;
+                if (!__instance.m_nview.IsValid()) return;
 
                 MonsterAI monsterAI = __instance.GetComponent<MonsterAI>();
-                bool noMonsterAI = !monsterAI;
-                if (noMonsterAI) return;
+                if (!monsterAI) return;
 
                 ZDOID targetId = pkg.ReadZDOID();
                 GameObject target = ZNetScene.instance.FindInstance(targetId);
-                bool hasTarget = target;
-                if (!hasTarget) return;
+                if (!target) return;
 
                 monsterAI.SetAlerted(true);
                 // Both the direct target field and SetTargetInfo are set, so the target is known
@@ -77,14 +74,12 @@ internal partial class MagicOverhaul
 
         public void Use(int index)
         {
-            bool num = CurrentClass != Class.Paladin;
-            if (num)
+            if (CurrentClass != Class.Paladin)
             {
                 return;
             }
             Player player = Player.m_localPlayer;
-            bool noPlayer = !player;
-            if (noPlayer)
+            if (!player)
             {
                 return;
             }
@@ -129,8 +124,7 @@ internal partial class MagicOverhaul
             // so the monster's AI cannot drop the caster as its target in between.
             for (int i = 0; i < 10; i++)
             {
-                bool tf = !Player.m_localPlayer;
-                if (tf)
+                if (!Player.m_localPlayer)
                 {
                     yield break;
                 }

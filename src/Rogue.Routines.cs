@@ -304,8 +304,7 @@ namespace MagicOverhaul
                             {
                                 // target as Player gives null for characters that are not players.
                                 // The Candidate check then decides which targets are affected.
-                                bool affected = Candidate.SetParams(target as Player, null, Candidate.CalculateProperty);
-                                if (affected)
+                                if (Candidate.SetParams(target as Player, null, Candidate.CalculateProperty))
                                 {
                                     Reponse.SetParams(target, Collection.SetParams(Collection.ViewProperty), Reponse.ViewIndexer);
                                 }

@@ -88,13 +88,11 @@ namespace MagicOverhaul
             {
                 // A marked target takes the configured multiplier at index 3 on every hit, whoever
                 // the attacker is, and this stacks with the backstab multiplier.
-                var activate = __instance.GetSEMan().HaveStatusEffect("Mark");
-                if (activate)
+                if (__instance.GetSEMan().HaveStatusEffect("Mark"))
                     hit.ApplyModifier(MagicOverhaul.mainData[MagicOverhaul.Class.Rogue.ToString()].values[3]);
                 // Tier 995 is only set by the Damage prefix on a knife hit from behind; the push
                 // force then holds the multiplier to apply.
-                var toolFlag = hit.m_toolTier == 995;
-                if (toolFlag)
+                if (hit.m_toolTier == 995)
                 {
                     var push = hit.m_pushForce;
                     hit.ApplyModifier(push);

@@ -53,8 +53,7 @@ namespace MagicOverhaul
             {
                 // Prefabs are only registered when the scene check passes; otherwise the scene is
                 // left untouched.
-                bool flag = Candidate.SetParams(__instance, null, Candidate.RemoveProperty);
-                if (flag)
+                if (Candidate.SetParams(__instance, null, Candidate.RemoveProperty))
                 {
                     // Each prefab goes into both the prefab list and the name lookup so the
                     // network layer can find it by name when spawning on other clients.
@@ -213,9 +212,7 @@ namespace MagicOverhaul
                     // count starts at 5, so the first FixedUpdate tick already passes the 2-second
                     // threshold and the totem applies its debuff at once instead of waiting two
                     // seconds.
-                    bool flag = count >= 2f;
-
-                    if (flag)
+                    if (count >= 2f)
                     {
                         // Resetting to zero rather than subtracting 2 drops any overshoot, so the
                         // real interval is slightly over two seconds whenever a tick lands past

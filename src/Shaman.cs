@@ -108,8 +108,7 @@ namespace MagicOverhaul {
                     Collider[] colliderList = COL;
                     for (int colCount = 0; colCount < colliderList.Length; colCount++) {
                         Collider col = colliderList[colCount];
-                        bool flag = Context.SetParams(col, Context.ExcludeProperty) && Candidate.SetParams(col.GetComponentInParent<Character>(), null, Candidate.RemoveProperty);
-                        if (!flag) {
+                        if (!(Context.SetParams(col, Context.ExcludeProperty) && Candidate.SetParams(col.GetComponentInParent<Character>(), null, Candidate.RemoveProperty))) {
                             continue;
                         }
                         Character characterByCollider = col.GetComponentInParent<Character>();

@@ -51,8 +51,7 @@ namespace MagicOverhaul
             {
                 // Only acts when the active class is Warlock, because the handler stays attached
                 // to SpellUse for every class.
-                bool isWarlock = MagicOverhaul.CurrentClass == MagicOverhaul.Class.Warlock;
-                if (!isWarlock)
+                if (MagicOverhaul.CurrentClass != MagicOverhaul.Class.Warlock)
                 {
                     return;
                 }
