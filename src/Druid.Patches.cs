@@ -54,7 +54,7 @@ namespace MagicOverhaul
 					hidden = true;
 				}
 
-				if (hidden == true)
+				if (hidden)
 				{
 					Broadcaster.SetParams(_thistype, _thistype.HideVisual(__instance),
 						Broadcaster.DestroyIndexer);
@@ -120,7 +120,7 @@ namespace MagicOverhaul
 
 				// Registration is abandoned when the item list is empty or the lookups above
 				// report a missing entry.
-				if (skip == true)
+				if (skip)
 				{
 					return;
 				}
@@ -134,8 +134,7 @@ namespace MagicOverhaul
 					Context.ExcludeProperty) ==
 				    false)
 				{
-					objectDB.m_StatusEffects.Add((StatusEffect)ScriptableObject.CreateInstance(
-						typeof(SE_DruidRoot)));
+					objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_DruidRoot>());
 				}
 
 				if (!Context.SetParams(
@@ -143,8 +142,7 @@ namespace MagicOverhaul
 						Reader.SetParams(se, Reader.FindParams), DruidTexts
 							.BuffEffectName, Template.RevertProperty)), Context.ExcludeProperty))
 				{
-					objectDB.m_StatusEffects.Add((StatusEffect)ScriptableObject.CreateInstance(
-						typeof(SE_DruidBuff)));
+					objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_DruidBuff>());
 				}
 			}
 		}

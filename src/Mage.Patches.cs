@@ -150,18 +150,15 @@ namespace MagicOverhaul
             {
                 // This runs only once the item database is filled. It runs after both Awake and
                 // CopyOtherDB, and the Find check keeps the slow effect from being added twice.
-                bool flag0 = !(ObjectDB.instance == null)
-                    && !(ObjectDB.instance.m_items.Count == 0)
-                    && !(ObjectDB.instance.GetItemPrefab("PrefabName") == null);
-
-                if (!flag0)
+                if (ObjectDB.instance == null
+                    || ObjectDB.instance.m_items.Count == 0
+                    || ObjectDB.instance.GetItemPrefab("PrefabName") == null)
                     return;
 
                 StatusEffect statusEffect = objectDB.m_StatusEffects.Find((StatusEffect se)
-                                             => !(se.name != "SE_MageSlow"));
-                bool flag = statusEffect != null;
+                                             => se.name == "SE_MageSlow");
 
-                if (!flag)
+                if (statusEffect == null)
                 {
                     objectDB.m_StatusEffects.Add(ScriptableObject.CreateInstance<SE_MageSlow>());
                 }

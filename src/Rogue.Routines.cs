@@ -24,7 +24,7 @@ namespace MagicOverhaul
                 // method returns before touching the scene's lists.
                 bool exists = Candidate.SetParams(__instance, null, Candidate.RemoveProperty);
                 
-                if (exists == false) return;
+                if (!exists) return;
 
                 // Each prefab goes into both m_prefabs and m_namedPrefabs, keyed by the stable
                 // hash of its name. Dictionary.Add throws on a duplicate key, so every name must
