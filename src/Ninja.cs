@@ -122,7 +122,7 @@ namespace MagicOverhaul
                     // flag is cleared instead.
                     if (!IsDiving && Player.m_localPlayer.IsOnGround() && Player.m_localPlayer.transform.position.y - ZoneSystem.instance.GetSolidHeight(Player.m_localPlayer.transform.position) <= 1.1f)
                     {
-                        SpellToggle?.Invoke(3, true);
+                        SpellToggle?.Invoke(index, true);
                         StartCoroutine(NinjutsuDive());
                     }
                     else
