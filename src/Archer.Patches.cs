@@ -216,15 +216,12 @@ namespace MagicOverhaul
             public static UnityEngine.Vector3 ArcPoint(UnityEngine.Vector3 start, UnityEngine.Vector3 end, float height, float progress)
             {
                 float customHeight(float t) => height * 4f * (t - t * t);
-                Func<float, float> c = customHeight;
                 Vector3 v = Vector3.Lerp(start, end, progress);
 
                 // Arc height is height * 4 * (t - t²), zero at both ends and peaking at t = 0.5.
                 // For example, with height = 2 and progress = 0.5 this gives 2 * 4 * 0.25 = 2 units
                 // above the straight line from start to end.
-                Vector3 vector3 = new Vector3(v.x, c(progress) + Mathf.Lerp(start.y, end.y, progress), v.z);
-                                                                
-                return vector3;
+                return new Vector3(v.x, customHeight(progress) + Mathf.Lerp(start.y, end.y, progress), v.z);
             }
 
             public static bool UltimateMode;

@@ -40,12 +40,10 @@ namespace MagicOverhaul
 
                     Vector3 startPos = GameCamera.instance.transform.position;
                     Vector3 pitch = player.GetLookDir();
-                    Dictionary<string, ClassData> mainData = MagicOverhaul.mainData;
-                    Class def = Class.Archer;
                     // The ray starts at the camera along the player's look direction; its range
                     // comes from the archer entry for this spell index in the class data, so a
                     // missing entry throws here.
-                    bool hasHit = Physics.Raycast(startPos, pitch, out RaycastHit raycastHit, mainData[def.ToString()].values[index], Script_Layermask);
+                    bool hasHit = Physics.Raycast(startPos, pitch, out RaycastHit raycastHit, mainData[Class.Archer.ToString()].values[index], Script_Layermask);
                     // Without a hit, or when encumbered, no cooldown is spent and only the center
                     // message shows.
                     if (hasHit && raycastHit.collider && !player.IsEncumbered())

@@ -233,8 +233,7 @@ internal partial class MagicOverhaul : BaseUnityPlugin
 
         public static bool IsOpen()
         {
-            var flag = UI && UI.activeSelf;
-            return flag;
+            return UI && UI.activeSelf;
         }
 
         public static void Build()

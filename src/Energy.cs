@@ -30,26 +30,26 @@ namespace MagicOverhaul
             webRequest.AutomaticDecompression = DecompressionMethods.Deflate | DecompressionMethods.GZip;
             using (HttpWebResponse resp = (HttpWebResponse)await webRequest.GetResponseAsync())
             using (Stream stream = resp.GetResponseStream())
-            using (StreamReader stream_reader = new StreamReader(stream))
+            using (StreamReader reader = new StreamReader(stream))
             {
-                html = await stream_reader.ReadToEndAsync();
+                html = await reader.ReadToEndAsync();
             }
             return html;
         }
 
         IEnumerator UpdateDurationBar(int index, int duration)
         {
-            float duration_counter = duration;
+            float remaining = duration;
             UIHandler.DurationUse[index] = true;
             UIHandler.DurationBar[index].gameObject.SetActive(true);
-            Image cd_img = UIHandler.DurationBar[index].GetChild(0).GetComponent<Image>();
-            cd_img.fillAmount = 1;
+            Image bar = UIHandler.DurationBar[index].GetChild(0).GetComponent<Image>();
+            bar.fillAmount = 1;
             // Clearing DurationUse elsewhere ends the bar early; the flag and bar are then reset
             // below either way.
-            while (duration_counter > 0 && UIHandler.DurationUse[index])
+            while (remaining > 0 && UIHandler.DurationUse[index])
             {
-                duration_counter -= Time.deltaTime;
-                cd_img.fillAmount = Mathf.Clamp01(duration_counter / duration);
+                remaining -= Time.deltaTime;
+                bar.fillAmount = Mathf.Clamp01(remaining / duration);
                 yield return null;
             }
             UIHandler.DurationUse[index] = false;
@@ -58,13 +58,13 @@ namespace MagicOverhaul
 
         IEnumerator UpdateCooldown(int index, Image img)
         {
-            int total_cd = mainData[CurrentClass.ToString()].Cooldowns[index];
-            float detract = MagicSkillData[CurrentClass.ToString()].Level * 0.005f;
-            // Truncating cast: with Level 10, detract is 0.05, so a 30 s cooldown loses (int)1.5 =
+            int cooldown = mainData[CurrentClass.ToString()].Cooldowns[index];
+            float reduction = MagicSkillData[CurrentClass.ToString()].Level * 0.005f;
+            // Truncating cast: with Level 10, reduction is 0.05, so a 30 s cooldown loses (int)1.5 =
             // 1 s and becomes 29 s; at Level 200 or more the cooldown reaches zero or below and
             // ends on the first frame.
-            total_cd -= (int)(total_cd * detract);
-            CurrentCooldowns[index] = total_cd;
+            cooldown -= (int)(cooldown * reduction);
+            CurrentCooldowns[index] = cooldown;
             img.fillAmount = 1;
             while (true)
             {
@@ -73,7 +73,7 @@ namespace MagicOverhaul
                     break;
                 // Divides by the reduced total, so the bar starts full rather than at the reduced
                 // fraction of the base cooldown.
-                img.fillAmount = Mathf.Clamp01(CurrentCooldowns[index] / total_cd);
+                img.fillAmount = Mathf.Clamp01(CurrentCooldowns[index] / cooldown);
                 yield return null;
             }
             CurrentCooldowns[index] = 0;

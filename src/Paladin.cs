@@ -87,10 +87,10 @@ internal partial class MagicOverhaul
             {
                 case 0:
                     {
-                        List<Character> e = new List<Character>();
+                        List<Character> nearby = new List<Character>();
                         Vector3 pos = player.transform.position;
-                        Character.GetCharactersInRange(pos, mainData[Class.Paladin.ToString()].values[0], e);
-                        StartCoroutine(Taunt(e));
+                        Character.GetCharactersInRange(pos, mainData[Class.Paladin.ToString()].values[0], nearby);
+                        StartCoroutine(Taunt(nearby));
                         SpellCooldown?.Invoke(index);
                         Instantiate(Paladin1Explosion, Player.m_localPlayer.transform.position, Quaternion.identity);
                     }

@@ -279,8 +279,7 @@ namespace MagicOverhaul
 
 			public static float GetEnergy()
 			{
-				var energy = Energy;
-				return energy;
+				return Energy;
 			}
 
 			public static void Show()
