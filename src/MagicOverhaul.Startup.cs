@@ -109,13 +109,13 @@ namespace MagicOverhaul
         }
 
         /// <summary>
-        /// Encrypts a string: UTF-8 bytes, through HideClass, then Base64. DecryptText reverses this.
+        /// Encrypts a string: UTF-8 bytes, through Encryptor, then Base64. DecryptText reverses this.
         /// Both need Awake to have created the transforms first.
         /// </summary>
         public static string EncryptText(string text)
         {
             var data = Encoding.UTF8.GetBytes(text);
-            data = HideClass.TransformFinalBlock(data, 0, data.Length);
+            data = Encryptor.TransformFinalBlock(data, 0, data.Length);
             return Convert.ToBase64String(data);
         }
 
@@ -126,7 +126,7 @@ namespace MagicOverhaul
         public static string DecryptText(string text)
         {
             var data = Convert.FromBase64String(text);
-            data = UnhideClass.TransformFinalBlock(data, 0, data.Length);
+            data = Decryptor.TransformFinalBlock(data, 0, data.Length);
             return Encoding.UTF8.GetString(data);
         }
         private void Awake()
@@ -184,8 +184,8 @@ namespace MagicOverhaul
             // The encryptor and decryptor come from one Aes instance, so text written by
             // EncryptText can be read back by DecryptText.
             var aes = MagicOverhaul.CreateAes();
-            HideClass = aes.CreateEncryptor();
-            UnhideClass = aes.CreateDecryptor();
+            Encryptor = aes.CreateEncryptor();
+            Decryptor = aes.CreateDecryptor();
 
             // Binds one hotkey setting per spell slot, four in all, matching the four-entry
             // Manacost, Cooldowns and values arrays.
@@ -232,8 +232,8 @@ namespace MagicOverhaul
             AUsrc.bypassReverbZones = true;
             AUsrc.bypassEffects = true;
             AUtypesrc = new GameObject().AddComponent<AudioSource>();
-            MagicOverhaul.CLPTEST = asset.LoadAsset<AudioClip>(RuntimeSupport.HiddenStrings.MoveWriter(38614));
-            AUtypesrc.clip = MagicOverhaul.CLPTEST;
+            MagicOverhaul.TypingClip = asset.LoadAsset<AudioClip>(RuntimeSupport.HiddenStrings.MoveWriter(38614));
+            AUtypesrc.clip = MagicOverhaul.TypingClip;
             AUtypesrc.dopplerLevel = 0f;
             AUtypesrc.spatialBlend = 0f;
             AUtypesrc.bypassReverbZones = true;

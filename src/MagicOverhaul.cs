@@ -67,10 +67,10 @@ namespace MagicOverhaul
         static AudioSource AUsrc;
         static AudioSource AUtypesrc;
 
-        static AudioClip CLPTEST;
+        static AudioClip TypingClip;
 
-        private static ICryptoTransform HideClass;
-        private static ICryptoTransform UnhideClass;
+        private static ICryptoTransform Encryptor;
+        private static ICryptoTransform Decryptor;
 
         static Dictionary<string, SkillData> MagicSkillData;
 
