@@ -78,8 +78,8 @@ namespace MagicOverhaul
             }
             /// <summary>
             /// Confirms the chosen class. It only proceeds when the chosen class differs from the
-            /// current one, IsDrainingEnergy returns false, and that class's IsEnabled is set. In every
-            /// other case it returns without changing anything.
+            /// current one, IsDrainingEnergy returns false, and that class's IsEnabled is set. In
+            /// every other case it returns without changing anything.
             /// </summary>
             private static void AcceptChosenClass()
             {
@@ -285,8 +285,8 @@ namespace MagicOverhaul
 
         /// <summary>
         /// Coroutine state machine that waits until the end of the frame, then hides the player's
-        /// visual and sets an animator bool to false. Both are skipped when the Context check on player
-        /// fails.
+        /// visual and sets an animator bool to false. Both are skipped when the Context check on
+        /// player fails.
         /// </summary>
         private sealed class HideVisualRoutine : IEnumerator<object>, IDisposable, IEnumerator
         {

@@ -72,7 +72,8 @@ namespace MagicOverhaul
         }
 
         /// <summary>
-        /// Local defaults for every class, and the maps LoadExternalAnimations and FillReplacementMaps fill.
+        /// Local defaults for every class, and the maps LoadExternalAnimations and
+        /// FillReplacementMaps fill.
         /// </summary>
         private void WriteDefaultOptions()
         {

@@ -109,8 +109,8 @@ namespace MagicOverhaul
         }
 
         /// <summary>
-        /// Encrypts a string: UTF-8 bytes, through Encryptor, then Base64. DecryptText reverses this.
-        /// Both need Awake to have created the transforms first.
+        /// Encrypts a string: UTF-8 bytes, through Encryptor, then Base64. DecryptText reverses
+        /// this. Both need Awake to have created the transforms first.
         /// </summary>
         public static string EncryptText(string text)
         {

@@ -121,9 +121,9 @@ namespace MagicOverhaul
 
         static int CurrentChoosenButton;
         /// <summary>
-        /// Loads the extra clips from the bundle under the same names that FillReplacementMaps refers to. It
-        /// needs asset to be loaded and ExternalAnimations to be created already. Dictionary.Add
-        /// throws on a repeat key, so this may only run once.
+        /// Loads the extra clips from the bundle under the same names that FillReplacementMaps
+        /// refers to. It needs asset to be loaded and ExternalAnimations to be created already.
+        /// Dictionary.Add throws on a repeat key, so this may only run once.
         /// </summary>
         private void LoadExternalAnimations()
         {
@@ -148,10 +148,10 @@ namespace MagicOverhaul
             FillReplacementMaps();
         }
         /// <summary>
-        /// Builds an override controller from baseController, swapping every clip whose name
-        /// is a key in clipMap for a fresh copy of the mapped external clip. A key whose mapped name is
-        /// missing from ExternalAnimations throws KeyNotFoundException, so LoadExternalAnimations must have loaded
-        /// the clips first.
+        /// Builds an override controller from baseController, swapping every clip whose name is a
+        /// key in clipMap for a fresh copy of the mapped external clip. A key whose mapped name is
+        /// missing from ExternalAnimations throws KeyNotFoundException, so LoadExternalAnimations
+        /// must have loaded the clips first.
         /// </summary>
         public static RuntimeAnimatorController BuildOverrideController(Dictionary<string, string> clipMap, RuntimeAnimatorController baseController)
         {
@@ -233,8 +233,8 @@ namespace MagicOverhaul
             replacementMaps[10].Add("IdleCombatMove_TurnLeft", "DwarfMage_hare");
             replacementMaps[10].Add("Attack2", "DwarfMage_fenringNaested");
 
-            // Keys are clip names in the base controller, and values must be keys that LoadExternalAnimations
-            // added to ExternalAnimations.
+            // Keys are clip names in the base controller, and values must be keys that
+            // LoadExternalAnimations added to ExternalAnimations.
             debugFly.Add("Standing Idle", "DwarfMage_serpent");
             debugFly.Add("JumpForward", "DwarfMage_bat");
             debugFly.Add("Flying", "DwarfMage_lox");

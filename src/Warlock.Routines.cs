@@ -20,9 +20,9 @@ namespace MagicOverhaul
             internal sealed partial class DrainProjectilesRoutine : IEnumerator<object>, IDisposable, IEnumerator
             {
                 /// <summary>
-                /// Hand-written iterator state. State 0 is the first call and starts the factor progress
-                /// at 0. State 1 resumes after a yield. Any other state means the sequence has
-                /// already finished.
+                /// Hand-written iterator state. State 0 is the first call and starts the factor
+                /// progress at 0. State 1 resumes after a yield. Any other state means the sequence
+                /// has already finished.
                 /// </summary>
                 bool IEnumerator.MoveNext()
                 {
@@ -45,13 +45,14 @@ namespace MagicOverhaul
                     if (progress < 1f && Context.SetParams(Player.m_localPlayer, Context.ExcludeProperty))
                     {
                         // progress grows by the value returned on each step. The number of steps
-                        // therefore depends on that value, and the loop ends once progress reaches 1.
+                        // therefore depends on that value, and the loop ends once progress reaches
+                        // 1.
                         progress += 1f * Schema.SetParams(Schema.LoginProperty);
                         player = Player.m_localPlayer;
                         // For every entry, the key's position is moved along a path between its
-                        // stored Vector3 and the player's position, weighted by progress. The Dictionary
-                        // enumerator is a struct, so it is kept in a field to survive across
-                        // yields.
+                        // stored Vector3 and the player's position, weighted by progress. The
+                        // Dictionary enumerator is a struct, so it is kept in a field to survive
+                        // across yields.
                         moveEnumerator = projectiles.GetEnumerator();
                         try
                         {
